@@ -1,0 +1,4 @@
+/// <summary>
+/// Receives the control whose keyboard input was committed.
+/// </summary>
+public delegate void EZKeyboardCommitDelegate( IKeyFocusable control );

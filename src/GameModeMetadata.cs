@@ -1,0 +1,16 @@
+using System;
+using UnityEngine;
+
+public class GameModeMetadata : ScriptableObjectSingleton<GameModeMetadata>
+{
+	[Serializable]
+	public class GameModeDetails
+	{
+		public string name;
+		public GameSession.MultiplayerMode mode;
+		public string nameTag;
+		public Material iconImage;
+	}
+	
+	public GameModeMetadata.GameModeDetails[] gameModes;
+}
