@@ -109,7 +109,7 @@ public class DebugMenu : MonoBehaviour
 			SingletonBehaviour<GameSession>.instance.numLocalPlayers = Mathf.Min(4, SingletonBehaviour<GameSession>.instance.numLocalPlayers + 1);
 		}
 		
-		SingletonBehaviour<GameSession>.instance.gameMode = (SingletonBehaviour<GameSession>.instance.numLocalPlayers > 1 ? GameSession.GameMode.Coop : GameSession.GameMode.Campaign);
+		SingletonBehaviour<GameSession>.instance.gameMode = (SingletonBehaviour<GameSession>.instance.numLocalPlayers > 1 ? GameSession.GameMode.Coop : GameSession.GameMode.SinglePlayer);
 
 		GUILayout.EndHorizontal();
 		

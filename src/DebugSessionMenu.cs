@@ -132,7 +132,7 @@ public class DebugSessionMenu : MonoBehaviour
         }
 
         // Hack. :(
-        if (Multiplayer.connectionState == ConnectionState.Disconnected)
+        if (Multiplayer.connectionState == Multiplayer.ConnectionState.Disconnected)
         {
             currentMenu = LobbyMenu;
         }

@@ -288,7 +288,7 @@ public class GameController : SingletonBehaviour<GameController>
 
 		// Online multiplayer waits for the other players first; offline bot or split-screen
 		// matches go straight to Starting.
-		if (GameSession.instance.gameMode == GameSession.GameMode.Multiplayer && GameSession.instance.connectivity != GameSession.Connectivity.None)
+		if (GameSession.instance.gameMode == GameSession.GameMode.Multiplayer && GameSession.instance.connectivity != GameSession.Connectivity.Offline)
 		{
 			stateMachine.state = State.WaitingForPlayers;
 		}
@@ -308,7 +308,7 @@ public class GameController : SingletonBehaviour<GameController>
 
 		// Cameras and players are created only the first time; on a restart the existing player
 		// objects are kept.
-		if (PlayerManager.instance.GetLocalPlayer() == null)
+		if (PlayerManager.instance.GetLocalPlayer(0) == null)
 		{
 			CameraController.instance.CreatePlayerCameras();
 			PlayerManager.instance.SpawnLocalPlayers();
@@ -434,7 +434,7 @@ public class GameController : SingletonBehaviour<GameController>
 	IEnumerator PlayingRoutine()
 	{
 		MenuManager menuManager = MenuManagerFactory.instance.GetMenuManager();
-		if(GameSession.instance.connectivity == GameSession.Connectivity.None && menuManager != null && !menuManager.isOpen)
+		if(GameSession.instance.connectivity == GameSession.Connectivity.Offline && menuManager != null && !menuManager.isOpen)
 		{
 			switch (GameSession.instance.inviteStatus)
 			{
@@ -529,7 +529,7 @@ public class GameController : SingletonBehaviour<GameController>
 			Ads.instance.ShowAd();
 			yield return 0;
 
-			if(GameSession.instance.connectivity == GameSession.Connectivity.None)
+			if(GameSession.instance.connectivity == GameSession.Connectivity.Offline)
 			{
 				if(GameSession.instance.numBots > 0)
 				{
@@ -688,7 +688,7 @@ public class GameController : SingletonBehaviour<GameController>
 				yield return CoroutineUtils.WaitForRealSeconds(0.5f);
 			}
 		}
-		else if(GameSession.instance.connectivity != GameSession.Connectivity.None)
+		else if(GameSession.instance.connectivity != GameSession.Connectivity.Offline)
 		{
 			StartCoroutine ( ShowConnectionError(Multiplayer.Error.FailedToConnect) );
 			// After a failed connection this never moves on; the error dialog sends the player
@@ -762,13 +762,13 @@ public class GameController : SingletonBehaviour<GameController>
 	{
 		// Only the host or an offline game may end the match; clients are told to end it through
 		// OnRemoteGameOver.
-		if (GameSession.instance.connectivity == GameSession.Connectivity.None || Multiplayer.isHost)
+		if (GameSession.instance.connectivity == GameSession.Connectivity.Offline || Multiplayer.isHost)
 		{
 			if (stateMachine.state == State.Playing)
 			{
 				stateMachine.state = State.Finishing;
 
-				if (GameSession.instance.connectivity != GameSession.Connectivity.None)
+				if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
 				{
 					_multiplayerView.RPC("OnRemoteGameOver", RPCMode.Others);
 
@@ -796,7 +796,7 @@ public class GameController : SingletonBehaviour<GameController>
 	{
 		switch (error)
 		{
-			case Multiplayer.Error.None:
+			case Multiplayer.Error.NoError:
 				break;
 			default:
 				StartCoroutine(ShowConnectionError(error));
@@ -843,7 +843,7 @@ public class GameController : SingletonBehaviour<GameController>
 
 	public void RequestSpawnPoint(PlayerInfo playerInfo, System.Action<Vector3, Quaternion> onRequestFulfilled)
 	{
-		if (GameSession.instance.connectivity != GameSession.Connectivity.None && !Multiplayer.isHost)
+		if (GameSession.instance.connectivity != GameSession.Connectivity.Offline && !Multiplayer.isHost)
 		{
 			_multiplayerView.RPC("OnClientRequestSpawnPosition", RPCMode.Server, playerInfo.multiplayerPlayer);
 			_spawnPositionRequests.Add(new SpawnRequest(playerInfo, onRequestFulfilled));
@@ -1053,7 +1053,7 @@ public class GameController : SingletonBehaviour<GameController>
 	void OnApplicationPause(bool paused)
 	{
 		// The pause menu opens on app pause only in offline play; an online match keeps running.
-		if(paused && stateMachine.state == State.Playing && GameSession.instance.connectivity == GameSession.Connectivity.None)
+		if(paused && stateMachine.state == State.Playing && GameSession.instance.connectivity == GameSession.Connectivity.Offline)
 		{
 			MenuManagerFactory.instance.ForEachMenuManager(
 				(manager) => {

@@ -116,7 +116,7 @@ public static class GamepadMapping
 		nullMapping = new Map( nullName, (Gamepad.GamepadType)nullType, nullAxis, nullButtons );
 		
 		string xperiaName = "Xperia Play";
-		int xperiaType = (int)Gamepad.GamepadType.XperiaPlay;
+		int xperiaType = (int)Gamepad.GamepadType.XPeriaPlay;
 		Dictionary<Gamepad.AnalogAxis, int> xperiaAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -281,7 +281,7 @@ public static class GamepadMapping
 		xboxOuyaMapping = new Map( xboxOuyaName, (Gamepad.GamepadType)xboxOuyaType, xboxOuyaAxis, xboxOuyaButtons );
 		
 		string ps3OSXName = "PS3"; // PS3 DualShock can be used with MotionInJoy HID driver and/or USB HID
-		int ps3OSXType = (int)Gamepad.GamepadType.PlayStation;
+		int ps3OSXType = (int)Gamepad.GamepadType.PS3;
 		Dictionary<Gamepad.AnalogAxis, int> ps3OSXAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -312,7 +312,7 @@ public static class GamepadMapping
 		ps3MacMapping = new Map( ps3OSXName, (Gamepad.GamepadType)ps3OSXType, ps3OSXAxis, ps3OSXButtons );
 		
 		string ps3PCName = "PS3";
-		int ps3PCType = (int)Gamepad.GamepadType.PlayStation;
+		int ps3PCType = (int)Gamepad.GamepadType.PS3;
 		Dictionary<Gamepad.AnalogAxis, int> ps3PCAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -345,7 +345,7 @@ public static class GamepadMapping
 		ps3PCMapping = new Map( ps3PCName, (Gamepad.GamepadType)ps3PCType, ps3PCAxis, ps3PCButtons );
 		
 		string ps3NyanName = "PS3";
-		int ps3NyanType = (int)Gamepad.GamepadType.PlayStation;
+		int ps3NyanType = (int)Gamepad.GamepadType.PS3;
 		Dictionary<Gamepad.AnalogAxis, int> ps3NyanAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -378,7 +378,7 @@ public static class GamepadMapping
 		ps3OuyaMapping = new Map( ps3NyanName, (Gamepad.GamepadType)ps3NyanType, ps3NyanAxis, ps3NyanButtons );
 		
 		string ouyaName = "OUYA"; // ex: "OUYA Game Controller"
-		int ouyaType = (int)Gamepad.GamepadType.NativeOUYA;
+		int ouyaType = (int)Gamepad.GamepadType.OUYA;
 		Dictionary<Gamepad.AnalogAxis, int> ouyaAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -413,7 +413,7 @@ public static class GamepadMapping
 		ouyaMapping = new Map( ouyaName, (Gamepad.GamepadType)ouyaType, ouyaAxis, ouyaButtons );
 		
 		string macMogaProName = "MOGA Pro"; // ex: "Unknown MOGA Pro HID"
-		int macMogaProType = (int)Gamepad.GamepadType.MogaPro;
+		int macMogaProType = (int)Gamepad.GamepadType.Moga;
 		Dictionary<Gamepad.AnalogAxis, int> macMogaProAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -446,7 +446,7 @@ public static class GamepadMapping
 		macMogaProMapping = new Map( macMogaProName, (Gamepad.GamepadType)macMogaProType, macMogaProAxis, macMogaProButtons );
 		
 		string androidMogaProName = "MOGA Pro"; // ex: "Unknown MOGA Pro HID"
-		int androidMogaProType = (int)Gamepad.GamepadType.MogaPro;
+		int androidMogaProType = (int)Gamepad.GamepadType.Moga;
 		Dictionary<Gamepad.AnalogAxis, int> androidMogaProAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -477,7 +477,7 @@ public static class GamepadMapping
 		androidMogaProMapping = new Map( androidMogaProName, (Gamepad.GamepadType)androidMogaProType, androidMogaProAxis, androidMogaProButtons );
 		
 		string nvidiaShieldName = "NVIDIA SHIELD";
-		int nvidiaShieldType = (int)Gamepad.GamepadType.NvidiaShield;
+		int nvidiaShieldType = (int)Gamepad.GamepadType.NVIDIA;
 		Dictionary<Gamepad.AnalogAxis, int> nvidiaShieldAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -512,7 +512,7 @@ public static class GamepadMapping
 		nvidiaShieldMapping = new Map( nvidiaShieldName, (Gamepad.GamepadType)nvidiaShieldType, nvidiaShieldAxis, nvidiaShieldButtons );
 		
 		string appleGamepadName = "Apple gamepad";
-		int appleGamepadType = (int)Gamepad.GamepadType.Generic;
+		int appleGamepadType = (int)Gamepad.GamepadType.Apple;
 		Dictionary<Gamepad.AnalogAxis, int> appleGamepadAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },

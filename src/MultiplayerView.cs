@@ -26,7 +26,7 @@ public class MultiplayerView : MonoBehaviour
 		}
 	}
 	public bool isMine {
-		get { return (Multiplayer.connectionState == MultiplayerConnectionState.Disconnected || owner == Multiplayer.player); }
+		get { return (Multiplayer.connectionState == Multiplayer.ConnectionState.Disconnected || owner == Multiplayer.player); }
 	}
 	public MultiplayerPlayer owner { get; set; }
 
@@ -124,7 +124,7 @@ public class MultiplayerView : MonoBehaviour
 			// retrieve the raw data
 			byte[] data = buffer.data;
 			// if we're using reliable synchronization, check if the packet is redundant and skip it
-			if (stateSynchronization == NetworkStateSynchronization.Reliable) {
+			if (stateSynchronization == NetworkStateSynchronization.ReliableDeltaCompressed) {
 				bool redundantPacket = true;
 				if (_lastScopeMaskUsed != (targetPlayerMask & scopeMask)) {
 					redundantPacket = false;

@@ -495,7 +495,7 @@ public class Player : Actor
 
 			if(_resurrectionTimer.running && _resurrectionTimer.Update(Time.deltaTime))
 			{
-				if(GameSession.instance.connectivity == GameSession.Connectivity.Offline && GameSession.instance.gameMode == GameSession.GameMode.Singleplayer)
+				if(GameSession.instance.connectivity == GameSession.Connectivity.Offline && GameSession.instance.gameMode == GameSession.GameMode.SinglePlayer)
 				{
 					Ads.instance.ShowAd();
 				}
@@ -522,7 +522,7 @@ public class Player : Actor
 			// Only non-networkclones can Resurrect()
 			if(!isNetworkClone && _resurrectionTimer.hasFinished)
 			{
-				if(GameSession.instance.connectivity == GameSession.Connectivity.Offline && GameSession.instance.gameMode == GameSession.GameMode.Singleplayer)
+				if(GameSession.instance.connectivity == GameSession.Connectivity.Offline && GameSession.instance.gameMode == GameSession.GameMode.SinglePlayer)
 				{
 					if(Ads.instance.isAdShowing == false)
 					{

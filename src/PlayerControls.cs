@@ -289,7 +289,7 @@ public class PlayerControls : MonoBehaviour {
                         aimStick = leftAnalog;
                         break;
                     default:
-                    case GamepadConfiguration.Standard:
+                    case GamepadConfiguration.Default:
                         movementStick = leftAnalog;
                         aimStick = rightAnalog;
                         break;

@@ -27,7 +27,7 @@ public class PlayerInfo
 		{
 			// While connected, the network name wins. Offline, bots take a name from botInfo at
 			// the same index they use as local players.
-			if (Multiplayer.connectionState != ConnectionState.Disconnected && multiplayerPlayer != null)
+			if (Multiplayer.connectionState != Multiplayer.ConnectionState.Disconnected && multiplayerPlayer != null)
 				return multiplayerPlayer.name;
 			if (isLocal)
 				return GameSession.isBotmatch ? multiplayerPlayer.name : "Player " + (localPlayerIndex + 1);

@@ -112,7 +112,7 @@ public class ScoreMenuController : MonoBehaviour
 					
 					// Online games use profile pictures or per-player colours; local games take
 					// colours from botInfo indexed by local player index.
-					if (GameSession.MultiplayerOrigin.Local != SingletonBehaviour<GameSession>.instance.connectivity)
+					if (GameSession.Connectivity.Offline != SingletonBehaviour<GameSession>.instance.connectivity)
 					{
 						// Multiplayer avatar.
 						if (score.playerInfo.multiplayerPlayer != null)

@@ -373,9 +373,9 @@ public class VotingMenuController : MonoBehaviour
 	
 	void OnMultiplayerDisconnected( Multiplayer.Error error )
 	{
-		// A clean disconnect (Error.None) stays on this menu; the dialog handler above does its
+		// A clean disconnect (Error.NoError) stays on this menu; the dialog handler above does its
 		// own navigation.
-		if ( error != Multiplayer.Error.None )
+		if ( error != Multiplayer.Error.NoError )
 		{
 			if ( GameController.hasInstance )
 			{
