@@ -16,20 +16,27 @@ namespace UnityEngine
 		static readonly Dictionary<string, MethodInfo[]> s_Methods = new Dictionary<string, MethodInfo[]>();
 		static string s_PendingLevel;
 		static AsyncOperation s_PendingOperation;
+		static readonly List<Action> s_NextFrame = new List<Action>();
 		static readonly Dictionary<string, int> s_LevelIndices = new Dictionary<string, int>();
 
 		/// <summary>Advances the engine by one frame of <paramref name="deltaTime"/> unscaled seconds.</summary>
 		public static void Frame(float deltaTime = 1f / 60f)
 		{
 			Time.Advance(deltaTime);
+			Input.NewFrame();
+			RunNextFrameActions();
 			RunStarts();
 			Broadcast("FixedUpdate");
 			ResumeCoroutines(Phase.AfterFixedUpdate);
 			RunStarts();
 			Broadcast("Update");
 			ResumeCoroutines(Phase.AfterUpdate);
+			Animation.AdvanceAll(Time.deltaTime);
 			Broadcast("LateUpdate");
+			Camera.RenderAll();
+			GUI.s_Drawn.Clear();
 			Broadcast("OnGUI");
+			drawnGUI = GUI.s_Drawn.ToArray();
 			ResumeCoroutines(Phase.EndOfFrame);
 			ProcessDestroyQueue();
 			ProcessLevelLoad();
@@ -55,6 +62,15 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>The texts of the labels, boxes and buttons that OnGUI drew in the last frame.</summary>
+		public static IList<string> drawnGUI { get; private set; } = new string[0];
+
+		/// <summary>Makes the next GUI button drawn with this text return true, once, as a click on it would.</summary>
+		public static void ClickGUIButton(string label)
+		{
+			GUI.s_Clicks.Add(label);
+		}
+
 		/// <summary>Destroys every object and clears the engine's state, as a fresh start of the program would.</summary>
 		public static void Reset()
 		{
@@ -72,6 +88,35 @@ namespace UnityEngine
 			Application.s_LoadedLevel = 0;
 			Input.Reset();
 			PlayerPrefs.Reload();
+			s_NextFrame.Clear();
+			GUI.s_Clicks.Clear();
+			drawnGUI = new string[0];
+			Network.Reset();
+			MasterServer.Reset();
+			Social.Reset();
+			QualitySettings.Reset();
+		}
+
+		/// <summary>Runs an engine action at the start of the next frame, as network events arrive.</summary>
+		internal static void AtNextFrame(Action action)
+		{
+			s_NextFrame.Add(action);
+		}
+
+		static void RunNextFrameActions()
+		{
+			Action[] actions = s_NextFrame.ToArray();
+			s_NextFrame.Clear();
+			foreach (Action a in actions) a();
+		}
+
+		/// <summary>Sends a message to every script of every active object, as Unity sends network messages.</summary>
+		internal static void SendToAll(string message, object value)
+		{
+			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+			{
+				if (!mb.m_Destroyed && mb.gameObject.activeInHierarchy) Invoke(mb, message, value, true);
+			}
 		}
 
 		internal static void Register(MonoBehaviour mb)

@@ -16,6 +16,7 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
 		public static int frameCount { get; private set; }
+		public static int renderedFrameCount { get { return frameCount; } }
 		public static int captureFramerate { get; set; }
 
 		static float s_LevelLoadTime;
