@@ -37,6 +37,8 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, object> m_Properties = new Dictionary<string, object>();
 
+		Material() { }
+
 		public Material(Shader shader)
 		{
 			this.shader = shader;
@@ -134,6 +136,8 @@ namespace UnityEngine
 	{
 		Color[] m_Pixels;
 
+		Texture2D() { }
+
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
@@ -176,6 +180,8 @@ namespace UnityEngine
 	{
 		static readonly List<RenderTexture> s_Pool = new List<RenderTexture>();
 		bool m_Created;
+
+		RenderTexture() { }
 
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
