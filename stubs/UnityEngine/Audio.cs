@@ -71,7 +71,8 @@ namespace UnityEngine
 			get
 			{
 				if (!m_Playing || clip == null || clip.length <= 0f) return 0f;
-				return loop ? Elapsed % clip.length : Mathf.Min(Elapsed, clip.length);
+				float elapsed = Mathf.Max(0f, Elapsed);
+				return loop ? elapsed % clip.length : Mathf.Min(elapsed, clip.length);
 			}
 			set
 			{
@@ -87,7 +88,14 @@ namespace UnityEngine
 			m_StartTime = Time.unscaledTime;
 		}
 
-		public void Play(ulong delay) { Play(); }
+		public void Play(ulong delay) { PlayDelayed(delay / 44100f); }
+
+		/// <summary>Plays the clip after the delay in seconds; the source counts as playing from now on.</summary>
+		public void PlayDelayed(float delay)
+		{
+			Play();
+			m_StartTime += Mathf.Max(0f, delay);
+		}
 
 		public void Pause()
 		{

@@ -156,14 +156,13 @@ namespace UnityEngine
 			current = this;
 			try
 			{
-				gameObject.SendMessage("OnPreCull", SendMessageOptions.DontRequireReceiver);
-				gameObject.SendMessage("OnPreRender", SendMessageOptions.DontRequireReceiver);
+				Notify(gameObject, "OnPreCull");
+				Notify(gameObject, "OnPreRender");
 				foreach (Renderer r in Object.FindObjectsOfType<Renderer>())
 				{
-					if (r.enabled && (cullingMask & (1 << r.gameObject.layer)) != 0)
-						r.gameObject.SendMessage("OnWillRenderObject", SendMessageOptions.DontRequireReceiver);
+					if (r.enabled && (cullingMask & (1 << r.gameObject.layer)) != 0) Notify(r.gameObject, "OnWillRenderObject");
 				}
-				gameObject.SendMessage("OnPostRender", SendMessageOptions.DontRequireReceiver);
+				Notify(gameObject, "OnPostRender");
 				SendRenderImage();
 			}
 			finally
@@ -172,11 +171,20 @@ namespace UnityEngine
 			}
 		}
 
+		// Render messages reach enabled scripts only.
+		static void Notify(GameObject go, string message)
+		{
+			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+			{
+				if (mb.isActiveAndEnabled) EngineHost.Invoke(mb, message, null, false);
+			}
+		}
+
 		void SendRenderImage()
 		{
 			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
 			{
-				if (!mb.enabled) continue;
+				if (!mb.isActiveAndEnabled) continue;
 				MethodInfo m = mb.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 				if (m == null || m.GetParameters().Length != 2) continue;
 				RenderTexture source = RenderTexture.GetTemporary((int)pixelWidth, (int)pixelHeight);
