@@ -81,7 +81,6 @@ namespace UnityEngine
 		public Vector4 GetVector(string propertyName) { return Get(propertyName, new Vector4()); }
 		public void SetTexture(string propertyName, Texture texture) { m_Properties[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
-		public void SetMatrix(string propertyName, Matrix4x4 matrix) { m_Properties[propertyName] = matrix; }
 
 		public void SetTextureOffset(string propertyName, Vector2 offset)
 		{
@@ -107,10 +106,6 @@ namespace UnityEngine
 			return new Vector2(st.x, st.y);
 		}
 
-		public void CopyPropertiesFromMaterial(Material mat)
-		{
-			foreach (KeyValuePair<string, object> pair in mat.m_Properties) m_Properties[pair.Key] = pair.Value;
-		}
 	}
 
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13 }

@@ -107,7 +107,5 @@ namespace UnityEngine
 		public static void Blit(Texture source, Material mat) { }
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
 		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
-		public static void DrawTexture(Rect screenRect, Texture texture) { }
-		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
 	}
 }

@@ -25,6 +25,5 @@ namespace UnityEngine
 		public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 		public Light light { get { return GetComponent<Light>(); } }
-
 	}
 }
