@@ -105,7 +105,6 @@ namespace UnityEngine
 			Vector4 st = Get(propertyName + "_ST", new Vector4(1f, 1f, 0f, 0f));
 			return new Vector2(st.x, st.y);
 		}
-
 	}
 
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13 }
