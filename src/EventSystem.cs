@@ -292,19 +292,11 @@ public static class EventSystem
 	public static void UnSubscribe (System.Enum eventName, object methodObject)
 	{
 		RemoveEvent (_enumEvents, eventName, methodObject);
-		if (methodObject.GetType().IsSubclassOf(typeof (Component)))
-		{
-			RemoveEvent (_gameObjectEvents, ((Component) methodObject).gameObject, methodObject);
-		}
 	}
 	
 	public static void UnSubscribe (string eventName, object methodObject)
 	{
 		RemoveEvent (_stringEvents, eventName, methodObject);
-		if (methodObject.GetType().IsSubclassOf(typeof (Component)))
-		{
-			RemoveEvent (_gameObjectEvents, ((Component) methodObject).gameObject, methodObject);
-		}
 	}
 
 	/// <summary>

@@ -1,7 +1,12 @@
-// Stand-in for the Unity engine: Resources, loading text assets from the Resources folder beside the assemblies.
+// Stand-in for the Unity engine: Resources, loading text assets and ScriptableObject assets (a .json file whose
+// members fill the asset's serialized fields) from the Resources folder beside the assemblies. Prefabs, materials
+// and other art are not there, so loading them gives null.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
@@ -37,6 +42,32 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
 
+		static readonly JsonSerializerSettings s_AssetSettings = new JsonSerializerSettings { ContractResolver = new SerializedFieldsResolver() };
+
+		/// <summary>Reads and writes the fields Unity serializes (public or [SerializeField]), and nothing else.</summary>
+		sealed class SerializedFieldsResolver : DefaultContractResolver
+		{
+			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+			{
+				var fields = new List<MemberInfo>();
+				for (Type t = objectType; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+				{
+					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						if (Object.IsSerialized(f)) fields.Add(f);
+					}
+				}
+				return fields;
+			}
+
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+			{
+				JsonProperty property = base.CreateProperty(member, memberSerialization);
+				property.Readable = property.Writable = true;
+				return property;
+			}
+		}
+
 		internal static string Folder { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
 		static string FindFile(string path)
@@ -71,6 +102,11 @@ namespace UnityEngine
 			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
 			{
 				asset = new TextAsset { m_Bytes = File.ReadAllBytes(file) };
+			}
+			else if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && file.EndsWith(".json"))
+			{
+				asset = ScriptableObject.CreateInstance(systemTypeInstance);
+				JsonConvert.PopulateObject(File.ReadAllText(file), asset, s_AssetSettings);
 			}
 			if (asset == null) return null;
 			asset.name = Path.GetFileNameWithoutExtension(file);

@@ -1,0 +1,30 @@
+using System.Collections;
+using Xunit;
+
+public class DataReaderTests : EngineTest
+{
+	[Fact]
+	public void JsonObjectsAndArraysComeBackAsTablesAndLists()
+	{
+		Hashtable root = JSON.ParseJSON("{\"name\":\"Arena\",\"size\":{\"w\":\"16\",\"h\":\"9\"},\"spawns\":[\"a\",\"b\"]}");
+
+		Assert.Equal("Arena", root["name"]);
+		Assert.Equal("9", ((Hashtable)root["size"])["h"]);
+		Assert.Equal(new ArrayList { "a", "b" }, (ArrayList)root["spawns"]);
+	}
+
+	[Fact]
+	public void XmlNodePathsReachNestedNodesAndListItems()
+	{
+		var first = new XMLNode { { "title", "Hangar" } };
+		var second = new XMLNode { { "title", "Reactor &amp; Core" } };
+		// Child elements are always held as lists, as the XML parser builds them.
+		var root = new XMLNode { { "levels", new XMLNodeList { new XMLNode { { "level", new XMLNodeList { first, second } } } } } };
+
+		Assert.Equal("Hangar", root.GetValue("levels>0>level>0>title"));
+		Assert.Same(second, root.GetNode("levels>0>level>1"));
+		Assert.Equal(2, root.GetNodeList("levels>0>level").Count);
+		Assert.Equal("Reactor & Core", root.GetValue("levels>0>level>1>title").UnescapeXML());
+		Assert.Equal("&lt;", "&amp;lt;".UnescapeXML());
+	}
+}
