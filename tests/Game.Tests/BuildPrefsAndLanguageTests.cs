@@ -24,4 +24,12 @@ public class BuildPrefsAndLanguageTests : EngineTest
 		Assert.Equal("NO_SUCH_KEY", Language.Get("NO_SUCH_KEY"));
 		Assert.Equal(LanguageCode.EN, Language.GetLanguageEnum(Language.GetLanguages()[0]));
 	}
+
+	[Fact]
+	public void ASettingsAssetLoadsFromResources()
+	{
+		// The asset lists no prefabs, as none exist here; a missing asset would leave the list null.
+		Assert.Empty(ScriptableObjectSingleton<MultiplayerPrefabList>.instance.prefabs);
+		Assert.Equal(-1, ScriptableObjectSingleton<MultiplayerPrefabList>.instance.GetPrefabIndex(EngineHost.NewPrefab("Rocket")));
+	}
 }
