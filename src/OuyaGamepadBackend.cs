@@ -1,5 +1,4 @@
 using UnityEngine;
-using OuyaSDK;
 
 /// <summary>
 /// Reads OUYA controllers through OuyaInput, using fixed axis and button codes instead of
