@@ -1,5 +1,4 @@
 // Stand-in for the EZ GUI plug-in: AutoSpriteBase, a sprite whose frames are packed into an atlas.
 public abstract class AutoSpriteBase : SpriteBase
 {
-	public TextureAnim[] textureAnimations = new TextureAnim[0];
 }

@@ -54,11 +54,6 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 		inputDelegate -= del;
 	}
 
-	public void SetInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = del;
-	}
-
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate += del;

@@ -12,11 +12,8 @@ public class EZTransition
 	/// </summary>
 	public class AnimParams
 	{
-		public float delay;
 		public float duration = 0.5f;
-		public Vector3 vec;
 		public Vector3 vec2;
-		public Color color = Color.white;
 	}
 
 	public string name;

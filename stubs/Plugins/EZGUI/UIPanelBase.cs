@@ -1,7 +1,7 @@
 // Stand-in for the EZ GUI plug-in: UIPanelBase, a group of controls brought in and dismissed with
-// transitions. A transition ends at once: bringing in activates the panel, dismissing deactivates
-// it (when deactivateAllOnDismiss), then the transition's end delegates and the temporary
-// delegates run.
+// transitions. A transition ends at once: bringing in first activates the panel, the transition's
+// end delegates run, a dismissed panel is then deactivated (when deactivateAllOnDismiss), and the
+// temporary delegates run last.
 using UnityEngine;
 
 public abstract class UIPanelBase : MonoBehaviour
@@ -14,22 +14,6 @@ public abstract class UIPanelBase : MonoBehaviour
 	protected EZTransition prevTransition;
 	protected TransitionCompleteDelegate tempTransCompleteDel;
 
-	public EZTransition[] Transitions
-	{
-		get
-		{
-			if (transitions == null)
-			{
-				transitions = new EZTransition[4];
-				for (int i = 0; i < transitions.Length; i++)
-				{
-					transitions[i] = new EZTransition(((UIPanelManager.SHOW_MODE)i).ToString());
-				}
-			}
-			return transitions;
-		}
-	}
-
 	public bool IsTransitioning
 	{
 		get { return prevTransition != null && prevTransition.IsRunning(); }
@@ -37,19 +21,15 @@ public abstract class UIPanelBase : MonoBehaviour
 
 	public EZTransition GetTransition(UIPanelManager.SHOW_MODE mode)
 	{
-		return Transitions[(int)mode];
-	}
-
-	public EZTransition GetTransition(string transName)
-	{
-		foreach (EZTransition t in Transitions)
+		if (transitions == null)
 		{
-			if (t.name == transName)
+			transitions = new EZTransition[4];
+			for (int i = 0; i < transitions.Length; i++)
 			{
-				return t;
+				transitions[i] = new EZTransition(((UIPanelManager.SHOW_MODE)i).ToString());
 			}
 		}
-		return null;
+		return transitions[(int)mode];
 	}
 
 	public virtual void StartTransition(UIPanelManager.SHOW_MODE mode)
@@ -74,15 +54,6 @@ public abstract class UIPanelBase : MonoBehaviour
 			TransitionCompleteDelegate del = tempTransCompleteDel;
 			tempTransCompleteDel = null;
 			del(this, GetTransition(mode));
-		}
-	}
-
-	public virtual void StartTransition(string transName)
-	{
-		EZTransition t = GetTransition(transName);
-		if (t != null)
-		{
-			StartTransition((UIPanelManager.SHOW_MODE)System.Array.IndexOf(Transitions, t));
 		}
 	}
 

@@ -46,11 +46,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		return CreateItem(prefab, items.Count, null);
 	}
 
-	public IUIListObject CreateItem(GameObject prefab, string text)
-	{
-		return CreateItem(prefab, items.Count, text);
-	}
-
 	public IUIListObject CreateItem(GameObject prefab, int position, string text)
 	{
 		GameObject go = (GameObject)Instantiate(prefab);

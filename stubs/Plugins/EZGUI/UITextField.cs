@@ -8,7 +8,6 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 {
 	public delegate string ValidationDelegate(UITextField field, string text, ref int insertionPoint);
 
-	public int maxLength;
 	public SpriteText spriteText;
 
 	[SerializeField]
@@ -23,10 +22,6 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 		set
 		{
 			text = value ?? string.Empty;
-			if (maxLength > 0 && text.Length > maxLength)
-			{
-				text = text.Substring(0, maxLength);
-			}
 			if (spriteText == null)
 			{
 				spriteText = GetComponentInChildren<SpriteText>();
@@ -79,11 +74,6 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 		validationDelegate -= del;
 	}
 
-	public void SetValidationDelegate(ValidationDelegate del)
-	{
-		validationDelegate = del;
-	}
-
 	public void AddCommitDelegate(EZKeyboardCommitDelegate del)
 	{
 		commitDelegate += del;
@@ -92,10 +82,5 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 	public void RemoveCommitDelegate(EZKeyboardCommitDelegate del)
 	{
 		commitDelegate -= del;
-	}
-
-	public void SetCommitDelegate(EZKeyboardCommitDelegate del)
-	{
-		commitDelegate = del;
 	}
 }
