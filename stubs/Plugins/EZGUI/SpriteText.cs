@@ -55,7 +55,7 @@ public class SpriteText : MonoBehaviour
 		set
 		{
 			m_localizedTag = value;
-			Text = Localize(value);
+			Text = Language.Get(value);
 		}
 	}
 
@@ -74,11 +74,6 @@ public class SpriteText : MonoBehaviour
 		{
 			LocalizedTag = text;
 		}
-	}
-
-	static string Localize(string tag)
-	{
-		return tag;
 	}
 
 	public void SetAlignment(Alignment_Type a)
