@@ -69,7 +69,7 @@ public class MenuManagerFactory : SingletonBehaviour<MenuManagerFactory>
 		}
 	}
 
-	public MenuManager GetMenuManager(int playerIndex)
+	public MenuManager GetMenuManager(int playerIndex = 0)
 	{
 		if(_menuManagers.ContainsKey(playerIndex))
 		{

@@ -76,7 +76,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 	{
 		ResetPoll();
 		
-		SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager( UserController.Platform.PC ).votingMenuController.ResetTicks();
+		SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager().votingMenuController.ResetTicks();
 		
 		// Host picks the voting options, everyone else will get it from host if there is nobody else with a connected status
 		if ( Multiplayer.isHost )
@@ -195,7 +195,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 
 		if ( isMapPoll )
 		{
-			MenuManager menuManager = SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager( UserController.Platform.PC );
+			MenuManager menuManager = SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager();
 			menuManager.votingMenuController.StartMapVote();
 		}
 	}
@@ -228,7 +228,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 	private void SetMultiplayerMode( int mode )
 	{
 		SingletonBehaviour<GameSession>.instance.multiplayerMode = ( GameSession.MultiplayerMode ) mode;
-		SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager( UserController.Platform.PC ).multiplayerMenuController.selectedMultiplayerMode = ( GameSession.MultiplayerMode ) mode;
+		SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager().multiplayerMenuController.selectedMultiplayerMode = ( GameSession.MultiplayerMode ) mode;
 	}
 
 	[RPC]
@@ -456,7 +456,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 
 	void OnPollHasEnded( int result )
 	{
-		MenuManager menuManager = SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager( UserController.Platform.PC );
+		MenuManager menuManager = SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager();
 		
 		// The game mode poll result sets the mode and leads into the map poll; the map poll result
 		// starts the game with the chosen map.
@@ -483,7 +483,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 			// start game here
 			if ( SingletonBehaviour<GameController>.hasInstance == false )
 			{
-				menuManager.gameStarter.StartNewMultiplayerGame( SingletonBehaviour<GameSession>.instance.connectivity, GameSession.GameMode.Multiplayer, menuManager.multiplayerMenuController.selectedMultiplayerMode, startingLevel: 1, startingStage: 0, playerLives: 15, multiplayerLevelDetails: details );
+				menuManager.gameStarter.StartNewMultiplayerGame( SingletonBehaviour<GameSession>.instance.connectivity, GameSession.GameMode.Multiplayer, menuManager.multiplayerMenuController.selectedMultiplayerMode, numLocalPlayers: 1, numBots: 0, fragLimit: 15, multiplayerLevelDetails: details );
 			}	
 		}
 	}
