@@ -4,10 +4,13 @@ using System;
 /// <summary>
 /// Anything a menu brings in and dismisses. Its own part moves through the EZ panel on the same
 /// object (none means it snaps), and it registers with the nearest MenuListLayout above it, which
-/// lays out and sequences its children.
+/// lays out and sequences its children. A disabled element is switched off and stays out of
+/// whatever brings it in.
 /// </summary>
 public class MenuElementBase : MonoBehaviour
 {
+	[SerializeField] private bool _elementEnabled = true;
+
 	private bool _initialised;
 	private UIPanelBase _panelBase;
 	private Vector3 _originalPosition;
@@ -40,12 +43,20 @@ public class MenuElementBase : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A disabled element is switched off, so it stays out of sight whatever its layout brings in.
+	/// Disabling switches the element off at once; enabling lets the next bring-in show it.
 	/// </summary>
 	public bool elementEnabled
 	{
-		get { return gameObject.activeSelf; }
-		set { gameObject.SetActive(value); }
+		get { return _elementEnabled; }
+		set
+		{
+			_elementEnabled = value;
+
+			if(!value)
+			{
+				gameObject.SetActive(false);
+			}
+		}
 	}
 
 	protected virtual void Awake()
@@ -153,17 +164,37 @@ public class MenuElementBase : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Brings in this element's own part; onFinish runs when its transition ends, at once when it
-	/// has no panel or is out of sight.
+	/// Switches on and brings in this element's own part; onFinish runs when its transition ends, at
+	/// once when it has no panel, is disabled or its parent is off.
 	/// </summary>
 	public virtual void BringIn(Action onFinish = null)
 	{
+		if(!_elementEnabled)
+		{
+			if(onFinish != null)
+			{
+				onFinish();
+			}
+
+			return;
+		}
+
+		gameObject.SetActive(true);
 		StartPanelTransition(UIPanelManager.SHOW_MODE.BringInForward, onFinish);
 	}
 
 	public virtual void BringInImmediate()
 	{
-		EndPanelTransition(UIPanelManager.SHOW_MODE.BringInForward);
+		if(_elementEnabled)
+		{
+			gameObject.SetActive(true);
+			Initialise();
+
+			if(_panelBase != null)
+			{
+				_panelBase.BringInImmediate();
+			}
+		}
 	}
 
 	public virtual void Dismiss(Action onFinish = null)
@@ -173,7 +204,12 @@ public class MenuElementBase : MonoBehaviour
 
 	public virtual void DismissImmediate()
 	{
-		EndPanelTransition(UIPanelManager.SHOW_MODE.DismissForward);
+		Initialise();
+
+		if(_panelBase != null && gameObject.activeSelf)
+		{
+			_panelBase.DismissImmediate();
+		}
 	}
 
 	/// <summary>
@@ -190,11 +226,6 @@ public class MenuElementBase : MonoBehaviour
 
 		if(_panelBase == null || !gameObject.activeInHierarchy)
 		{
-			if(_panelBase != null)
-			{
-				EndPanelTransition(mode);
-			}
-
 			if(onFinish != null)
 			{
 				onFinish();
@@ -214,24 +245,5 @@ public class MenuElementBase : MonoBehaviour
 		}
 
 		_panelBase.StartTransition(mode);
-	}
-
-	private void EndPanelTransition(UIPanelManager.SHOW_MODE mode)
-	{
-		Initialise();
-
-		if(_panelBase == null)
-		{
-			return;
-		}
-
-		_panelBase.StartTransition(mode);
-
-		EZTransition transition = _panelBase.GetTransition(mode);
-
-		if(transition != null)
-		{
-			transition.End();
-		}
 	}
 }
