@@ -165,6 +165,14 @@ public class Menu : MenuElementBase
 		}
 	}
 
+	/// <summary>
+	/// Without arguments, so calls on a subclass that overrides BringIn(Action) still bind.
+	/// </summary>
+	public void BringIn()
+	{
+		BringIn(null);
+	}
+
 	public override void BringIn(Action onFinish = null)
 	{
 		gameObject.SetActive(true);
