@@ -4,8 +4,9 @@ using System.Collections.Generic;
 
 /// <summary>
 /// One screen of a MenuManager. Bringing it in switches its object on, tells it and its children
-/// OnMenuShown, then brings in its own panel and the elements directly under it; dismissing runs
-/// the other way and ends with OnMenuHidden. While it is the current menu it reads the gamepad of
+/// OnMenuShown, then brings in its own panel and the elements directly under it that are switched
+/// on (so an element a controller hid stays out); dismissing runs the other way and ends with
+/// OnMenuHidden. While it is the current menu it reads the gamepad of
 /// its player: bound buttons, Cross on the selected item, the d-pad to move and change values.
 /// </summary>
 public class Menu : MenuElementBase
@@ -236,8 +237,12 @@ public class Menu : MenuElementBase
 
 		_transitionsRunning++;
 
+		List<MenuElementBase> children = ChildElements();
+
 		ForEachChildElement((element, done) => element.Dismiss(done), delegate
 		{
+			SwitchOn(children);
+
 			BaseDismiss(delegate
 			{
 				_transitionsRunning--;
@@ -253,10 +258,14 @@ public class Menu : MenuElementBase
 
 	public override void DismissImmediate()
 	{
-		foreach(MenuElementBase element in ChildElements())
+		List<MenuElementBase> children = ChildElements();
+
+		foreach(MenuElementBase element in children)
 		{
 			element.DismissImmediate();
 		}
+
+		SwitchOn(children);
 
 		base.DismissImmediate();
 
@@ -301,7 +310,22 @@ public class Menu : MenuElementBase
 	}
 
 	/// <summary>
-	/// Elements with no other element between them and this menu; layouts handle the rest.
+	/// Elements a panel switched off as it dismissed them come back on, so the next bring-in of
+	/// this menu includes them; the menu itself is about to go off.
+	/// </summary>
+	private static void SwitchOn(List<MenuElementBase> elements)
+	{
+		foreach(MenuElementBase element in elements)
+		{
+			if(element != null)
+			{
+				element.gameObject.SetActive(true);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Switched-on elements with no other element between them and this menu; layouts handle the rest.
 	/// </summary>
 	private List<MenuElementBase> ChildElements()
 	{
@@ -309,7 +333,7 @@ public class Menu : MenuElementBase
 
 		foreach(MenuElementBase element in GetComponentsInChildren<MenuElementBase>(true))
 		{
-			if(element != this && FindParentElement(element.transform) == this)
+			if(element != this && element.gameObject.activeSelf && FindParentElement(element.transform) == this)
 			{
 				elements.Add(element);
 			}

@@ -43,7 +43,7 @@ public class MenuElementBase : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Disabling switches the element off at once; enabling lets the next bring-in show it.
+	/// Switches the element on or off with it.
 	/// </summary>
 	public bool elementEnabled
 	{
@@ -51,11 +51,7 @@ public class MenuElementBase : MonoBehaviour
 		set
 		{
 			_elementEnabled = value;
-
-			if(!value)
-			{
-				gameObject.SetActive(false);
-			}
+			gameObject.SetActive(value);
 		}
 	}
 
