@@ -56,6 +56,7 @@ public class AnimationTree : MonoBehaviour
 	private Dictionary<AnimationState, float> _weights = new Dictionary<AnimationState, float>();
 	private AnimationEventController _eventController;
 	private bool _updated;
+	private bool _initialised;
 
 	public Variables ControlVariables
 	{
@@ -72,8 +73,23 @@ public class AnimationTree : MonoBehaviour
 		get { return _eventController; }
 	}
 
-	private void Awake()
+	private void Start()
 	{
+		Initialise();
+	}
+
+	/// <summary>
+	/// Runs once, before the first update or request, so that the graph and the Animation can be
+	/// set after the component was added.
+	/// </summary>
+	private void Initialise()
+	{
+		if (_initialised)
+		{
+			return;
+		}
+		_initialised = true;
+
 		if (_animation == null)
 		{
 			_animation = GetComponentInChildren<Animation>();
@@ -127,6 +143,7 @@ public class AnimationTree : MonoBehaviour
 	/// </summary>
 	public void SendRequest(string request)
 	{
+		Initialise();
 		foreach (AT_StateTransition transition in m_transitions)
 		{
 			transition.SendRequest(request);
@@ -154,6 +171,7 @@ public class AnimationTree : MonoBehaviour
 	private void Update()
 	{
 		_updated = false;
+		Initialise();
 		if (isCulled || m_states.Count == 0)
 		{
 			return;
