@@ -232,7 +232,8 @@ public class AnimationTree : MonoBehaviour
 
 	/// <summary>
 	/// Every clip of the Animation gets the weight the states gave it this update; clips no state
-	/// plays are switched off. The tree moves the clips' time itself, so their own speed is 0.
+	/// plays are switched off. The tree moves the clips' time itself, so their own speed is 0 and
+	/// they never stop on their own.
 	/// </summary>
 	private void ApplyWeights()
 	{
@@ -247,6 +248,7 @@ public class AnimationTree : MonoBehaviour
 			state.weight = weight;
 			state.enabled = weight > 0.0f;
 			state.speed = 0.0f;
+			state.wrapMode = WrapMode.ClampForever;
 		}
 	}
 
