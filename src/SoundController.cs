@@ -53,7 +53,7 @@ public class SoundController : SingletonBehaviour<SoundController>
 		DeserializeSoundEvents("SoundEvents");
 	}
 	
-	public void AddLibraries(SoundLibrary[] libraries)
+	public void AddLibraries(params SoundLibrary[] libraries)
 	{
 		_library.MergeLibraries(libraries);
 		// Events are reloaded so their clips resolve against the newly merged sounds.
@@ -193,6 +193,6 @@ public class SoundController : SingletonBehaviour<SoundController>
 	private SoundLibrary 					_library;
 	
 	[SerializeField]
-	private SoundLibrary[]					_libraryCollection;
+	private SoundLibrary[]					_libraryCollection = new SoundLibrary[0];
 	#endregion
 }
