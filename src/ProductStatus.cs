@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether the store offers a product.
+/// </summary>
+public enum ProductStatus
+{
+	Available,
+	Unavailable
+}
