@@ -116,18 +116,72 @@ public class GameCenterMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 	}
 	void OnEnable()
 	{
+		GameCenterMultiplayerManager.playerAuthenticatedEvent += OnPlayerAuthenticated;
+		GameCenterMultiplayerManager.playerFailedToAuthenticateEvent += OnPlayerFailedToAuthenticate;
+		GameCenterMultiplayerManager.matchmakerCancelledEvent += OnMatchMakerCancelled;
+		GameCenterMultiplayerManager.matchmakerFailedEvent += OnMatchMakerFailed;
+		GameCenterMultiplayerManager.matchmakerFoundMatchEvent += OnMatchMakerFoundMatch;
+		GameCenterMultiplayerManager.playerConnectedEvent += OnGCPlayerConnected;
+		GameCenterMultiplayerManager.playerDisconnectedEvent += OnGCPlayerDisconnected;
+		GameCenterMultiplayerManager.addPlayersFailedEvent += OnGCAddPlayersFailed;
 	}
 	void OnDisable()
 	{
+		GameCenterMultiplayerManager.playerAuthenticatedEvent -= OnPlayerAuthenticated;
+		GameCenterMultiplayerManager.playerFailedToAuthenticateEvent -= OnPlayerFailedToAuthenticate;
+		GameCenterMultiplayerManager.matchmakerCancelledEvent -= OnMatchMakerCancelled;
+		GameCenterMultiplayerManager.matchmakerFailedEvent -= OnMatchMakerFailed;
+		GameCenterMultiplayerManager.matchmakerFoundMatchEvent -= OnMatchMakerFoundMatch;
+		GameCenterMultiplayerManager.playerConnectedEvent -= OnGCPlayerConnected;
+		GameCenterMultiplayerManager.playerDisconnectedEvent -= OnGCPlayerDisconnected;
+		GameCenterMultiplayerManager.addPlayersFailedEvent -= OnGCAddPlayersFailed;
 	}
 	#endregion
 
+	/// <summary>
+	/// Signs the local player in first when needed; a refused sign-in ends in FailedToAuthenticate.
+	/// </summary>
 	public void FindMatch( int minPlayers = 2, int maxPlayers = 4, bool useMatchMaker = false )
 	{
+		if( connectionState != Multiplayer.ConnectionState.Disconnected )
+		{
+			DebugUtils.LogError( "Already in a match" );
+			return;
+		}
+
+		connectionState = Multiplayer.ConnectionState.Connecting;
+
+		if( GameCenterMultiplayerBinding.isPlayerAuthenticated() )
+		{
+			FindMatchInternal( minPlayers, maxPlayers, useMatchMaker );
+		}
+		else
+		{
+			_toDoOnAuthentication = () => FindMatchInternal( minPlayers, maxPlayers, useMatchMaker );
+			GameCenterMultiplayerBinding.authenticateLocalPlayer();
+		}
 	}
 
+	/// <summary>
+	/// The local player's Game Center id joins the metadata, so it sorts with the others.
+	/// </summary>
 	void FindMatchInternal( int minPlayers, int maxPlayers, bool useMatchMaker )
 	{
+		_playerMetaData.Clear();
+		_packetReceiveQueue.Clear();
+		Multiplayer.players.Clear();
+		Multiplayer.players.Add( Multiplayer.player );
+		Multiplayer.player.state = MultiplayerPlayer.ConnectionState.Connecting;
+
+		PlayerMetaData localMetaData = new PlayerMetaData();
+		localMetaData.multiplayerPlayer = Multiplayer.player;
+		localMetaData.playerId = Social.localUser.id;
+		_playerMetaData.Add( localMetaData );
+
+		if( useMatchMaker )
+			GameCenterMultiplayerBinding.showMatchmakerWithMinMaxPlayers( minPlayers, maxPlayers );
+		else
+			GameCenterMultiplayerBinding.findMatchProgrammatically( minPlayers, maxPlayers );
 	}
 
 	/// <summary>
