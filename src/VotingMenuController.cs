@@ -253,7 +253,7 @@ public class VotingMenuController : MonoBehaviour
 	
 	public void StartMapVote()
 	{
-		_menuManager.logoElement.SetHeadingText( "UI_MULTIPLAYER_VOTE_MAP" );
+		_menuManager.logoElement.SetHeadingText( "UI_MULTIPLAYER_VOTE_MAP", null );
 	}
 
 	/// <summary>
