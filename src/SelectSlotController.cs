@@ -201,9 +201,8 @@ public class SelectSlotController : MonoBehaviour
 					.Replace("<NUM>", (i+1).ToString())
 					.Replace("<DIFFICULTY>", Language.Get(difficultyStr))
 					.Replace("<EPISODE>", (episode + 1).ToString())
-					.Replace("<LEVEL>", (level - 1).ToString());
-				// The localized UI_SLOT text has placeholders; slots and episodes show 1-based,
-				// and the level shows level minus one, so index 3 shows as 2.
+					.Replace("<LEVEL>", (level + 1).ToString());
+				// The localized UI_SLOT text has placeholders; slots, episodes and levels show 1-based.
 				slotEmptyHeadSprites[i].renderer.enabled = false;
 				slotHeadSprites[i].renderer.enabled = true;
 				// The head sprite reflects the first player's saved health.
