@@ -119,8 +119,8 @@ public class DialogController : MonoBehaviour
         }
 
         // The dialog should link back to the current menu; if the
-        // current menu doesn't record, store the last recorded linked from
-        if (_dialogMenu.menuManager.currentMenu != null && _dialogMenu.menuManager.currentMenu.doNotRecordInLinkHistories)
+        // current menu doesn't record, or is this dialog, store the last recorded linked from
+        if (_dialogMenu.menuManager.currentMenu != null && (_dialogMenu.menuManager.currentMenu.doNotRecordInLinkHistories || _dialogMenu.menuManager.currentMenu == _dialogMenu))
         {
             // This skips menus marked doNotRecordInLinkHistories, so backing out of the dialog
             // returns to a recorded menu.

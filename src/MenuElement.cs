@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -190,8 +191,13 @@ public class MenuElement : MenuElementBase
 		}
 	}
 
-	private void Start()
+	/// <summary>
+	/// Shows the value a frame later, once the displays under it have started too.
+	/// </summary>
+	private IEnumerator Start()
 	{
+		yield return null;
+
 		if(_type != Type.Button)
 		{
 			UpdateDisplays();

@@ -15,7 +15,8 @@ public class MenuRig
 		var scene = new GameObject("Session");
 		scene.AddComponent<GameSession>();
 		scene.AddComponent<SaveGameManager>();
-		scene.AddComponent<QualityController>();
+		Set(scene.AddComponent<QualityController>(), "_customSettings", new[] { new QualityController.CustomSettings() });
+		scene.AddComponent<PurchaseDatabase>();
 		var sound = new GameObject("Sound");
 		Set(sound.AddComponent<SoundController>(), "_libraryCollection", new SoundLibrary[0]);
 		sound.AddComponent<TastySoundManager>();

@@ -44,9 +44,19 @@ public class MenuTests : EngineTest
 		if (text == "Application.Quit") quits++;
 	}
 
+	/// <summary>
+	/// An OUYA build, as GameSession reads it from the build settings on waking.
+	/// </summary>
+	static void OuyaBuild(bool ouya)
+	{
+		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, ouya);
+	}
+
 	public override void Dispose()
 	{
 		Application.RegisterLogCallback(null);
+		OuyaBuild(false);
+		OuyaSDK.HostClearPurchases();
 		base.Dispose();
 	}
 
@@ -186,5 +196,229 @@ public class MenuTests : EngineTest
 		Assert.Equal(GameSession.GameMode.Coop, GameSession.instance.gameMode);
 		Assert.Equal(2, GameSession.instance.numLocalPlayers);
 		Assert.Equal(GameSession.Difficulty.Medium, GameSession.instance.difficulty);
+	}
+
+	[Fact]
+	public void OnOuyaTheStoreAnswersUnpaidSoTheGameStaysLockedBeforeFullVersionLevels()
+	{
+		MenuRig.WriteSave(0, "Level3", GameSession.Difficulty.Easy);
+		OuyaBuild(true);
+		rig.Start();
+		Assert.IsType<OUYAPurchaseSystem>(PurchaseSystem.instance);
+		Assert.True(rig.Show("Pause"));
+		Assert.True(rig.Live<MenuElement>("BuyFullGame").gameObject.activeSelf);
+
+		rig.Tap("Continue");
+		Assert.True(rig.Await("Buy"));
+		rig.Tap("Buy");
+		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_PURCHASE_FAILED"), 120));
+		rig.Tap("OK");
+		Assert.True(rig.Await("Buy"));
+		Assert.False(GameSession.isGameUnlocked);
+
+		rig.Tap("BuyBack");
+		Assert.True(rig.Await("Pause"));
+		rig.Tap("LoadGame");
+		Assert.True(rig.Await("SelectSlot"));
+		rig.Tap("Slot0");
+		Assert.True(rig.Await("Buy"));
+		Frames(60);
+		Assert.NotEqual("Level3", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void ARestoreUnlocksTheGameOnlyWhenTheStoreHoldsAReceipt()
+	{
+		OuyaBuild(true);
+		rig.Start();
+		Assert.True(rig.Show("Pause"));
+		rig.Tap("BuyFullGame");
+		Assert.True(rig.Await("Buy"));
+
+		rig.Tap("Restore");
+		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_RESTORE_PURCHASE_FAILED"), 120));
+		rig.Tap("OK");
+		Assert.True(rig.Await("Buy"));
+		Assert.False(GameSession.isGameUnlocked);
+
+		OuyaSDK.HostMarkPurchased("IAP_FULL_GAME_UNLOCK");
+		rig.Tap("Restore");
+		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_PURCHASE_RESTORED"), 120));
+		rig.Tap("OK");
+		Assert.True(rig.Await("Pause"));
+		Assert.True(GameSession.isGameUnlocked);
+		Assert.True(Framework.SaveSystem.LoadGameData<GlobalSaveData>(59).boughtFullGameOnOUYA);
+	}
+
+	[Fact]
+	public void TheTitleScreenSetsTheSavedVolumesShowsTheMainMenuAndWalksIntoTheLiftToContinue()
+	{
+		MenuRig.WriteSave(0, "Level2", GameSession.Difficulty.Easy);
+		Framework.SaveSystem.SaveGameData(59, new GlobalSaveData { musicVolume = 0.3f, soundVolume = 0.6f });
+		var scene = new GameObject("Title");
+		scene.SetActive(false);
+		var title = scene.AddComponent<TitleMenu>();
+		var player = MenuRig.Element<Animation>(title, "Player");
+		foreach (string clip in new[] { "_menuIdleClip", "_menuStepBackClip", "_player2WalkInClip" })
+		{
+			var c = new AnimationClip { name = clip };
+			player.AddClip(c, clip);
+			MenuRig.Set(title, clip, c);
+		}
+		MenuRig.Set(title, "_menuClips", new AnimationClip[0]);
+		MenuRig.Set(title, "_playerModelAnimation", player);
+		MenuRig.Set(title, "_player2ModelAnimation", MenuRig.Element<Animation>(title, "Player2"));
+		var lift = MenuRig.Element<Animation>(title, "Lift");
+		lift.AddClip(new AnimationClip { name = "Door close" }, "Door close");
+		var door = lift.gameObject.AddComponent<Door>();
+		MenuRig.Set(door, "_animation", lift);
+		MenuRig.Set(title, "_doorAnimation", lift);
+		MenuRig.Set(title, "_elevatorDoor", door);
+		foreach (string body in new[] { "player1MaterialHolder", "player2MaterialHolder" })
+		{
+			var skin = MenuRig.Element<MeshRenderer>(title, body);
+			skin.material = new Material((Shader)null);
+			MenuRig.Set(title, body, skin.gameObject);
+		}
+		MenuRig.Set(title, "_doorCloseSoundEvent", "Lift_Door_Close");
+		MenuRig.Set(title, "_shotgunPumpSoundEvent", "Shotgun_Pump");
+		MenuRig.Set(title, "_uiSoundLibrary", MenuRig.Element<SoundLibrary>(title, "UISounds"));
+		scene.SetActive(true);
+
+		rig.Start();
+		Assert.True(rig.Await("Pause"));
+		Assert.Equal(0.3f, TastySoundManager.instance.MusicLevel);
+		Assert.Equal(0.6f, TastySoundManager.instance.SoundLevel);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip.name == "Music_MainMenu");
+		Assert.True(door.isOpen);
+
+		rig.Tap("Continue");
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Level2", 600));
+		Assert.False(door.isOpen);
+	}
+
+	[Fact]
+	public void SettingsShowTheSavedValuesAndWriteChangesOnLeaving()
+	{
+		rig.Start();
+		SaveGameManager.instance.globalSaveData[0].lookSensitivity = 40;
+		Assert.True(rig.Show("Pause"));
+		rig.Tap("SettingsButton");
+		Assert.True(rig.Await("Settings"));
+		EngineHost.Frame();
+		var look = rig.Live<MenuElement>("_lookSensitivity");
+		Assert.Equal(40, look.intValue);
+		Assert.Equal("40", look.GetComponentInChildren<SpriteText>().Text);
+		Assert.Equal(140, rig.Live<MenuElement>("_brightness").intValue);
+		Assert.Equal(10, rig.Live<MenuElement>("_musicVolume").intValue);
+
+		rig.Live<MenuElement>("_musicVolume").StepValue(-5);
+		rig.Live<MenuElement>("_invertAim").Press();
+		Assert.Equal(0.5f, TastySoundManager.instance.MusicLevel);
+		Assert.False(Framework.SaveSystem.LoadGameData<GlobalSaveData>(59).invertAim);
+
+		rig.manager.currentMenu.PerformBackAction();
+		Assert.True(rig.Await("Pause"));
+		var saved = Framework.SaveSystem.LoadGameData<GlobalSaveData>(59);
+		Assert.True(saved.invertAim);
+		Assert.Equal(0.5f, saved.musicVolume);
+		Assert.Equal(40, saved.lookSensitivity);
+	}
+
+	[Fact]
+	public void ADialogRunsItsCallbackOnceAndShownOverItselfStillGoesBackToTheMenuUnder()
+	{
+		var mm = rig.Start();
+		rig.Live<Menu>("Dialog").doNotRecordInLinkHistories = false;
+		Assert.True(rig.Show("Pause"));
+		int oks = 0;
+		mm.dialogController.ShowDialog("UI_OVERWRITE", DialogController.DialogType.OkBack, () => oks++);
+		Assert.True(rig.Await("Dialog"));
+		rig.Tap("OK");
+		rig.Tap("OK");
+		Assert.Equal(1, oks);
+		Assert.True(rig.Await("Pause"));
+
+		mm.dialogController.ShowDialog("UI_CONNECTING_TO_STORE", DialogController.DialogType.None);
+		Assert.True(rig.Await("Dialog"));
+		Assert.False(rig.Live<MenuElement>("OK").gameObject.activeSelf);
+		mm.dialogController.ShowDialog("UI_PURCHASE_FAILED", DialogController.DialogType.Ok);
+		Assert.True(rig.Live<MenuElement>("OK").gameObject.activeSelf);
+		Assert.False(rig.Live<MenuElement>("Back").gameObject.activeSelf);
+		rig.Tap("OK");
+		Assert.True(rig.Await("Pause"));
+	}
+
+	[Fact]
+	public void TheCutsceneRollsTheCreditsAndTheirEndLeadsToTheTitleScreen()
+	{
+		rig.Start();
+		var scene = new GameObject("Cutscene");
+		scene.SetActive(false);
+		var cutscene = scene.AddComponent<CutsceneController>();
+		var credits = MenuRig.Element<CreditsScroller>(cutscene, "Credits");
+		var list = MenuRig.Element<UIScrollList>(credits, "List");
+		MenuRig.Set(credits, "_scrollList", list);
+		MenuRig.Set(credits, "_messageTarget", cutscene);
+		MenuRig.Set(credits, "_creditsScrollSpeed", 1f);
+		MenuRig.Set(cutscene, "_credits", credits);
+		MenuRig.Set(cutscene, "_cutsceneLength", 1f);
+		scene.SetActive(true);
+
+		Frames(30);
+		Assert.Equal(1f, list.ScrollPosition);
+		Frames(60);
+		Assert.InRange(list.ScrollPosition, 0.01f, 0.5f);
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));
+		Assert.Equal(0.9222f, list.ScrollPosition);
+	}
+
+	[Fact]
+	public void ValueDisplaysFollowTheirElementAndASlideSetsIt()
+	{
+		new GameObject("Session").AddComponent<GameSession>();
+		var menu = new GameObject("Values").AddComponent<Menu>();
+		var volume = MenuRig.Element<MenuElement>(menu, "Volume");
+		MenuRig.Set(volume, "_type", MenuElement.Type.Ranged);
+		var slider = MenuRig.Element<SliderValueDisplayAndDelegate>(volume, "Slider");
+		MenuRig.Set(slider, "_slider", slider.gameObject.AddComponent<UISlider>());
+		MenuRig.Set(slider, "_element", volume);
+		var toggle = MenuRig.Element<MenuElement>(menu, "Toggle");
+		MenuRig.Set(toggle, "_type", MenuElement.Type.Boolean);
+		var onOff = MenuRig.Element<ToggleValueDisplay>(toggle, "OnOff");
+		var on = MenuRig.Element<PackedSprite>(onOff, "On");
+		MenuRig.Set(onOff, "onSprite", on);
+		MenuRig.Set(onOff, "offSprite", MenuRig.Element<PackedSprite>(onOff, "Off"));
+		var choice = MenuRig.Element<MenuElement>(menu, "Choice");
+		MenuRig.Set(choice, "_type", MenuElement.Type.Ranged);
+		MenuRig.Set(choice, "_minValue", 2);
+		var names = MenuRig.Element<StringValueDisplay>(choice, "Names");
+		MenuRig.Set(names, "_text", names.gameObject.AddComponent<SpriteText>());
+		MenuRig.Set(names, "_valueTextsFromMinValue", new[] { "A", "B", "C" });
+		var map = MenuRig.Element<MenuElement>(menu, "Map");
+		MenuRig.Set(map, "_type", MenuElement.Type.Ranged);
+		var mapName = MenuRig.Element<MapStringValueControl>(map, "MapName");
+		MenuRig.Set(mapName, "mapSelectElement", map);
+		MenuRig.Set(mapName, "_text", mapName.gameObject.AddComponent<SpriteText>());
+		MenuRig.Set(mapName, "_mapImageRenderer", mapName.gameObject.AddComponent<MeshRenderer>());
+		MenuRig.Set(mapName, "_startButton", MenuRig.Element<MenuElement>(menu, "Start"));
+		MenuRig.Set(mapName, "_lockIconRenderer", MenuRig.Element<MeshRenderer>(menu, "Lock"));
+		EngineHost.Frame();
+
+		volume.intValue = 25;
+		Assert.Equal(0.25f, slider.GetComponent<UISlider>().Value);
+		slider.GetComponent<UISlider>().Slide(0.8f);
+		Assert.Equal(80, volume.intValue);
+		toggle.Press();
+		Assert.False(on.IsHidden());
+		Assert.True(onOff.transform.Find("Off").GetComponent<PackedSprite>().IsHidden());
+		choice.intValue = 4;
+		Assert.Equal("C", names.GetComponent<SpriteText>().Text);
+		menu.BringIn();
+		Assert.Equal(Language.Get("MAP_ARENA_1"), mapName.GetComponent<SpriteText>().Text);
+		map.StepValue(1);
+		Assert.Equal(Language.Get("MAP_ARENA_2"), mapName.GetComponent<SpriteText>().Text);
+		map.StepValue(5);
+		Assert.Equal(2, map.intValue);
 	}
 }
