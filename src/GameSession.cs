@@ -195,6 +195,7 @@ public class GameSession : SingletonBehaviour<GameSession> {
 		this.gameMode = gameMode;
 		this.connectivity = connectivity;
 		this.numBots = numBots;
+		this.fragLimit = fragLimit;
 		numLocalPlayers = numPlayers;
 		enableBotAI = true;
 

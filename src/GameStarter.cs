@@ -137,7 +137,6 @@ public class GameStarter : MonoBehaviour
 	{
 		GameSession session = GameSession.instance;
 		session.SetupSessionForMultiplayer(gameMode, multiplayerMode, connectivity, numLocalPlayers, numBots, fragLimit);
-		session.fragLimit = fragLimit;
 		session.votedMap = multiplayerLevelDetails.sceneName;
 
 		if(GameController.hasInstance)

@@ -24,12 +24,6 @@ public class MenuElement : MenuElementBase
 	[SerializeField] private int _minValue;
 	[SerializeField] private int _maxValue = 100;
 	[SerializeField] private bool _booleanValue;
-
-	/// <summary>
-	/// Another element whose value this one shows and changes, e.g. the value part of a row; none
-	/// means it holds its own.
-	/// </summary>
-	[SerializeField] private MenuElement _valueHolder;
 	[SerializeField] private MenuElementValueDisplay[] _valueDisplays = new MenuElementValueDisplay[0];
 
 	/// <summary>
@@ -39,8 +33,6 @@ public class MenuElement : MenuElementBase
 	[SerializeField] private MonoBehaviour _controller;
 	[SerializeField] private string _methodToInvoke = string.Empty;
 	[SerializeField] private Menu _linkToMenu;
-	[SerializeField] private bool _goesBack;
-	[SerializeField] private bool _isSelectable = true;
 	[SerializeField] private SpriteText _text;
 	[SerializeField] private UIButton _button;
 
@@ -58,33 +50,24 @@ public class MenuElement : MenuElementBase
 		get { return _type; }
 	}
 
+	/// <summary>
+	/// The element that holds the value shown; each element holds its own.
+	/// </summary>
 	public MenuElement ValueHolder
 	{
-		get { return _valueHolder != null ? _valueHolder : this; }
+		get { return this; }
 	}
 
 	public int minValue
 	{
-		get { return _valueHolder != null ? _valueHolder.minValue : _minValue; }
-		set
-		{
-			if(_valueHolder != null)
-				_valueHolder.minValue = value;
-			else
-				_minValue = value;
-		}
+		get { return _minValue; }
+		set { _minValue = value; }
 	}
 
 	public int maxValue
 	{
-		get { return _valueHolder != null ? _valueHolder.maxValue : _maxValue; }
-		set
-		{
-			if(_valueHolder != null)
-				_valueHolder.maxValue = value;
-			else
-				_maxValue = value;
-		}
+		get { return _maxValue; }
+		set { _maxValue = value; }
 	}
 
 	/// <summary>
@@ -92,15 +75,9 @@ public class MenuElement : MenuElementBase
 	/// </summary>
 	public int intValue
 	{
-		get { return _valueHolder != null ? _valueHolder.intValue : _intValue; }
+		get { return _intValue; }
 		set
 		{
-			if(_valueHolder != null)
-			{
-				_valueHolder.intValue = value;
-				return;
-			}
-
 			_intValue = _maxValue >= _minValue ? Mathf.Clamp(value, _minValue, _maxValue) : value;
 			ValueChanged();
 		}
@@ -108,15 +85,9 @@ public class MenuElement : MenuElementBase
 
 	public bool booleanValue
 	{
-		get { return _valueHolder != null ? _valueHolder.booleanValue : _booleanValue; }
+		get { return _booleanValue; }
 		set
 		{
-			if(_valueHolder != null)
-			{
-				_valueHolder.booleanValue = value;
-				return;
-			}
-
 			_booleanValue = value;
 			ValueChanged();
 		}
@@ -141,7 +112,7 @@ public class MenuElement : MenuElementBase
 
 	public bool IsSelectable
 	{
-		get { return _isSelectable && elementEnabled; }
+		get { return elementEnabled; }
 	}
 
 	public SpriteText text
@@ -183,12 +154,6 @@ public class MenuElement : MenuElementBase
 			_button.scriptWithMethodToInvoke = this;
 			_button.methodToInvoke = "Press";
 		}
-
-		if(_valueHolder != null)
-		{
-			// Changes made through the holder reach this element's displays and listeners too.
-			_valueHolder.onValueChanged += delegate { ValueChanged(); };
-		}
 	}
 
 	/// <summary>
@@ -228,12 +193,6 @@ public class MenuElement : MenuElementBase
 
 		if(owner == null)
 		{
-			return;
-		}
-
-		if(_goesBack)
-		{
-			owner.PerformBackAction();
 			return;
 		}
 

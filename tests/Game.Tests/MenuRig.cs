@@ -45,6 +45,7 @@ public class MenuRig
 		mm.loadingMenu = NewMenu("Loading");
 		mm.loadingMenu.doNotRecordInLinkHistories = true;
 		mm.loadingMenu.hideLogoAndHeading = true;
+		Element<MeshRenderer>(mm.loadingMenu, "Spinner").gameObject.AddComponent<LoadingIndicator>();
 		mm.fadeToBlackMenu = NewMenu("FadeToBlack");
 		mm.fadeToBlackOverlay = Element<MenuElement>(mm.fadeToBlackMenu, "Overlay");
 		mm.fadeToBlackOverlay.gameObject.AddComponent<UIPanel>();

@@ -28,6 +28,7 @@ public class MenuTests : EngineTest
 		Assert.Same(mm.pauseMenu, settings.linkedFromMenu);
 		Assert.True(mm.logoElement.isHeadingActive);
 		Assert.False(mm.logoElement.isLogoActive);
+		Assert.Equal("UI_SETTINGS", mm.logoElement.GetComponentInChildren<SpriteText>().Text);
 
 		settings.PerformBackAction();
 		Assert.True(rig.Await("Pause"));
@@ -35,6 +36,11 @@ public class MenuTests : EngineTest
 		mm.Hide();
 		Assert.True(EngineHost.RunUntil(() => !mm.isOpen, 120));
 		Assert.False(mm.pauseMenu.gameObject.activeSelf);
+
+		mm.ShowLoadingScreen(null, false);
+		Assert.True(rig.Await("Loading"));
+		Assert.False(mm.logoElement.isLogoOrHeadingActive);
+		Assert.NotEqual(Quaternion.identity, rig.Live<LoadingIndicator>("Spinner").transform.rotation);
 	}
 
 	static int quits;
@@ -420,5 +426,22 @@ public class MenuTests : EngineTest
 		Assert.Equal(Language.Get("MAP_ARENA_2"), mapName.GetComponent<SpriteText>().Text);
 		map.StepValue(5);
 		Assert.Equal(2, map.intValue);
+	}
+
+	[Fact]
+	public void ANewMultiplayerGameSetsTheMatchUpAndLoadsItsMap()
+	{
+		var mm = rig.Start();
+		Assert.True(rig.Show("Pause"));
+
+		mm.gameStarter.StartNewMultiplayerGame(GameSession.Connectivity.Offline, GameSession.GameMode.Multiplayer, GameSession.MultiplayerMode.Mutant,
+			2, 1, 10, LevelMetadata.instance.multiplayerMaps[1]);
+
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Arena2", 200));
+		Assert.True(GameSession.isMutant);
+		Assert.Equal(10, GameSession.instance.fragLimit);
+		Assert.Equal(1, GameSession.instance.numBots);
+		Assert.Equal(2, GameSession.instance.numLocalPlayers);
+		Assert.Equal("Arena2", GameSession.instance.votedMap);
 	}
 }
