@@ -109,9 +109,10 @@ public class MenuTests : EngineTest
 	}
 
 	[Fact]
-	public void SlotsShowTheirSavesAndAPickInLoadGameLoadsIt()
+	public void SlotsShowTheirSavesAndAPickInLoadGameLoadsItAndStaysPickedAfterARestart()
 	{
 		MenuRig.WriteSave(0, "Level1", GameSession.Difficulty.Easy);
+		MenuRig.WriteSave(2, "Level2", GameSession.Difficulty.Hard);
 		rig.Start();
 		Assert.True(rig.Show("Pause"));
 		rig.Tap("LoadGame");
@@ -124,10 +125,15 @@ public class MenuTests : EngineTest
 		rig.Tap("Slot1");
 		EngineHost.Frame();
 		Assert.True(rig.Await("SelectSlot"));
-		rig.Tap("Slot0");
+		rig.Tap("Slot2");
 
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Level1", 200));
-		Assert.Equal(0, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT", -1));
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Level2", 200));
+		Assert.Equal(GameSession.Difficulty.Hard, GameSession.instance.difficulty);
+
+		// A restart keeps the slot picked.
+		EngineHost.Reset();
+		new MenuRig().Start();
+		Assert.Equal("Level2", SaveGameManager.instance.currentSingleplayerSave.currentLevel);
 	}
 
 	[Fact]
