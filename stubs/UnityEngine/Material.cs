@@ -37,6 +37,8 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, object> m_Properties = new Dictionary<string, object>();
 
+		Material() { }
+
 		public Material(Shader shader)
 		{
 			this.shader = shader;
@@ -79,7 +81,6 @@ namespace UnityEngine
 		public Vector4 GetVector(string propertyName) { return Get(propertyName, new Vector4()); }
 		public void SetTexture(string propertyName, Texture texture) { m_Properties[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
-		public void SetMatrix(string propertyName, Matrix4x4 matrix) { m_Properties[propertyName] = matrix; }
 
 		public void SetTextureOffset(string propertyName, Vector2 offset)
 		{
@@ -103,11 +104,6 @@ namespace UnityEngine
 		{
 			Vector4 st = Get(propertyName + "_ST", new Vector4(1f, 1f, 0f, 0f));
 			return new Vector2(st.x, st.y);
-		}
-
-		public void CopyPropertiesFromMaterial(Material mat)
-		{
-			foreach (KeyValuePair<string, object> pair in mat.m_Properties) m_Properties[pair.Key] = pair.Value;
 		}
 	}
 
@@ -133,6 +129,8 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		Color[] m_Pixels;
+
+		Texture2D() { }
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
 
@@ -176,6 +174,8 @@ namespace UnityEngine
 	{
 		static readonly List<RenderTexture> s_Pool = new List<RenderTexture>();
 		bool m_Created;
+
+		RenderTexture() { }
 
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
