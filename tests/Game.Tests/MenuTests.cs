@@ -51,17 +51,17 @@ public class MenuTests : EngineTest
 	}
 
 	/// <summary>
-	/// An OUYA build, as GameSession reads it from the build settings on waking.
+	/// The shipped build settings are an OUYA build's; a phone build, which has a Back key, is the
+	/// same but for what GameSession reads from them on waking.
 	/// </summary>
-	static void OuyaBuild(bool ouya)
+	static void PhoneBuild()
 	{
-		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, ouya);
+		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, false);
 	}
 
 	public override void Dispose()
 	{
 		Application.RegisterLogCallback(null);
-		OuyaBuild(false);
 		OuyaSDK.HostClearPurchases();
 		base.Dispose();
 	}
@@ -88,6 +88,7 @@ public class MenuTests : EngineTest
 		Application.RegisterLogCallback(CountQuits);
 		quits = 0;
 		rig.Start();
+		PhoneBuild();
 		Assert.True(rig.Show("Pause"));
 		Input.SetKey(KeyCode.Escape, true);
 		EngineHost.Frame();
@@ -214,7 +215,6 @@ public class MenuTests : EngineTest
 	public void OnOuyaTheStoreAnswersUnpaidSoTheGameStaysLockedBeforeFullVersionLevels()
 	{
 		MenuRig.WriteSave(0, "Level3", GameSession.Difficulty.Easy);
-		OuyaBuild(true);
 		rig.Start();
 		Assert.IsType<OUYAPurchaseSystem>(PurchaseSystem.instance);
 		Assert.True(rig.Show("Pause"));
@@ -241,7 +241,6 @@ public class MenuTests : EngineTest
 	[Fact]
 	public void ARestoreUnlocksTheGameOnlyWhenTheStoreHoldsAReceipt()
 	{
-		OuyaBuild(true);
 		rig.Start();
 		Assert.True(rig.Show("Pause"));
 		rig.Tap("BuyFullGame");
