@@ -23,6 +23,12 @@ public class DebugMenu : MonoBehaviour
 	{
 		if (_loadedNetworkScenes == null)
 			_loadedNetworkScenes = new List<string>();
+
+		// The debug server's address is a build setting.
+		string host = new System.Uri(_listPath).Host;
+		string server = BuildPrefs.GetString("debugServerAddress", host);
+		_getPath = _getPath.Replace(host, server);
+		_listPath = _listPath.Replace(host, server);
 		
 		StartCoroutine(GetNetworkScenes());
 	}

@@ -46,8 +46,8 @@ public class DebugSessionMenu : MonoBehaviour
 		// work without visiting the backend menu first.
 		Multiplayer.SwitchBackend(unityBackend);
 
-		MasterServer.ipAddress = "masterserver.example";
-		Network.natFacilitatorIP = "masterserver.example";
+		MasterServer.ipAddress = BuildPrefs.GetString("masterServerAddress", "masterserver.example");
+		Network.natFacilitatorIP = MasterServer.ipAddress;
 
 		// Requested at start so the host list may already be filled when the Unity menu is first
 		// opened.

@@ -99,16 +99,16 @@ public class ScreenEffects : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs the same lerp as LerpInMutant, but only the mutant weight counts down, so brightness
-	/// and saturation jump back to their normal values at the end.
+	/// The reverse of LerpInMutant: brightness and saturation fade from the mutant values back to
+	/// the normal ones as the mutant weight counts down.
 	/// </summary>
 	private IEnumerator LerpOutMutant()
 	{
 		Duration transitionDuration = new Duration(1, true);
 		while (!transitionDuration.isElapsed)
 		{
-			_colourBalanceMaterial.SetFloat("_Brightness", Mathf.Lerp(SaveGameManager.instance.globalSaveData[0].brightness, _mutantBrightness, transitionDuration.proportionElapsed));
-			_colourBalanceMaterial.SetFloat("_Saturation", Mathf.Lerp(_saturation, _mutantSaturation, transitionDuration.proportionElapsed));
+			_colourBalanceMaterial.SetFloat("_Brightness", Mathf.Lerp(_mutantBrightness, SaveGameManager.instance.globalSaveData[0].brightness, transitionDuration.proportionElapsed));
+			_colourBalanceMaterial.SetFloat("_Saturation", Mathf.Lerp(_mutantSaturation, _saturation, transitionDuration.proportionElapsed));
 			_colourBalanceMaterial.SetFloat("_Mutant", 1 - transitionDuration.proportionElapsed);
 			Shader.SetGlobalFloat("_mutantPreyVision", 1 - transitionDuration.proportionElapsed);
 			yield return null;

@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class ScreenEffectTests : EngineTest
+{
+	ScreenEffects effects;
+	ScreenMelt melt;
+
+	Material colourBalance { get { return PrefabFields.Get<Material>(effects, "_colourBalanceMaterial"); } }
+
+	/// <summary>The save data and quality objects the framework holds, and a player camera as its prefab has it.</summary>
+	void BuildPlayerCamera(int savedQuality = 1)
+	{
+		Framework.SaveSystem.SaveGameData(59, new GlobalSaveData { quality = savedQuality });
+		new GameObject("GameSession").AddComponent<GameSession>();
+		new GameObject("SaveGameManager").AddComponent<SaveGameManager>();
+		var quality = new GameObject("QualityController").AddComponent<QualityController>();
+		PrefabFields.Set(quality, "_customSettings", new[] { new QualityController.CustomSettings(), new QualityController.CustomSettings { drawDistance = 60f, enableFog = false }, new QualityController.CustomSettings() });
+		var go = EngineHost.NewPrefab("PlayerCamera");
+		go.AddComponent<Camera>();
+		effects = go.AddComponent<ScreenEffects>();
+		PrefabFields.Set(effects, "_colourBalanceMaterial", PrefabFields.Blank("ColourBalance"));
+		effects.additionalCameras = new List<Camera>();
+		melt = go.AddComponent<ScreenMelt>();
+		PrefabFields.Set(melt, "_screenMeltMaterial", PrefabFields.Blank("ScreenMelt"));
+		melt.enabled = false;
+		go.AddComponent<MutantOutlineEffect>();
+		go.AddComponent<CoopDisplayEffect>();
+		var sprite = EngineHost.NewPrefab("ColourBalanceSprite");
+		sprite.AddComponent<MeshRenderer>().sharedMaterial = PrefabFields.Blank("ColourBalanceSprite");
+		sprite.AddComponent<OnlyDisplayOnCamera>();
+		PrefabFields.Set(go.AddComponent<ScreenEffectsFallback>(), "_colourBalanceFallbackSpritePrefab", sprite);
+		effects = ((GameObject)Object.Instantiate(go)).GetComponent<ScreenEffects>();
+		melt = effects.GetComponent<ScreenMelt>();
+		Frames(3);
+	}
+
+	[Fact]
+	public void TheCameraTakesBrightnessHealthTheMutantLookAndTheDeathMelt()
+	{
+		BuildPlayerCamera();
+		Assert.Equal(1.4f, colourBalance.GetFloat("_Brightness"));
+		Assert.Equal(200f, effects.camera.farClipPlane);
+
+		effects.saturation = 0.4f;
+		Assert.Equal(0.4f, colourBalance.GetFloat("_Saturation"));
+
+		effects.SetMutant(true);
+		Frames(65);
+		Assert.Equal(1f, colourBalance.GetFloat("_Mutant"));
+		Assert.Equal(0.5f, colourBalance.GetFloat("_Brightness"));
+		Assert.Equal(2f, colourBalance.GetFloat("_Saturation"));
+
+		melt.PerformMelt();
+		Assert.True(melt.enabled);
+		Assert.True(EngineHost.RunUntil(() => !melt.enabled, 120));
+		Assert.True(PrefabFields.Get<Material>(melt, "_screenMeltMaterial").GetFloat("_MeltAmount") > 0.9f);
+	}
+
+	[Fact]
+	public void TheMutantLookFadesOutTowardsTheNormalPictureAndEndsThere()
+	{
+		BuildPlayerCamera();
+		effects.saturation = 0.4f;
+		effects.SetMutant(true);
+		Frames(65);
+
+		effects.SetMutant(false);
+		Frames(15);
+		Assert.InRange(colourBalance.GetFloat("_Brightness"), 0.5f, 0.95f);
+		Assert.InRange(colourBalance.GetFloat("_Saturation"), 1.2f, 2f);
+		Frames(50);
+		Assert.Equal(0f, colourBalance.GetFloat("_Mutant"));
+		Assert.Equal(1.4f, colourBalance.GetFloat("_Brightness"));
+		Assert.Equal(0.4f, colourBalance.GetFloat("_Saturation"));
+	}
+
+	[Fact]
+	public void EachQualityLevelSetsShaderDetailPhysicsStepDrawDistanceAndTheEffectsUsed()
+	{
+		BuildPlayerCamera(savedQuality: 0);
+		var fancy = new GameObject("Fancy");
+		fancy.SetActive(false);
+		fancy.AddComponent<RequiresQuality>().requiredQualityLevel = 2;
+		fancy.SetActive(true);
+		Frames(1);
+
+		Assert.Equal(1, QualitySettings.GetQualityLevel());
+		Assert.Equal(200, Shader.globalMaximumLOD);
+		Assert.Equal(1f / 30f, Time.fixedDeltaTime);
+		Assert.Equal(60f, effects.camera.farClipPlane);
+		Assert.False(RenderSettings.fog);
+		Assert.False(fancy.activeSelf);
+		Assert.False(effects.enabled);
+		var sprite = effects.GetComponentInChildren<OnlyDisplayOnCamera>();
+		Assert.True(sprite.renderer.enabled);
+		Assert.Same(effects.camera, sprite.targetCamera);
+		Assert.Equal(1.4f, sprite.renderer.material.GetFloat("_Brightness"));
+
+		QualityController.instance.SetQuality(3);
+		Frames(1);
+		Assert.Equal(300, Shader.globalMaximumLOD);
+		Assert.Equal(0.02f, Time.fixedDeltaTime);
+		Assert.Equal(200f, effects.camera.farClipPlane);
+		Assert.True(effects.enabled);
+		Assert.False(sprite.renderer.enabled);
+	}
+}
