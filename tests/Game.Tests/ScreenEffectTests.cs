@@ -106,4 +106,51 @@ public class ScreenEffectTests : EngineTest
 		Assert.True(effects.enabled);
 		Assert.False(sprite.renderer.enabled);
 	}
+
+	[Fact]
+	public void ADissolvedOutObjectStaysInvisibleAndDissolvingInPutsItsOwnMaterialsBack()
+	{
+		var skin = PrefabFields.Blank("Skin");
+		var body = new GameObject("Body").AddComponent<MeshRenderer>();
+		var head = new GameObject("Head").AddComponent<MeshRenderer>();
+		body.sharedMaterial = head.sharedMaterial = skin;
+		var dissolve = new GameObject("Player").AddComponent<DissolveEffect>();
+		PrefabFields.Set(dissolve, "_targetRenderers", new Renderer[] { body, head });
+
+		dissolve.DissolveOut();
+		Material copy = body.sharedMaterial;
+		Assert.Same(copy, head.sharedMaterial);
+		Assert.Equal(1f, copy.GetFloat("_Dissolve"));
+		Frames(70);
+		Assert.Equal(0f, copy.GetFloat("_Dissolve"));
+		Assert.Same(copy, body.sharedMaterial);
+
+		dissolve.DissolveIn();
+		Frames(70);
+		Assert.Equal(1f, copy.GetFloat("_Dissolve"));
+		Assert.Same(skin, body.sharedMaterial);
+		Assert.Same(skin, head.sharedMaterial);
+	}
+
+	[Fact]
+	public void AScrollingMaterialMovesEachFrameAndIsDroppedWithItsLastUser()
+	{
+		var lava = PrefabFields.Blank("Lava");
+		var floor = new GameObject("Floor").AddComponent<MeshRenderer>();
+		floor.sharedMaterial = lava;
+		var scroll = new GameObject("LavaScroll").AddComponent<UVAnimationEffect>();
+		PrefabFields.Set(scroll, "_animationType", UVAnimationManager.AnimationType.Scroll);
+		PrefabFields.Set(scroll, "_frameOffset", new Vector2(0.75f, 0f));
+		PrefabFields.Set(scroll, "_targetMaterial", lava);
+
+		Frames(60);
+		Material animated = floor.sharedMaterial;
+		Assert.NotSame(lava, animated);
+		Assert.InRange(animated.GetTextureOffset("_MainTex").x, 0.7f, 0.76f);
+		Frames(30);
+		Assert.InRange(animated.GetTextureOffset("_MainTex").x, 0.1f, 0.15f);
+
+		Object.DestroyImmediate(scroll.gameObject);
+		Assert.Null(UVAnimationManager.instance.GetAnimatedMaterial(lava));
+	}
 }
