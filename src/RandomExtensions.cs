@@ -1,7 +1,7 @@
 public static class RandomExtensions
 {
 	/// <summary>
-	/// True or false, each with even odds.
+	/// True or false, each half the time.
 	/// </summary>
 	public static bool CoinToss(this UnityEngine.Random random)
 	{
