@@ -27,6 +27,7 @@ public class ScreenEffectTests : EngineTest
 		melt.enabled = false;
 		go.AddComponent<MutantOutlineEffect>();
 		go.AddComponent<CoopDisplayEffect>();
+		PrefabFields.Set(go.AddComponent<CheapBloom>(), "_bloomMaterial", PrefabFields.Blank("Bloom"));
 		var sprite = EngineHost.NewPrefab("ColourBalanceSprite");
 		sprite.AddComponent<MeshRenderer>().sharedMaterial = PrefabFields.Blank("ColourBalanceSprite");
 		sprite.AddComponent<OnlyDisplayOnCamera>();
@@ -42,6 +43,7 @@ public class ScreenEffectTests : EngineTest
 		BuildPlayerCamera();
 		Assert.Equal(1.4f, colourBalance.GetFloat("_Brightness"));
 		Assert.Equal(200f, effects.camera.farClipPlane);
+		Assert.NotNull(PrefabFields.Get<Material>(effects.GetComponent<CheapBloom>(), "_bloomMaterial").GetTexture("_BloomTex"));
 
 		effects.saturation = 0.4f;
 		Assert.Equal(0.4f, colourBalance.GetFloat("_Saturation"));
