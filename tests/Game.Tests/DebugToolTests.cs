@@ -3,13 +3,15 @@ using Xunit;
 
 public class DebugToolTests : EngineTest
 {
-	/// <summary>The Unity backend as its scene object holds it, with its two channel prefabs.</summary>
+	/// <summary>The Unity backend as its scene object holds it, with its two channel prefabs and the
+	/// master server the build names.</summary>
 	static UnityMultiplayerBackend Backend()
 	{
 		var go = new GameObject("Multiplayer");
 		go.AddComponent<Multiplayer>();
 		go.AddComponent<NetworkView>();
 		var backend = go.AddComponent<UnityMultiplayerBackend>();
+		backend.masterServerAddress = backend.facilitatorAddress = BuildPrefs.GetString("masterServerAddress", null);
 		foreach (string channel in new[] { "_reliableChannelPrefab", "_unreliableChannelPrefab" })
 		{
 			var prefab = EngineHost.NewPrefab(channel);
