@@ -92,6 +92,7 @@ public class AchievementTests : EngineTest
 	[Fact]
 	public void AGooglePlayUnlockIsRefusedWithoutSignInAndPlayGoesOn()
 	{
+		PhoneBuild();
 		new GameObject("GPGManager").AddComponent<GPGManager>();
 		var warnings = new List<string>();
 		Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); });

@@ -103,7 +103,7 @@ public class DebugToolTests : EngineTest
 		Input.SetKey(KeyCode.Joystick1Button3, true);
 		Frames(1);
 
-		Assert.Contains("Platform: Standalone", EngineHost.drawnGUI);
+		Assert.Contains("Platform: OUYA", EngineHost.drawnGUI);
 		Assert.Contains(EngineHost.drawnGUI, t => t.StartsWith("Gamepad  0: OUYA Game Controller - Type: "));
 		Assert.Contains("Button 3", EngineHost.drawnGUI);
 	}

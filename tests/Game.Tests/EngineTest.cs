@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,7 +17,19 @@ public abstract class EngineTest : IDisposable
 	protected EngineTest()
 	{
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
+		typeof(BuildPrefs).GetField("_prefs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		EngineHost.Reset();
+	}
+
+	/// <summary>
+	/// The shipped build settings are an OUYA build's. A test of a phone build's path plays one:
+	/// its settings name another platform, and GameSession reads that on waking.
+	/// </summary>
+	protected static void PhoneBuild()
+	{
+		var prefs = (Hashtable)typeof(BuildPrefs).GetProperty("prefs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		prefs["platform"] = "Android";
+		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, false);
 	}
 
 	protected static void Frames(int count)

@@ -50,15 +50,6 @@ public class MenuTests : EngineTest
 		if (text == "Application.Quit") quits++;
 	}
 
-	/// <summary>
-	/// The shipped build settings are an OUYA build's; a phone build, which has a Back key, is the
-	/// same but for what GameSession reads from them on waking.
-	/// </summary>
-	static void PhoneBuild()
-	{
-		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, false);
-	}
-
 	public override void Dispose()
 	{
 		Application.RegisterLogCallback(null);

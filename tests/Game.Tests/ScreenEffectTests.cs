@@ -81,6 +81,7 @@ public class ScreenEffectTests : EngineTest
 	[Fact]
 	public void EachQualityLevelSetsShaderDetailPhysicsStepDrawDistanceAndTheEffectsUsed()
 	{
+		PhoneBuild();
 		BuildPlayerCamera(savedQuality: 0);
 		var fancy = new GameObject("Fancy");
 		fancy.SetActive(false);
