@@ -91,7 +91,7 @@ namespace UnityEngine
 
 		internal static void ResetDataPath() { s_DataPath = null; }
 
-		public static bool isQuitting { get; private set; }
+		public static bool isQuitting { get; internal set; }
 
 		public static void Quit()
 		{

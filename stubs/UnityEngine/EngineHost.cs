@@ -86,6 +86,8 @@ namespace UnityEngine
 			Time.Reset();
 			Application.s_LoadedLevelName = "";
 			Application.s_LoadedLevel = 0;
+			Application.isQuitting = false;
+			Application.platform = RuntimePlatform.LinuxPlayer;
 			Input.Reset();
 			PlayerPrefs.Reload();
 			s_NextFrame.Clear();
