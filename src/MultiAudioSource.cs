@@ -129,9 +129,7 @@ public class MultiAudioSource : MonoBehaviour
 		}
 
 		UpdatePosition();
-		// Play and PlayOneShot leave out the game volume adjustment and use only volume × sound
-		// level.
-		_audioSource.volume = volume * SingletonBehaviour<TastySoundManager>.instance.SoundLevel;
+		_audioSource.volume = volume * _volumeAdjustment * SingletonBehaviour<TastySoundManager>.instance.SoundLevel;
 		_audioSource.Play();
 		// Keeps the component enabled at least as long as the clip, so Update does not turn it off
 		// in the same frame that playback starts.
@@ -165,7 +163,7 @@ public class MultiAudioSource : MonoBehaviour
 			}
 
 			UpdatePosition();
-			_audioSource.volume = volume * SingletonBehaviour<TastySoundManager>.instance.SoundLevel;
+			_audioSource.volume = volume * _volumeAdjustment * SingletonBehaviour<TastySoundManager>.instance.SoundLevel;
 			_audioSource.PlayOneShot(clip, volumeScale);
 			_timeBeforeDisable = Mathf.Max(_timeBeforeDisable, clip.length);
 		}

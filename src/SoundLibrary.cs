@@ -9,22 +9,16 @@ public class SoundLibrary : MonoBehaviour
 {
 	#region public functions
 	/// <summary>
-	/// Adds the banks of each library. A bank whose name is already held replaces the older one, so
-	/// the library merged last wins.
+	/// Adds the banks of each library. Lookups search the banks merged last first, so a bank of a
+	/// name already held hides the older one until its library is taken out again.
 	/// </summary>
 	public void MergeLibraries(SoundLibrary[] libraries)
 	{
 		foreach(SoundLibrary library in libraries)
 		{
-			if(library == null || library == this)
+			if(library != null && library != this)
 			{
-				continue;
-			}
-			
-			foreach(SoundBank bank in library._soundBanks)
-			{
-				_soundBanks.RemoveAll(held => held.name == bank.name);
-				_soundBanks.Add(bank);
+				_soundBanks.AddRange(library._soundBanks);
 			}
 		}
 	}
@@ -56,11 +50,11 @@ public class SoundLibrary : MonoBehaviour
 			return null;
 		}
 		
-		foreach(SoundBank bank in _soundBanks)
+		for(int i = _soundBanks.Count - 1; i >= 0; i--)
 		{
-			if(bank.name == soundName)
+			if(_soundBanks[i].name == soundName)
 			{
-				return bank.GetRandomClip();
+				return _soundBanks[i].GetRandomClip();
 			}
 		}
 		
