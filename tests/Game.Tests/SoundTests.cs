@@ -17,7 +17,7 @@ public class SoundTests : EngineTest
 
 	/// <summary>The sound prefab a scene holds: the sound manager and the sound controller with one
 	/// library of the given banks, kept across loads by EnforceUnique.</summary>
-	static GameObject SoundRig(params AudioClip[] clips)
+	static void SoundRig(params AudioClip[] clips)
 	{
 		var prefab = EngineHost.NewPrefab("Sound");
 		prefab.AddComponent<TastySoundManager>();
@@ -26,7 +26,7 @@ public class SoundTests : EngineTest
 		var root = EngineHost.NewPrefab("Audio");
 		Set(root.AddComponent<EnforceUnique>(), "_dontDestroyOnLoad", true);
 		Set(root.GetComponent<EnforceUnique>(), "_prefabsToLoad", new[] { prefab });
-		return (GameObject)Object.Instantiate(root);
+		Object.Instantiate(root);
 	}
 
 	static SoundLibrary Library(params AudioClip[] clips)
@@ -44,6 +44,22 @@ public class SoundTests : EngineTest
 	static AudioSource Source(int id)
 	{
 		return SoundController.GetAudioChannel(id).m_source;
+	}
+
+	static AudioSource Playing(string clipName)
+	{
+		foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>())
+		{
+			if (source.isPlaying && source.clip.name == clipName) return source;
+		}
+		return null;
+	}
+
+	static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go.AddComponent<T>();
 	}
 
 	[Fact]
@@ -76,15 +92,6 @@ public class SoundTests : EngineTest
 		Assert.False(source.isPlaying);
 
 		Assert.Equal(7, SoundController.FireEvent("No_Such_Event", 7));
-	}
-
-	static AudioSource Playing(string clipName)
-	{
-		foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>())
-		{
-			if (source.isPlaying && source.clip.name == clipName) return source;
-		}
-		return null;
 	}
 
 	[Fact]
@@ -124,13 +131,6 @@ public class SoundTests : EngineTest
 		Assert.Equal(0.5f, end.volume);
 		Frames(61);
 		Assert.False(level.isPlaying);
-	}
-
-	static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
 	}
 
 	[Fact]
@@ -201,22 +201,21 @@ public class SoundTests : EngineTest
 		Frames(1);
 		MusicManager.instance.StartMusic("Music_Level_Start");
 		var machine = new GameObject("Machine");
-		machine.SetActive(false);
+		machine.transform.position = new Vector3(1, 2, 3);
 		machine.AddComponent<AudioSource>().volume = 0.8f;
 		machine.AddComponent<ExternalSoundSource>();
-		machine.AddComponent<SoundOnStart>().clip = Clip("Whirr");
-		machine.GetComponent<SoundOnStart>().volume = 0.6f;
-		machine.transform.position = new Vector3(1, 2, 3);
-		machine.SetActive(true);
+		var whirr = machine.AddComponent<SoundOnStart>();
+		whirr.clip = Clip("Whirr", 5f);
+		whirr.volume = 0.6f;
 		// The level's flow is held still: only the levels that GameController.Start applies count here.
 		new GameObject("GameController").AddComponent<GameController>().stateMachine.enabled = false;
 		Frames(61);
 
 		Assert.Equal(0.25f, Playing("Music_Level").volume, 3);
 		Assert.Equal(0.4f, machine.audio.volume, 3);
-		AudioSource whirr = Playing("Whirr");
-		Assert.Equal(0.3f, whirr.volume, 3);
-		Assert.True(whirr.transform.position == new Vector3(1, 2, 3));
+		AudioSource played = Playing("Whirr");
+		Assert.Equal(0.3f, played.volume, 3);
+		Assert.True(played.transform.position == new Vector3(1, 2, 3));
 
 		Object.Destroy(machine.GetComponent<ExternalSoundSource>());
 		Frames(1);
