@@ -503,7 +503,7 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightShoulder, KeyCode.JoystickButton5 },
 			{ Gamepad.Button.LeftTrigger, KeyCode.None },
 			{ Gamepad.Button.RightTrigger, KeyCode.None },
-			{ Gamepad.Button.Start,    KeyCode.Joystick1Button10 },
+			{ Gamepad.Button.Start,    KeyCode.JoystickButton10 },
 			{ Gamepad.Button.Select,      KeyCode.None },
 			{ Gamepad.Button.LeftStick,    KeyCode.JoystickButton8 },
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton9 },

@@ -189,6 +189,9 @@ public class UnityGamepadBackend : AutoSingletonBehaviour<UnityGamepadBackend>, 
     
     public bool GetButton(Gamepad.Button button, int playerNumber = 0)
     {
+        if (button == Gamepad.Button.NullButton)
+            return false;
+
         KeyCode keycode = TranslateButton(button, playerNumber);
         // A direct key binding takes priority. Only unbound buttons fall back to analog axes.
         if (keycode != KeyCode.None)

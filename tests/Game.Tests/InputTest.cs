@@ -1,0 +1,27 @@
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// A fresh run for the input tests: no gamepad backends made yet, no OUYA or MOGA controller
+/// plugged in, and the platform the run started on.
+/// </summary>
+public abstract class InputTest : EngineTest
+{
+	readonly RuntimePlatform _platform = Application.platform;
+
+	protected InputTest()
+	{
+		typeof(Gamepad).GetField("_gamepadBackends", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		MogaInput.HostConnect(false, MogaInput.MogaVersion);
+		for (int i = 0; i < 4; i++)
+		{
+			OuyaInput.HostConnect(i, false);
+		}
+	}
+
+	public override void Dispose()
+	{
+		Application.platform = _platform;
+		base.Dispose();
+	}
+}
