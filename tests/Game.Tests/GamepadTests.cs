@@ -4,6 +4,44 @@ using Xunit;
 public class GamepadTests : InputTest
 {
 	[Fact]
+	public void APadMovesAimsFiresRevivesSwitchesWeaponsAndPauses()
+	{
+		Player player = InputRig.Level();
+		Weapon shotgun = player.inventory.GetWeaponFromIndex(1);
+		player.inventory.UnlockWeapon(shotgun);
+		player.inventory.SetAmmoCount(shotgun, 10);
+		Input.SetJoystickNames("Controller (Xbox 360 For Windows)");
+		PlayerControls controls = player.GetComponent<PlayerControls>();
+		EngineHost.Frame();
+
+		Input.SetAxis("Joy1 Axis 1", 1f);
+		Input.SetAxis("Joy1 Axis 4", -1f);
+		Input.SetAxis("Joy1 Axis 3", -1f);
+		Input.SetAxis("Joy1 Axis 6", 1f);
+		Input.SetKey(KeyCode.Joystick1Button0, true);
+		EngineHost.Frame();
+		EngineHost.Frame();
+
+		Assert.Equal(new Vector2(1f, 0f), controls.movement);
+		Assert.True(controls.lookDelta.x < 0f);
+		Assert.True(controls.isTriggerPulled);
+		Assert.True(controls.isRevivePressed);
+		Assert.Same(shotgun, player.playerWeapon.selectedWeapon);
+
+		// Southpaw: the right stick moves and the left one aims.
+		SaveGameManager.instance.globalSaveData[0].gamepadConfiguration = GamepadConfiguration.SouthPaw;
+		EngineHost.Frame();
+		Assert.Same(shotgun, player.playerWeapon.selectedWeapon);
+		Assert.Equal(new Vector2(-1f, 0f), controls.movement);
+		Assert.True(controls.lookDelta.x > 0f);
+
+		Input.SetKey(KeyCode.Joystick1Button7, true);
+		Assert.True(EngineHost.RunUntil(() => player.playerMenu.currentMenu == player.playerMenu.pauseMenu, 120));
+		EngineHost.Frame();
+		Assert.Equal(Vector2.zero, controls.movement);
+	}
+
+	[Fact]
 	public void EachPadGetsTheLayoutItsNameAndThePlatformPick()
 	{
 		Input.SetJoystickNames("Controller (Xbox 360 For Windows)", "NVIDIA SHIELD", "Sony PLAYSTATION(R)3 Controller", "");
