@@ -95,6 +95,10 @@ public static class InputRig
 		Set(hud, "_genericMessageText", Child<SpriteText>(go, "Message"));
 		Set(hud, "_reviveBar", Node(go, "ReviveBar"));
 		Set(hud, "_gameplayElements", new GameObject[0]);
+		var switcher = Child<WeaponSwitcher>(go, "WeaponSwitcher");
+		Set(switcher, "_playerHUD", hud);
+		Set(switcher, "_leftButton", Child<UIButton>(switcher.gameObject, "Left"));
+		Set(switcher, "_rightButton", Child<UIButton>(switcher.gameObject, "Right"));
 		return hud;
 	}
 
@@ -117,7 +121,7 @@ public static class InputRig
 		Set(touch, "_virtualMoveStick", Node(go, "MoveStick"));
 		Set(touch, "_virtualMoveBaseGraphic", Child<PackedSprite>(go, "MoveBaseGraphic"));
 		Set(touch, "_virtualMoveStickGraphic", Child<PackedSprite>(go, "MoveStickGraphic"));
-		Set(touch, "_elementsToDisable", new GameObject[0]);
+		Set(touch, "_elementsToDisable", new[] { touch.transform.Find("Move").gameObject, touch.transform.Find("Fire").gameObject });
 		return touch;
 	}
 
