@@ -1,5 +1,5 @@
-using System.Reflection;
 using UnityEngine;
+using static PrefabFields;
 
 /// <summary>
 /// A single-player level as its scene and prefabs hold it, for the input tests: the objects kept
@@ -7,28 +7,14 @@ using UnityEngine;
 /// </summary>
 public static class InputRig
 {
-	public static void Set(object target, string field, object value)
-	{
-		for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new System.MissingFieldException(target.GetType().Name, field);
-	}
-
-	public static GameObject Node(GameObject parent, string name)
+	static GameObject Node(GameObject parent, string name)
 	{
 		var go = new GameObject(name);
 		go.transform.parent = parent.transform;
 		return go;
 	}
 
-	public static T Child<T>(GameObject parent, string name) where T : Component
+	static T Child<T>(GameObject parent, string name) where T : Component
 	{
 		return Node(parent, name).AddComponent<T>();
 	}

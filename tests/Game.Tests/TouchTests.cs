@@ -1,5 +1,3 @@
-using System.Collections;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,25 +7,9 @@ public class TouchTests : InputTest
 	PlayerControls _controls;
 	Weapon _shotgun;
 
-	/// <summary>
-	/// The shipped build settings are an OUYA build's, which has no touch controls; a phone build
-	/// is the same but for its platform.
-	/// </summary>
-	static Hashtable BuildSettings()
-	{
-		BuildPrefs.GetString("platform", null);
-		return (Hashtable)typeof(BuildPrefs).GetField("_prefs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	}
-
-	public override void Dispose()
-	{
-		typeof(BuildPrefs).GetField("_prefs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		base.Dispose();
-	}
-
 	void Spawn()
 	{
-		BuildSettings()["platform"] = "Android";
+		PhoneBuild();
 		Screen.width = 1280;
 		Screen.height = 720;
 		_player = InputRig.Level();
