@@ -3,12 +3,10 @@ using UnityEngine;
 
 /// <summary>
 /// A fresh run for the input tests: no gamepad backends made yet, no OUYA or MOGA controller
-/// plugged in, and the platform the run started on.
+/// plugged in.
 /// </summary>
 public abstract class InputTest : EngineTest
 {
-	readonly RuntimePlatform _platform = Application.platform;
-
 	protected InputTest()
 	{
 		typeof(Gamepad).GetField("_gamepadBackends", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -17,11 +15,5 @@ public abstract class InputTest : EngineTest
 		{
 			OuyaInput.HostConnect(i, false);
 		}
-	}
-
-	public override void Dispose()
-	{
-		Application.platform = _platform;
-		base.Dispose();
 	}
 }
