@@ -1,5 +1,4 @@
 using System.Reflection;
-using UnityEngine;
 
 /// <summary>
 /// A fresh run for the input tests: no gamepad backends made yet, no OUYA or MOGA controller
