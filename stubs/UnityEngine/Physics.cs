@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine: physics. There is no physics world, so every cast hits nothing; colliders and bodies
-// keep their state, a CharacterController moves its transform by the motion asked of it, and a rigidbody's forces change
-// its velocity. Trigger and collision messages arrive only when the host or a test sends them.
+// Stand-in for the Unity engine: physics. There is no physics world: casts and overlaps test against the colliders'
+// bounding boxes, colliders and bodies keep their state, a CharacterController moves its transform by the motion asked
+// of it, and a rigidbody's forces change its velocity. Trigger and collision messages arrive only when the host or a
+// test sends them.
 using System;
 using System.Collections.Generic;
 
@@ -140,49 +141,113 @@ namespace UnityEngine
 
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return false; }
+		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		{
+			RaycastHit hit;
+			return Raycast(origin, direction, out hit, distance, layerMask);
+		}
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return Cast(origin, direction, 0f, distance, layerMask, null, out hitInfo);
 		}
 
-		public static bool Raycast(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return false; }
+		public static bool Raycast(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Raycast(ray.origin, ray.direction, distance, layerMask); }
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return Raycast(ray.origin, ray.direction, out hitInfo, distance, layerMask);
 		}
 
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return new RaycastHit[0]; }
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		{
+			var hits = new List<RaycastHit>();
+			RaycastHit nearest;
+			Cast(origin, direction, 0f, distance, layerMask, hits, out nearest);
+			return hits.ToArray();
+		}
 
-		public static RaycastHit[] RaycastAll(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return new RaycastHit[0]; }
+		public static RaycastHit[] RaycastAll(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(ray.origin, ray.direction, distance, layerMask); }
 
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return Cast(origin, direction, radius, distance, layerMask, null, out hitInfo);
 		}
 
 		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return SphereCast(ray.origin, radius, ray.direction, out hitInfo, distance, layerMask);
 		}
 
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) { return false; }
+		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers)
+		{
+			RaycastHit hit;
+			return Linecast(start, end, out hit, layerMask);
+		}
 
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask);
 		}
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) { return new Collider[0]; }
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
+		{
+			return Colliders(layerMask).FindAll(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
+		}
 
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return false; }
+		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return OverlapSphere(position, radius, layerMask).Length > 0; }
+
+		static List<Collider> Colliders(int layerMask)
+		{
+			var list = new List<Collider>();
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			{
+				if (c.enabled && ((1 << c.gameObject.layer) & layerMask) != 0) list.Add(c);
+			}
+			return list;
+		}
+
+		/// <summary>
+		/// Casts against the bounding box of every enabled collider on the mask's layers, grown by the radius; as in
+		/// Unity, a collider the cast starts inside is not hit.
+		/// </summary>
+		static bool Cast(Vector3 origin, Vector3 direction, float radius, float distance, int layerMask, List<RaycastHit> all, out RaycastHit nearest)
+		{
+			nearest = new RaycastHit();
+			bool found = false;
+			Vector3 dir = direction.normalized;
+			if (dir == Vector3.zero) return false;
+			foreach (Collider c in Colliders(layerMask))
+			{
+				Bounds b = c.bounds;
+				b.Expand(radius * 2f);
+				if (b.Contains(origin)) continue;
+				float enter = 0f, exit = distance;
+				int axis = -1;
+				bool miss = false;
+				for (int i = 0; i < 3 && !miss; i++)
+				{
+					if (Mathf.Abs(dir[i]) < 1E-08f)
+					{
+						miss = origin[i] < b.min[i] || origin[i] > b.max[i];
+						continue;
+					}
+					float t1 = (b.min[i] - origin[i]) / dir[i], t2 = (b.max[i] - origin[i]) / dir[i];
+					if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+					if (t1 > enter) { enter = t1; axis = i; }
+					exit = Mathf.Min(exit, t2);
+					miss = enter > exit;
+				}
+				if (miss || axis < 0) continue;
+				var normal = Vector3.zero;
+				normal[axis] = -Mathf.Sign(dir[axis]);
+				var hit = new RaycastHit { point = origin + dir * enter, normal = normal, distance = enter, collider = c };
+				if (all != null) all.Add(hit);
+				if (!found || enter < nearest.distance) nearest = hit;
+				found = true;
+			}
+			return found;
+		}
 
 		static long Pair(int a, int b) { return a < b ? ((long)a << 32) | (uint)b : ((long)b << 32) | (uint)a; }
 
@@ -214,8 +279,9 @@ namespace UnityEngine
 
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			RaycastHit[] hits = Physics.RaycastAll(ray, distance, 1 << gameObject.layer);
+			hitInfo = Array.Find(hits, h => h.collider == this);
+			return hitInfo.collider != null;
 		}
 	}
 
