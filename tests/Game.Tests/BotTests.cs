@@ -30,4 +30,34 @@ public class BotTests : EngineTest
 		Assert.Equal(4, visited.Count);
 		Assert.Equal(PlayerBot.State.Wandering, bot.GetComponent<PlayerBot>().stateMachine.state);
 	}
+
+	[Fact]
+	public void PathsGoAroundTheNodeBehindASecretDoorUntilItIsShotOpen()
+	{
+		AINodeMap map = BotArena.NodeMap(new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 6f), new Vector3(6f, 0f, 6f), new Vector3(12f, 0f, 6f), new Vector3(12f, 0f, 0f));
+		var behindDoor = new GameObject("Secret node").AddComponent<CustomAINode>();
+		behindDoor.transform.position = new Vector3(6f, 0f, 0f);
+		var door = new GameObject("Secret door");
+		door.AddComponent<MeshRenderer>();
+		door.AddComponent<BoxCollider>();
+		var effect = new GameObject("Dust");
+		effect.AddComponent<MeshRenderer>();
+		var secretDoor = door.AddComponent<SecretDoor>();
+		BotArena.Set(secretDoor, "_customAINode", behindDoor);
+		BotArena.Set(secretDoor, "_destroyEffect", effect.AddComponent<ParticleSystem>());
+		BotArena.Set(secretDoor, "_triggerTracker", door.AddComponent<TriggerTracker>());
+		AINode start = map.GetNode(0);
+		var path = new AINodePath(map.GetNode(4), false);
+		var entrancePath = new AINodePath(map.GetNode(4), true);
+		EngineHost.Frame();
+
+		Assert.Equal(map.GetNode(1), path.GetNextNode(start));
+		Assert.Equal(behindDoor.aiNode, entrancePath.GetNextNode(start));
+
+		secretDoor.InflictDamage(new DamageInfo(20f, Vector3.forward, Vector3.zero, Vector3.zero, null, -1));
+		Frames(2);
+
+		Assert.Equal(behindDoor.aiNode, path.GetNextNode(start));
+		Assert.Equal(map.GetNode(4), path.GetNextNode(behindDoor.aiNode));
+	}
 }
