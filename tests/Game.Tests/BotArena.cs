@@ -74,7 +74,8 @@ static class BotArena
 	}
 
 	/// <summary>
-	/// The player prefab with two weapons; its bot is off until PlayerManager turns it on.
+	/// The player prefab with two weapons, and a model of each in the character's hand; its bot is
+	/// off until PlayerManager turns it on.
 	/// </summary>
 	public static GameObject PlayerPrefab()
 	{
@@ -104,7 +105,8 @@ static class BotArena
 			GameObject weaponObject = Child(eye, "Weapon" + i, Vector3.forward);
 			weapons[i] = weaponObject.AddComponent<Weapon>();
 			Set(weapons[i], "_weaponIndex", i);
-			weaponRenderers[i] = weaponObject.AddComponent<MeshRenderer>();
+			weaponObject.AddComponent<MeshRenderer>();
+			weaponRenderers[i] = Child(spine, "Hand model" + i, Vector3.zero).AddComponent<MeshRenderer>();
 		}
 		GameObject trail = Child(prefab, "Trail", Vector3.zero);
 
