@@ -1,0 +1,453 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests : EngineTest
+{
+	readonly MenuRig rig;
+
+	public MenuTests()
+	{
+		rig = new MenuRig();
+	}
+
+	[Fact]
+	public void EachLocalPlayerGetsAManagerWhoseMenusLinkBackWithTheirHeading()
+	{
+		GameSession.instance.numLocalPlayers = 2;
+		var mm = rig.Start();
+		Assert.Equal(1, MenuManagerFactory.instance.GetMenuManager(1).playerIndex);
+		Assert.Null(MenuManagerFactory.instance.GetMenuManager(2));
+		var settings = rig.Live<Menu>("Settings");
+		settings.menuName = "UI_SETTINGS";
+
+		Assert.True(rig.Show("Pause"));
+		Assert.True(mm.logoElement.isLogoActive);
+		rig.Tap("SettingsButton");
+		Assert.True(rig.Await("Settings"));
+		Assert.Same(mm.pauseMenu, settings.linkedFromMenu);
+		Assert.True(mm.logoElement.isHeadingActive);
+		Assert.False(mm.logoElement.isLogoActive);
+		Assert.Equal("UI_SETTINGS", mm.logoElement.GetComponentInChildren<SpriteText>().Text);
+
+		settings.PerformBackAction();
+		Assert.True(rig.Await("Pause"));
+		Assert.False(settings.gameObject.activeSelf);
+		mm.Hide();
+		Assert.True(EngineHost.RunUntil(() => !mm.isOpen, 120));
+		Assert.False(mm.pauseMenu.gameObject.activeSelf);
+
+		mm.ShowLoadingScreen(null, false);
+		Assert.True(rig.Await("Loading"));
+		Assert.False(mm.logoElement.isLogoOrHeadingActive);
+		Assert.NotEqual(Quaternion.identity, rig.Live<LoadingIndicator>("Spinner").transform.rotation);
+	}
+
+	static int quits;
+
+	static void CountQuits(string text, string stack, LogType type)
+	{
+		if (text == "Application.Quit") quits++;
+	}
+
+	/// <summary>
+	/// An OUYA build, as GameSession reads it from the build settings on waking.
+	/// </summary>
+	static void OuyaBuild(bool ouya)
+	{
+		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, ouya);
+	}
+
+	public override void Dispose()
+	{
+		Application.RegisterLogCallback(null);
+		OuyaBuild(false);
+		OuyaSDK.HostClearPurchases();
+		base.Dispose();
+	}
+
+	[Fact]
+	public void TheTitleMainMenuContinuesTheSelectedSaveAtItsLevel()
+	{
+		MenuRig.WriteSave(1, "Level2", GameSession.Difficulty.Hard);
+		rig.Start();
+		Assert.True(rig.Show("Pause"));
+		Assert.True(rig.Live<MenuElement>("LoadGame").gameObject.activeSelf);
+		Assert.False(rig.Live<MenuElement>("BackToTitle").gameObject.activeSelf);
+
+		rig.Tap("Continue");
+
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Level2", 200));
+		Assert.Equal(GameSession.Difficulty.Hard, GameSession.instance.difficulty);
+		Assert.Equal(GameSession.GameMode.SinglePlayer, GameSession.instance.gameMode);
+	}
+
+	[Fact]
+	public void QuitAndTheBackKeyOnTheTitleQuitOnlyOnceConfirmed()
+	{
+		Application.RegisterLogCallback(CountQuits);
+		quits = 0;
+		rig.Start();
+		Assert.True(rig.Show("Pause"));
+		Input.SetKey(KeyCode.Escape, true);
+		EngineHost.Frame();
+		Input.SetKey(KeyCode.Escape, false);
+		Assert.Equal(1, quits);
+		quits = 0;
+
+		rig.Tap("Quit");
+		Assert.True(rig.Await("Dialog"));
+		Assert.Equal(Language.Get("UI_QUIT_TEXT"), rig.Live<SpriteText>("_dialogText").Text);
+		rig.Tap("Back");
+		Assert.True(rig.Await("Pause"));
+		Assert.Equal(0, quits);
+
+		rig.Tap("Quit");
+		Assert.True(rig.Await("Dialog"));
+		rig.Tap("OK");
+		Assert.Equal(1, quits);
+	}
+
+	[Fact]
+	public void SlotsShowTheirSavesAndAPickInLoadGameLoadsItAndStaysPickedAfterARestart()
+	{
+		MenuRig.WriteSave(0, "Level1", GameSession.Difficulty.Easy);
+		MenuRig.WriteSave(2, "Level2", GameSession.Difficulty.Hard);
+		rig.Start();
+		Assert.True(rig.Show("Pause"));
+		rig.Tap("LoadGame");
+		Assert.True(rig.Await("SelectSlot"));
+		Assert.Equal("Slot 1 Easy\n1-1", rig.Live<SpriteText>("SlotText0").Text);
+		Assert.Equal("Empty slot", rig.Live<SpriteText>("SlotText1").Text);
+		Assert.True(rig.Live<HUDFace>("Head0").renderer.enabled);
+		Assert.False(rig.Live<HUDFace>("Head1").renderer.enabled);
+
+		rig.Tap("Slot1");
+		EngineHost.Frame();
+		Assert.True(rig.Await("SelectSlot"));
+		rig.Tap("Slot2");
+
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Level2", 200));
+		Assert.Equal(GameSession.Difficulty.Hard, GameSession.instance.difficulty);
+
+		// A restart keeps the slot picked.
+		EngineHost.Reset();
+		new MenuRig().Start();
+		Assert.Equal("Level2", SaveGameManager.instance.currentSingleplayerSave.currentLevel);
+	}
+
+	[Fact]
+	public void ANewGameOnAUsedSlotAsksBeforeGoingToDifficulty()
+	{
+		MenuRig.WriteSave(0, "Level1", GameSession.Difficulty.Easy);
+		rig.Start();
+		Assert.True(rig.Show("Pause"));
+		rig.Tap("NewGame");
+		Assert.True(rig.Await("SelectSlot"));
+
+		rig.Tap("Slot0");
+		Assert.True(rig.Await("Dialog"));
+		Assert.Equal(Language.Get("UI_OVERWRITE"), rig.Live<SpriteText>("_dialogText").Text);
+		rig.Tap("Back");
+		Assert.True(rig.Await("SelectSlot"));
+
+		rig.Tap("Slot0");
+		Assert.True(rig.Await("Dialog"));
+		rig.Tap("OK");
+		Assert.True(rig.Await("Difficulty"));
+		Assert.Same(rig.Live<Menu>("SelectSlot"), rig.manager.currentMenu.linkedFromMenu);
+
+		rig.manager.currentMenu.PerformBackAction();
+		Assert.True(rig.Await("SelectSlot"));
+		rig.Tap("Slot2");
+		Assert.True(rig.Await("Difficulty"));
+	}
+
+	[Fact]
+	public void NightmareAsksFirstThenANewGameStartsInTheSlotAtTheFirstLevel()
+	{
+		MenuRig.WriteSave(1, "Level3", GameSession.Difficulty.Easy);
+		rig.Start();
+		Assert.True(rig.Show("Pause"));
+		rig.Tap("NewGame");
+		Assert.True(rig.Await("SelectSlot"));
+		rig.Tap("Slot1");
+		Assert.True(rig.Await("Dialog"));
+		rig.Tap("OK");
+		Assert.True(rig.Await("Difficulty"));
+
+		rig.Tap("Difficulty3");
+		rig.Tap("Start");
+		Assert.True(rig.Await("Dialog"));
+		Assert.Equal(Language.Get("UI_ARE_YOU_SURE_NIGHTMARE"), rig.Live<SpriteText>("_dialogText").Text);
+		rig.Tap("Back");
+		Assert.True(rig.Await("Difficulty"));
+		rig.Tap("Start");
+		Assert.True(rig.Await("Dialog"));
+		rig.Tap("OK");
+
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Level1", 200));
+		Assert.Equal(GameSession.Difficulty.Nightmare, GameSession.instance.difficulty);
+		Assert.Equal(1, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT", -1));
+		Assert.Null(SaveGameManager.instance.GetSingleplayerSaveGame(1));
+		Assert.False(Framework.SaveSystem.SaveSlotUsed(61));
+	}
+
+	[Fact]
+	public void ANewCoopGameFromTheSplitScreenMenuStartsWithoutAsking()
+	{
+		rig.Start();
+		Assert.True(rig.Show("SplitScreen"));
+		rig.Tap("NewCoop");
+		Assert.True(rig.Await("SelectSlot"));
+		rig.Tap("Slot2");
+		Assert.True(rig.Await("Difficulty"));
+		rig.Tap("Start");
+
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Level1", 200));
+		Assert.Equal(GameSession.GameMode.Coop, GameSession.instance.gameMode);
+		Assert.Equal(2, GameSession.instance.numLocalPlayers);
+		Assert.Equal(GameSession.Difficulty.Medium, GameSession.instance.difficulty);
+	}
+
+	[Fact]
+	public void OnOuyaTheStoreAnswersUnpaidSoTheGameStaysLockedBeforeFullVersionLevels()
+	{
+		MenuRig.WriteSave(0, "Level3", GameSession.Difficulty.Easy);
+		OuyaBuild(true);
+		rig.Start();
+		Assert.IsType<OUYAPurchaseSystem>(PurchaseSystem.instance);
+		Assert.True(rig.Show("Pause"));
+		Assert.True(rig.Live<MenuElement>("BuyFullGame").gameObject.activeSelf);
+
+		rig.Tap("Continue");
+		Assert.True(rig.Await("Buy"));
+		rig.Tap("Buy");
+		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_PURCHASE_FAILED"), 120));
+		rig.Tap("OK");
+		Assert.True(rig.Await("Buy"));
+		Assert.False(GameSession.isGameUnlocked);
+
+		rig.Tap("BuyBack");
+		Assert.True(rig.Await("Pause"));
+		rig.Tap("LoadGame");
+		Assert.True(rig.Await("SelectSlot"));
+		rig.Tap("Slot0");
+		Assert.True(rig.Await("Buy"));
+		Frames(60);
+		Assert.NotEqual("Level3", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void ARestoreUnlocksTheGameOnlyWhenTheStoreHoldsAReceipt()
+	{
+		OuyaBuild(true);
+		rig.Start();
+		Assert.True(rig.Show("Pause"));
+		rig.Tap("BuyFullGame");
+		Assert.True(rig.Await("Buy"));
+
+		rig.Tap("Restore");
+		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_RESTORE_PURCHASE_FAILED"), 120));
+		rig.Tap("OK");
+		Assert.True(rig.Await("Buy"));
+		Assert.False(GameSession.isGameUnlocked);
+
+		OuyaSDK.HostMarkPurchased("IAP_FULL_GAME_UNLOCK");
+		rig.Tap("Restore");
+		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_PURCHASE_RESTORED"), 120));
+		rig.Tap("OK");
+		Assert.True(rig.Await("Pause"));
+		Assert.True(GameSession.isGameUnlocked);
+		Assert.True(Framework.SaveSystem.LoadGameData<GlobalSaveData>(59).boughtFullGameOnOUYA);
+	}
+
+	[Fact]
+	public void TheTitleScreenSetsTheSavedVolumesShowsTheMainMenuAndWalksIntoTheLiftToContinue()
+	{
+		MenuRig.WriteSave(0, "Level2", GameSession.Difficulty.Easy);
+		Framework.SaveSystem.SaveGameData(59, new GlobalSaveData { musicVolume = 0.3f, soundVolume = 0.6f });
+		var scene = new GameObject("Title");
+		scene.SetActive(false);
+		var title = scene.AddComponent<TitleMenu>();
+		var player = MenuRig.Element<Animation>(title, "Player");
+		foreach (string clip in new[] { "_menuIdleClip", "_menuStepBackClip", "_player2WalkInClip" })
+		{
+			var c = new AnimationClip { name = clip };
+			player.AddClip(c, clip);
+			MenuRig.Set(title, clip, c);
+		}
+		MenuRig.Set(title, "_menuClips", new AnimationClip[0]);
+		MenuRig.Set(title, "_playerModelAnimation", player);
+		MenuRig.Set(title, "_player2ModelAnimation", MenuRig.Element<Animation>(title, "Player2"));
+		var lift = MenuRig.Element<Animation>(title, "Lift");
+		lift.AddClip(new AnimationClip { name = "Door close" }, "Door close");
+		var door = lift.gameObject.AddComponent<Door>();
+		MenuRig.Set(door, "_animation", lift);
+		MenuRig.Set(title, "_doorAnimation", lift);
+		MenuRig.Set(title, "_elevatorDoor", door);
+		foreach (string body in new[] { "player1MaterialHolder", "player2MaterialHolder" })
+		{
+			var skin = MenuRig.Element<MeshRenderer>(title, body);
+			skin.material = new Material((Shader)null);
+			MenuRig.Set(title, body, skin.gameObject);
+		}
+		MenuRig.Set(title, "_doorCloseSoundEvent", "Lift_Door_Close");
+		MenuRig.Set(title, "_shotgunPumpSoundEvent", "Shotgun_Pump");
+		MenuRig.Set(title, "_uiSoundLibrary", MenuRig.Element<SoundLibrary>(title, "UISounds"));
+		scene.SetActive(true);
+
+		rig.Start();
+		Assert.True(rig.Await("Pause"));
+		Assert.Equal(0.3f, TastySoundManager.instance.MusicLevel);
+		Assert.Equal(0.6f, TastySoundManager.instance.SoundLevel);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip.name == "Music_MainMenu");
+		Assert.True(door.isOpen);
+
+		rig.Tap("Continue");
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Level2", 600));
+		Assert.False(door.isOpen);
+	}
+
+	[Fact]
+	public void SettingsShowTheSavedValuesAndWriteChangesOnLeaving()
+	{
+		rig.Start();
+		SaveGameManager.instance.globalSaveData[0].lookSensitivity = 40;
+		Assert.True(rig.Show("Pause"));
+		rig.Tap("SettingsButton");
+		Assert.True(rig.Await("Settings"));
+		EngineHost.Frame();
+		var look = rig.Live<MenuElement>("_lookSensitivity");
+		Assert.Equal(40, look.intValue);
+		Assert.Equal("40", look.GetComponentInChildren<SpriteText>().Text);
+		Assert.Equal(140, rig.Live<MenuElement>("_brightness").intValue);
+		Assert.Equal(10, rig.Live<MenuElement>("_musicVolume").intValue);
+
+		rig.Live<MenuElement>("_musicVolume").StepValue(-5);
+		rig.Live<MenuElement>("_invertAim").Press();
+		Assert.Equal(0.5f, TastySoundManager.instance.MusicLevel);
+		Assert.False(Framework.SaveSystem.LoadGameData<GlobalSaveData>(59).invertAim);
+
+		rig.manager.currentMenu.PerformBackAction();
+		Assert.True(rig.Await("Pause"));
+		var saved = Framework.SaveSystem.LoadGameData<GlobalSaveData>(59);
+		Assert.True(saved.invertAim);
+		Assert.Equal(0.5f, saved.musicVolume);
+		Assert.Equal(40, saved.lookSensitivity);
+	}
+
+	[Fact]
+	public void ADialogRunsItsCallbackOnceAndShownOverItselfStillGoesBackToTheMenuUnder()
+	{
+		var mm = rig.Start();
+		rig.Live<Menu>("Dialog").doNotRecordInLinkHistories = false;
+		Assert.True(rig.Show("Pause"));
+		int oks = 0;
+		mm.dialogController.ShowDialog("UI_OVERWRITE", DialogController.DialogType.OkBack, () => oks++);
+		Assert.True(rig.Await("Dialog"));
+		rig.Tap("OK");
+		rig.Tap("OK");
+		Assert.Equal(1, oks);
+		Assert.True(rig.Await("Pause"));
+
+		mm.dialogController.ShowDialog("UI_CONNECTING_TO_STORE", DialogController.DialogType.None);
+		Assert.True(rig.Await("Dialog"));
+		Assert.False(rig.Live<MenuElement>("OK").gameObject.activeSelf);
+		mm.dialogController.ShowDialog("UI_PURCHASE_FAILED", DialogController.DialogType.Ok);
+		Assert.True(rig.Live<MenuElement>("OK").gameObject.activeSelf);
+		Assert.False(rig.Live<MenuElement>("Back").gameObject.activeSelf);
+		rig.Tap("OK");
+		Assert.True(rig.Await("Pause"));
+	}
+
+	[Fact]
+	public void TheCutsceneRollsTheCreditsAndTheirEndLeadsToTheTitleScreen()
+	{
+		rig.Start();
+		var scene = new GameObject("Cutscene");
+		scene.SetActive(false);
+		var cutscene = scene.AddComponent<CutsceneController>();
+		var credits = MenuRig.Element<CreditsScroller>(cutscene, "Credits");
+		var list = MenuRig.Element<UIScrollList>(credits, "List");
+		MenuRig.Set(credits, "_scrollList", list);
+		MenuRig.Set(credits, "_messageTarget", cutscene);
+		MenuRig.Set(credits, "_creditsScrollSpeed", 1f);
+		MenuRig.Set(cutscene, "_credits", credits);
+		MenuRig.Set(cutscene, "_cutsceneLength", 1f);
+		scene.SetActive(true);
+
+		Frames(30);
+		Assert.Equal(1f, list.ScrollPosition);
+		Frames(60);
+		Assert.InRange(list.ScrollPosition, 0.01f, 0.5f);
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));
+		Assert.Equal(0.9222f, list.ScrollPosition);
+	}
+
+	[Fact]
+	public void ValueDisplaysFollowTheirElementAndASlideSetsIt()
+	{
+		new GameObject("Session").AddComponent<GameSession>();
+		var menu = new GameObject("Values").AddComponent<Menu>();
+		var volume = MenuRig.Element<MenuElement>(menu, "Volume");
+		MenuRig.Set(volume, "_type", MenuElement.Type.Ranged);
+		var slider = MenuRig.Element<SliderValueDisplayAndDelegate>(volume, "Slider");
+		MenuRig.Set(slider, "_slider", slider.gameObject.AddComponent<UISlider>());
+		MenuRig.Set(slider, "_element", volume);
+		var toggle = MenuRig.Element<MenuElement>(menu, "Toggle");
+		MenuRig.Set(toggle, "_type", MenuElement.Type.Boolean);
+		var onOff = MenuRig.Element<ToggleValueDisplay>(toggle, "OnOff");
+		var on = MenuRig.Element<PackedSprite>(onOff, "On");
+		MenuRig.Set(onOff, "onSprite", on);
+		MenuRig.Set(onOff, "offSprite", MenuRig.Element<PackedSprite>(onOff, "Off"));
+		var choice = MenuRig.Element<MenuElement>(menu, "Choice");
+		MenuRig.Set(choice, "_type", MenuElement.Type.Ranged);
+		MenuRig.Set(choice, "_minValue", 2);
+		var names = MenuRig.Element<StringValueDisplay>(choice, "Names");
+		MenuRig.Set(names, "_text", names.gameObject.AddComponent<SpriteText>());
+		MenuRig.Set(names, "_valueTextsFromMinValue", new[] { "A", "B", "C" });
+		var map = MenuRig.Element<MenuElement>(menu, "Map");
+		MenuRig.Set(map, "_type", MenuElement.Type.Ranged);
+		var mapName = MenuRig.Element<MapStringValueControl>(map, "MapName");
+		MenuRig.Set(mapName, "mapSelectElement", map);
+		MenuRig.Set(mapName, "_text", mapName.gameObject.AddComponent<SpriteText>());
+		MenuRig.Set(mapName, "_mapImageRenderer", mapName.gameObject.AddComponent<MeshRenderer>());
+		MenuRig.Set(mapName, "_startButton", MenuRig.Element<MenuElement>(menu, "Start"));
+		MenuRig.Set(mapName, "_lockIconRenderer", MenuRig.Element<MeshRenderer>(menu, "Lock"));
+		EngineHost.Frame();
+
+		volume.intValue = 25;
+		Assert.Equal(0.25f, slider.GetComponent<UISlider>().Value);
+		slider.GetComponent<UISlider>().Slide(0.8f);
+		Assert.Equal(80, volume.intValue);
+		toggle.Press();
+		Assert.False(on.IsHidden());
+		Assert.True(onOff.transform.Find("Off").GetComponent<PackedSprite>().IsHidden());
+		choice.intValue = 4;
+		Assert.Equal("C", names.GetComponent<SpriteText>().Text);
+		menu.BringIn();
+		Assert.Equal(Language.Get("MAP_ARENA_1"), mapName.GetComponent<SpriteText>().Text);
+		map.StepValue(1);
+		Assert.Equal(Language.Get("MAP_ARENA_2"), mapName.GetComponent<SpriteText>().Text);
+		map.StepValue(5);
+		Assert.Equal(2, map.intValue);
+	}
+
+	[Fact]
+	public void ANewMultiplayerGameSetsTheMatchUpAndLoadsItsMap()
+	{
+		var mm = rig.Start();
+		Assert.True(rig.Show("Pause"));
+
+		mm.gameStarter.StartNewMultiplayerGame(GameSession.Connectivity.Offline, GameSession.GameMode.Multiplayer, GameSession.MultiplayerMode.Mutant,
+			2, 1, 10, LevelMetadata.instance.multiplayerMaps[1]);
+
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Arena2", 200));
+		Assert.True(GameSession.isMutant);
+		Assert.Equal(10, GameSession.instance.fragLimit);
+		Assert.Equal(1, GameSession.instance.numBots);
+		Assert.Equal(2, GameSession.instance.numLocalPlayers);
+		Assert.Equal("Arena2", GameSession.instance.votedMap);
+	}
+}
