@@ -32,11 +32,6 @@ public class AT_Animation : AT_Node
 		m_syncData.node = this;
 	}
 
-	public AT_Animation(string animationName) : this()
-	{
-		m_animationName = animationName;
-	}
-
 	internal override AT_Node Clone()
 	{
 		AT_Animation copy = (AT_Animation)base.Clone();

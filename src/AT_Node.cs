@@ -15,11 +15,6 @@ public class AT_Node
 
 	protected AnimationTree m_ParentTree;
 
-	public AnimationTree ParentTree
-	{
-		get { return m_ParentTree; }
-	}
-
 	internal virtual void SetParentTree(AnimationTree tree)
 	{
 		m_ParentTree = tree;

@@ -8,8 +8,6 @@ using System.Collections.Generic;
 /// </summary>
 public class AT_State : AT_Node
 {
-	public string m_name = string.Empty;
-
 	public List<AT_Node> m_children = new List<AT_Node>();
 
 	/// <summary>
@@ -31,11 +29,6 @@ public class AT_State : AT_Node
 	public AT_State()
 	{
 		NodeType = AT_NodeType.kAnimationState;
-	}
-
-	public AT_State(string name) : this()
-	{
-		m_name = name;
 	}
 
 	/// <summary>

@@ -264,9 +264,8 @@ public class PlayerBot : MonoBehaviour
 		{
 			aimingRandomness *= 1.5f;
 		}
-		// The error is applied as a yaw turn about the world origin, not about the bot, so the
-		// miss distance grows the farther the target is from the origin.
-		LookAtPosition(Quaternion.Euler(0f, aimingRandomness * 0.5f * (new Random().CoinToss() ? 1 : -1), 0f) * _currentTarget.autoTargetPosition.position);
+		// The error is applied as a yaw turn about the bot's eye, so it is an angle off the target.
+		LookAtPosition(_player.eyePosition.position + Quaternion.Euler(0f, aimingRandomness * 0.5f * (new Random().CoinToss() ? 1 : -1), 0f) * (_currentTarget.autoTargetPosition.position - _player.eyePosition.position));
 		_isTriggerPulled = IsAimingAtTarget(_currentTarget) && (Time.frameCount & 1) == 0;
 		yield break;
 	}

@@ -43,8 +43,8 @@ public class AnimationTests : EngineTest
 		foreach (string name in names)
 		{
 			animation.AddClip(BotArena.Clip(0.5f), name);
-			var state = new AT_State(name);
-			state.m_children.Add(new AT_Animation(name));
+			var state = new AT_State();
+			state.m_children.Add(new AT_Animation { m_animationName = name });
 			tree.m_states.Add(state);
 		}
 		return tree;

@@ -60,11 +60,11 @@ static class BotArena
 	/// </summary>
 	public static void BuildTree(AnimationTree tree)
 	{
-		var locomotion = new AT_State("Locomotion") { m_blendVariable = "runSpeed" };
-		locomotion.m_children.Add(new AT_Animation("Idle") { m_blendValue = 0f });
-		locomotion.m_children.Add(new AT_Animation("Run") { m_blendValue = 2f });
-		var switching = new AT_State("Switch");
-		switching.m_children.Add(new AT_Animation("Switch") { m_loop = false });
+		var locomotion = new AT_State { m_blendVariable = "runSpeed" };
+		locomotion.m_children.Add(new AT_Animation { m_animationName = "Idle", m_blendValue = 0f });
+		locomotion.m_children.Add(new AT_Animation { m_animationName = "Run", m_blendValue = 2f });
+		var switching = new AT_State();
+		switching.m_children.Add(new AT_Animation { m_animationName = "Switch", m_loop = false });
 		var toSwitch = new AT_StateTransition(locomotion, switching) { m_transitionTime = 0.1f };
 		toSwitch.AddCondition(new AT_RequestCondition("SwitchWeapon"));
 		var back = new AT_StateTransition(switching, locomotion) { m_transitionTime = 0.1f };
