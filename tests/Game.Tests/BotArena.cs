@@ -25,6 +25,7 @@ static class BotArena
 		}
 		return condition();
 	}
+
 	public static void Set(object target, string field, object value)
 	{
 		for (System.Type t = target.GetType(); t != null; t = t.BaseType)
