@@ -103,7 +103,8 @@ public class AINodeMap : SingletonBehaviour<AINodeMap>
 			}
 		}
 
-		int blockingMask = LayerPresets.WorldMask | LayerPresets.DoorMask;
+		// Doors open, so only the world cuts links; a secret door closes its node instead.
+		int blockingMask = LayerPresets.WorldMask;
 		List<int> neighbours = new List<int>();
 		List<int> visible = new List<int>();
 		foreach (AINode node in _nodes)

@@ -81,7 +81,8 @@ static class BotArena
 	public static GameObject PlayerPrefab()
 	{
 		GameObject prefab = EngineHost.NewPrefab("Player");
-		prefab.AddComponent<CharacterController>();
+		prefab.layer = LayerPresets.Player;
+		prefab.AddComponent<CharacterController>().center = Vector3.up;
 		GameObject eye = Child(prefab, "Eye", new Vector3(0f, 1.6f, 0f));
 		GameObject model = Child(prefab, "Model", Vector3.zero);
 		GameObject root = Child(model, "Root", Vector3.zero);

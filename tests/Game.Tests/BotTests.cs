@@ -38,6 +38,8 @@ public class BotTests : EngineTest
 		var behindDoor = new GameObject("Secret node").AddComponent<CustomAINode>();
 		behindDoor.transform.position = new Vector3(6f, 0f, 0f);
 		var door = new GameObject("Secret door");
+		door.layer = LayerPresets.Door;
+		door.transform.position = new Vector3(3f, 0f, 0f);
 		door.AddComponent<MeshRenderer>();
 		door.AddComponent<BoxCollider>();
 		var effect = new GameObject("Dust");
@@ -59,5 +61,19 @@ public class BotTests : EngineTest
 
 		Assert.Equal(behindDoor.aiNode, path.GetNextNode(start));
 		Assert.Equal(map.GetNode(4), path.GetNextNode(behindDoor.aiNode));
+	}
+
+	[Fact]
+	public void ABotThatSeesAnotherPlayerAimsAndShootsIt()
+	{
+		BotArena.Level(2, new Vector3(0f, 0f, 0f));
+		BotArena.NodeMap(new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 6f), new Vector3(0f, 0f, 12f));
+		Player[] bots = BotArena.SpawnBots();
+		bots[1].transform.position = new Vector3(0f, 0f, 12f);
+		bots[1].GetComponent<PlayerBot>().enabled = false;
+		float health = bots[1].actorHealth.health;
+
+		Assert.True(BotArena.RunUntil(() => bots[1].actorHealth.health < health, 300));
+		Assert.Equal(PlayerBot.State.Attacking, bots[0].GetComponent<PlayerBot>().stateMachine.state);
 	}
 }
