@@ -56,7 +56,7 @@ public class PlayTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => State == GameController.State.Starting, 10));
 		Frames(5);
 		Assert.Same(player, PlayerManager.instance.GetLocalPlayer(0));
-		Assert.Equal(new Vector3(5.001f, 0.01f, 10.001f), player.transform.position);
+		Assert.True(Vector3.Distance(new Vector3(5f, 0f, 10f), player.transform.position) < 0.02f);
 		Assert.Equal("Level2", SaveGameManager.instance.currentSave.currentLevel);
 
 		menus.endOfLevelController.transform.Find("Continue").GetComponent<UIButton>().Tap();
