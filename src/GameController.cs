@@ -458,8 +458,10 @@ public class GameController : SingletonBehaviour<GameController>
 		if (GameSession.instance.gameMode != GameSession.GameMode.Multiplayer)
 		{
 			// Before a cutscene, play drops to one full-screen menu manager, and the loading
-			// screen callback moves the machine on; the loop waits for that.
-			if(ScriptableObjectSingleton<LevelMetadata>.instance.GetNextLevel(ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails).isCutscene)
+			// screen callback moves the machine on; the loop waits for that. The last level of an
+			// episode has no next level and ends as any other level does.
+			LevelMetadata.LevelDetails nextLevel = ScriptableObjectSingleton<LevelMetadata>.instance.GetNextLevel(ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails);
+			if(nextLevel != null && nextLevel.isCutscene)
 			{
 				MenuManagerFactory.instance.RegenerateMenuManagers(1);
 				MenuManager menuManager = MenuManagerFactory.instance.GetMenuManager(0);
@@ -598,6 +600,16 @@ public class GameController : SingletonBehaviour<GameController>
 		else
 		{
 			LevelMetadata.LevelDetails nextLevelDetails = ScriptableObjectSingleton<LevelMetadata>.instance.GetNextLevel(ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails);
+			// After the last level of an episode the game goes back to the title screen, whose
+			// load ends this level's objects and this routine with them.
+			if(nextLevelDetails == null)
+			{
+				MenuManagerFactory.instance.GetMenuManager().gameStarter.LoadTitleScreen();
+				while(true)
+				{
+					yield return null;
+				}
+			}
 			nextSceneName = nextLevelDetails.sceneName;
 			// Progress is saved to the next level before loading, so continuing a save starts
 			// there.

@@ -62,4 +62,14 @@ public class PlayTests : EngineTest
 		menus.endOfLevelController.transform.Find("Continue").GetComponent<UIButton>().Tap();
 		Assert.True(EngineHost.RunUntil(() => State == GameController.State.Playing, 30));
 	}
+
+	[Fact]
+	public void FinishingTheLastLevelOfAnEpisodeGoesBackToTheTitleScreen()
+	{
+		StartLevel("Ending");
+		NewExit().SendMessage("OnTriggerEnter", PlayerManager.instance.GetLocalPlayer(0).collider);
+
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 600));
+		Assert.False(GameController.hasInstance);
+	}
 }
