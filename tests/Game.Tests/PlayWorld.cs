@@ -213,7 +213,12 @@ public static class PlayWorld
 		Set(hud, "_genericMessageText", Child<SpriteText>(go, "Message"));
 		Set(hud, "_genericMessageIconAnchor", Node(go, "Icon").transform);
 		var indicator = Child<DamageIndicator>(go, "DamageIndicator");
-		Set(indicator, "_segments", new Renderer[0]);
+		var segments = new Renderer[4];
+		for (int i = 0; i < segments.Length; i++)
+		{
+			segments[i] = Child<MeshRenderer>(indicator.gameObject, "Segment" + i);
+		}
+		Set(indicator, "_segments", segments);
 		Set(hud, "_damageIndicator", indicator);
 		var dialog = Child<NSDialogSystem>(go, "Dialog");
 		Set(dialog, "_dialogBox", Node(dialog.gameObject, "Box"));
@@ -263,6 +268,7 @@ public static class PlayWorld
 		var movement = go.AddComponent<PlayerMovement>();
 		var animation = go.AddComponent<PlayerAnimation>();
 		var player = go.AddComponent<Player>();
+		go.AddComponent<PlayerBot>().enabled = false;
 		player.audioSource = go.AddComponent<MultiAudioSource>();
 
 		Transform eye = Child<Transform>(go, "Eye");
@@ -282,7 +288,10 @@ public static class PlayWorld
 		Set(player, "_meshRenderer", mesh);
 		Set(player, "_animationTree", tree);
 		Set(player, "_mutantTrail", Child<TrailRenderer>(go, "Trail"));
-		Set(player, "_playerDissolveEffect", Child<DissolveEffect>(model, "Dissolve"));
+		var dissolve = Child<DissolveEffect>(model, "Dissolve");
+		Set(dissolve, "_targetRenderers", new Renderer[] { mesh });
+		Set(dissolve, "_dissolveEffectShader", Shader.Find("Dissolve"));
+		Set(player, "_playerDissolveEffect", dissolve);
 		Set(player, "_playerMutantEffect", Child<MutantEffect>(model, "Mutant"));
 		Set(player, "_mutantLoopSource", Child<MultiAudioSource>(go, "MutantLoop"));
 
@@ -316,6 +325,8 @@ public static class PlayWorld
 		Set(weapon, "_damage", damage);
 		Set(weapon, "_maxAmmo", maxAmmo);
 		Set(weapon, "_type", type);
+		Set(weapon, "_weaponIconPrefab", EngineHost.NewPrefab(name + "Icon").AddComponent<PackedSprite>().gameObject);
+		Set(weapon, "_ammoIconPrefab", EngineHost.NewPrefab(name + "Ammo").AddComponent<PackedSprite>().gameObject);
 		return weapon;
 	}
 }
