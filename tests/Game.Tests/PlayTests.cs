@@ -6,11 +6,14 @@ public class PlayTests : EngineTest
 	Weapon _pistol, _shotgun, _chaingun, _launcher;
 	GameObject _playerPrefab;
 
-	GameObject StartLevel(string level, GameSession.GameMode mode = GameSession.GameMode.SinglePlayer, int players = 1, int bots = 0)
+	GameObject StartLevel(string level, GameSession.GameMode mode = GameSession.GameMode.SinglePlayer, int players = 1, int bots = 0,
+		GameSession.MultiplayerMode multiplayerMode = GameSession.MultiplayerMode.Deathmatch)
 	{
 		PlayWorld.Framework();
-		GameSession.instance.SetupSessionForMultiplayer(mode, GameSession.MultiplayerMode.Deathmatch, GameSession.Connectivity.Offline, players, bots, 3);
+		GameSession.instance.SetupSessionForMultiplayer(mode, multiplayerMode, GameSession.Connectivity.Offline, players, bots, 3);
 		GameSession.instance.difficulty = GameSession.Difficulty.Medium;
+		GameSession.instance.fragLimit = 3;
+		GameSession.instance.enableBotAI = false;
 		SaveGameManager.instance.SelectSlot(mode == GameSession.GameMode.Coop, 0);
 		Application.LoadLevel(level);
 		Frames(1);
@@ -18,9 +21,11 @@ public class PlayTests : EngineTest
 		_shotgun = PlayWorld.NewWeapon("Shotgun", 1, 40f, 20);
 		_chaingun = PlayWorld.NewWeapon("Chaingun", 2, 10f, 200);
 		_launcher = PlayWorld.NewWeapon("Launcher", 3, 100f, 10, Weapon.WeaponType.Projectile);
+		PlayWorld.Set(_launcher, "_projectilePrefab", PlayWorld.Rocket());
 		_playerPrefab = PlayWorld.PlayerPrefab(_pistol, _shotgun, _chaingun, _launcher);
 		GameObject common = PlayWorld.Level(_playerPrefab);
 		EngineHost.RunUntil(() => GameController.instance.stateMachine.state == GameController.State.Playing, 30);
+		Frames(1);
 		return common;
 	}
 
@@ -107,10 +112,10 @@ public class PlayTests : EngineTest
 	[Fact]
 	public void TheGamepadMovesThePlayerAndItsTriggerFiresTheWeapon()
 	{
+		Input.SetJoystickNames("Controller (Xbox 360 For Windows)");
 		StartLevel("Level1");
 		Player player = Local(0);
 		Vector3 start = player.transform.position;
-		Input.SetJoystickNames("Controller (Xbox 360 For Windows)");
 		Input.SetAxis("Joy1 Axis 2", -1f);
 		Input.SetKey(KeyCode.Joystick1Button5, true);
 		Frames(10);
@@ -159,5 +164,145 @@ public class PlayTests : EngineTest
 		go.SetActive(true);
 		Frames(1);
 		return pickup;
+	}
+
+	static void Hit(Actor victim, float damage, Actor attacker)
+	{
+		victim.health.InflictDamage(new DamageInfo(damage, Vector3.forward, victim.transform.position, Vector3.zero, attacker, 0));
+	}
+
+	[Fact]
+	public void ARocketsBlastKillsTheEnemiesAroundItAndScoresTheKillsAsACombo()
+	{
+		Input.SetJoystickNames("Controller (Xbox 360 For Windows)");
+		StartLevel("Level1");
+		Player player = Local(0);
+		Enemy near = NewEnemy(player.transform.position + new Vector3(0f, 0f, 30f));
+		Enemy farther = NewEnemy(player.transform.position + new Vector3(2f, 0f, 31f));
+		Enemy outside = NewEnemy(player.transform.position + new Vector3(0f, 0f, 45f));
+		player.inventory.UnlockWeapon(_launcher);
+		player.inventory.SetAmmoCount(_launcher, 5);
+		player.playerWeapon.EquipWeapon(player.inventory.GetWeaponFromIndex(3));
+		Input.SetKey(KeyCode.Joystick1Button5, true);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<Projectile>() != null, 10));
+		Input.SetKey(KeyCode.Joystick1Button5, false);
+
+		Projectile rocket = Object.FindObjectOfType<Projectile>();
+		Assert.Equal(4, player.inventory.GetAmmoCount(_launcher));
+		Assert.True(EngineHost.RunUntil(() => rocket.transform.position.z > near.transform.position.z - 1f, 200));
+		rocket.SendMessage("OnTriggerEnter", near.collider);
+		Frames(2);
+
+		Assert.True(near.health.isDead && farther.health.isDead);
+		Assert.False(outside.health.isDead);
+		PlayerScore score = ScoreController.instance.GetScore(player.playerInfo);
+		Assert.Equal(2, score.enemiesKilled);
+		Assert.Equal(2, score.maxCombo);
+		Assert.Equal(2, score.maxMultiKill);
+		Assert.True(rocket == null);
+	}
+
+	[Fact]
+	public void ADeadPlayerRestartsTheLevelWhichUndoesWhatHappenedInIt()
+	{
+		StartLevel("Level1");
+		Player player = Local(0);
+		Vector3 spawn = player.transform.position;
+		Enemy enemy = NewEnemy(new Vector3(40f, 0f, 40f));
+		Hit(enemy, 100f, player);
+		var crate = new GameObject("Crate");
+		ObjectTracker.TrackedDestroy(crate);
+		player.transform.position = new Vector3(30f, 0f, 30f);
+
+		Hit(player, 130f, enemy);
+		Assert.True(player.actorHealth.isDead);
+		Assert.Equal(LayerPresets.Corpse, player.gameObject.layer);
+		GameObject gibs = GameObject.Find("Gibs(Clone)");
+		Assert.NotNull(gibs);
+
+		Assert.True(EngineHost.RunUntil(() => !player.actorHealth.isDead, 400));
+		Frames(2);
+		Assert.Equal(100f, player.actorHealth.health);
+		Assert.True(Vector3.Distance(spawn, player.transform.position) < 0.5f);
+		Assert.Equal(LayerPresets.Player, player.gameObject.layer);
+		Assert.False(enemy.health.isDead);
+		Assert.True(crate.activeSelf);
+		Assert.True(gibs == null);
+		Assert.Equal(GameController.State.Playing, State);
+	}
+
+	[Fact]
+	public void ADownedCoopPlayerIsRevivedByTheBuddyOrBleedsOut()
+	{
+		Input.SetJoystickNames("Controller (Xbox 360 For Windows)");
+		StartLevel("Level1", GameSession.GameMode.Coop, 2);
+		Player downed = Local(1), buddy = Local(0);
+
+		Hit(downed, 200f, null);
+		Assert.True(downed.actorHealth.isDowned);
+		Assert.False(downed.actorHealth.isDead);
+		Hit(downed, 10f, null);
+		Assert.False(downed.actorHealth.isDead);
+
+		// The buddy holds the revive button; facing the downed player takes the sphere cast
+		// that the stand-in's physics never hits, so the revival is begun as that check would.
+		Input.SetKey(KeyCode.Joystick1Button0, true);
+		downed.actorHealth.BeginRevival();
+		Frames(150);
+		Assert.False(downed.actorHealth.isDowned);
+		Assert.Equal(50f, downed.actorHealth.health);
+
+		Hit(downed, 200f, null);
+		Assert.True(EngineHost.RunUntil(() => downed.actorHealth.isDead, 1000));
+		Assert.True(buddy.actorHealth.isDead);
+	}
+
+	[Fact]
+	public void InMutantModeTheFirstKillerMutatesAndTheRoleGoesToWhoeverKillsTheMutant()
+	{
+		PlayWorld.SpawnPoint(new Vector3(-20f, 0f, 0f));
+		StartLevel("Arena", GameSession.GameMode.Multiplayer, 1, 2, GameSession.MultiplayerMode.Mutant);
+		Player human = Local(0), bot1 = Local(1), bot2 = Local(2);
+
+		Hit(bot2, 200f, human);
+		Assert.True(human.isMutant);
+		Assert.Equal(2f, human.damageMultiplier);
+		Hit(bot1, 200f, bot2);
+		Assert.False(bot1.actorHealth.isDead);
+
+		Hit(human, 300f, bot1);
+		Assert.False(human.isMutant);
+		Assert.True(bot1.isMutant);
+
+		Hit(bot1, 300f, bot1);
+		Assert.True(GameController.instance.nobodyIsMutant);
+		Assert.False(bot1.isMutant);
+	}
+
+	[Fact]
+	public void ReachingTheFragLimitEndsTheMatchAndShowsTheScoreboard()
+	{
+		PlayWorld.SpawnPoint(new Vector3(-20f, 0f, 0f));
+		StartLevel("Arena", GameSession.GameMode.Multiplayer, 1, 2);
+		Player human = Local(0), bot1 = Local(1), bot2 = Local(2);
+
+		Hit(bot1, 200f, human);
+		Hit(human, 200f, human);
+		Hit(bot2, 200f, human);
+		PlayerScore score = ScoreController.instance.GetScore(human.playerInfo);
+		Assert.Equal(1, score.frags);
+		Assert.Equal(1, score.deaths);
+		Assert.Equal(GameController.State.Playing, State);
+
+		Assert.True(EngineHost.RunUntil(() => !bot1.actorHealth.isDead && !bot2.actorHealth.isDead && !human.actorHealth.isDead, 400));
+		Hit(bot1, 200f, human);
+		Assert.Equal(GameController.State.Playing, State);
+		Hit(bot2, 200f, human);
+		Assert.Equal(GameController.State.Finishing, State);
+		Assert.True(EngineHost.RunUntil(() => State == GameController.State.DisplayScores, 10));
+		MenuManager menus = MenuManagerFactory.instance.GetMenuManager(0);
+		Assert.True(EngineHost.RunUntil(() => menus.currentMenu == menus.scoreMenu, 100));
+		Assert.Equal("3", menus.scoreMenu.transform.Find("Frags0").GetComponent<SpriteText>().Text);
+		Assert.Equal(human.playerInfo.name, menus.scoreMenu.transform.Find("Name0").GetComponent<SpriteText>().Text);
 	}
 }

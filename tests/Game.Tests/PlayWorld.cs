@@ -89,6 +89,7 @@ public static class PlayWorld
 			frags[i] = Child<SpriteText>(scores.gameObject, "Frags" + i);
 			deaths[i] = Child<SpriteText>(scores.gameObject, "Deaths" + i);
 			avatars[i] = Child<MeshRenderer>(scores.gameObject, "Avatar" + i);
+			avatars[i].sharedMaterial = new Material("Avatar");
 		}
 		Set(scores, "_playerNames", names);
 		Set(scores, "_fragsText", frags);
@@ -198,6 +199,7 @@ public static class PlayWorld
 		Set(effects, "_screenEffectMaterial", new Material("ScreenEffect"));
 		Set(effects, "_replacementShader", Shader.Find("Distortion"));
 		effects.additionalCameras = new System.Collections.Generic.List<Camera>();
+		go.AddComponent<CameraFOV>();
 		return go.AddComponent<Camera>();
 	}
 
@@ -217,6 +219,7 @@ public static class PlayWorld
 		for (int i = 0; i < segments.Length; i++)
 		{
 			segments[i] = Child<MeshRenderer>(indicator.gameObject, "Segment" + i);
+			segments[i].sharedMaterial = new Material("Segment");
 		}
 		Set(indicator, "_segments", segments);
 		Set(hud, "_damageIndicator", indicator);
@@ -292,8 +295,19 @@ public static class PlayWorld
 		Set(dissolve, "_targetRenderers", new Renderer[] { mesh });
 		Set(dissolve, "_dissolveEffectShader", Shader.Find("Dissolve"));
 		Set(player, "_playerDissolveEffect", dissolve);
-		Set(player, "_playerMutantEffect", Child<MutantEffect>(model, "Mutant"));
+		var mutant = Child<MutantEffect>(model, "Mutant");
+		Set(mutant, "_targetRenderers", new Renderer[] { mesh });
+		Set(player, "_playerMutantEffect", mutant);
 		Set(player, "_mutantLoopSource", Child<MultiAudioSource>(go, "MutantLoop"));
+		Set(player, "_playerGibEffect", EngineHost.NewPrefab("Gibs"));
+		Set(player, "_weaponCameraRoot", Child<Transform>(go, "WeaponCamera"));
+		var hitSound = Child<MultiSoundBank>(go, "HitSound");
+		Set(hitSound, "_clips", new System.Collections.Generic.List<AudioClip> { null });
+		Set(player, "_playerHitSound", hitSound);
+		foreach (string sound in new[] { "_playerTeleportSound", "_startMutantSound", "_endMutantSound", "_mutantSoundLoop", "_doubleDamageSound" })
+		{
+			Set(player, sound, AudioClip.Create(sound, 4410, 1, 44100, false, false));
+		}
 
 		Set(movement, "_lookVector", eye);
 		Set(animation, "_modelTransform", model.transform);
@@ -316,6 +330,19 @@ public static class PlayWorld
 		Set(player, "_startingWeapon", weapons[0]);
 		Set(player, "_instakillWeapon", weapons[0]);
 		return go;
+	}
+
+	/// <summary>
+	/// A launcher's rocket and the explosion it makes.
+	/// </summary>
+	public static GameObject Rocket()
+	{
+		GameObject explosion = EngineHost.NewPrefab("Explosion");
+		explosion.AddComponent<Explosion>();
+		GameObject rocket = EngineHost.NewPrefab("Rocket");
+		rocket.AddComponent<SphereCollider>().isTrigger = true;
+		Set(rocket.AddComponent<Projectile>(), "_explosionPrefab", explosion);
+		return rocket;
 	}
 
 	public static Weapon NewWeapon(string name, int index, float damage, int maxAmmo, Weapon.WeaponType type = Weapon.WeaponType.Raycast)
