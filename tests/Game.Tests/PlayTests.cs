@@ -27,7 +27,7 @@ public class PlayTests : EngineTest
 		_shotgun = PlayWorld.NewWeapon("Shotgun", 1, 40f, 20);
 		_chaingun = PlayWorld.NewWeapon("Chaingun", 2, 10f, 200);
 		_launcher = PlayWorld.NewWeapon("Launcher", 3, 100f, 10, Weapon.WeaponType.Projectile);
-		PlayWorld.Set(_launcher, "_projectilePrefab", PlayWorld.Rocket());
+		PrefabFields.Set(_launcher, "_projectilePrefab", PlayWorld.Rocket());
 		_playerPrefab = PlayWorld.PlayerPrefab(_pistol, _shotgun, _chaingun, _launcher);
 		GameObject common = PlayWorld.Level(_playerPrefab);
 		EngineHost.RunUntil(() => GameController.instance.stateMachine.state == GameController.State.Playing, 30);
@@ -91,7 +91,7 @@ public class PlayTests : EngineTest
 		go.SetActive(false);
 		go.transform.position = position;
 		go.AddComponent<BoxCollider>();
-		PlayWorld.Set(go.AddComponent<ActorHealth>(), "_startingHealth", health);
+		PrefabFields.Set(go.AddComponent<ActorHealth>(), "_startingHealth", health);
 		var enemy = go.AddComponent<Enemy>();
 		go.SetActive(true);
 		return enemy;
@@ -164,9 +164,9 @@ public class PlayTests : EngineTest
 		var go = new GameObject("Pickup");
 		go.SetActive(false);
 		var pickup = go.AddComponent<Pickup>();
-		PlayWorld.Set(pickup, "_rewardType", type);
-		PlayWorld.Set(pickup, "_rewardedWeapon", weapon);
-		PlayWorld.Set(pickup, "_model", PlayWorld.Node(go, "Model"));
+		PrefabFields.Set(pickup, "_rewardType", type);
+		PrefabFields.Set(pickup, "_rewardedWeapon", weapon);
+		PrefabFields.Set(pickup, "_model", PlayWorld.Node(go, "Model"));
 		go.SetActive(true);
 		Frames(1);
 		return pickup;

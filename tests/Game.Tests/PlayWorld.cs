@@ -1,5 +1,5 @@
-using System.Reflection;
 using UnityEngine;
+using static PrefabFields;
 
 /// <summary>
 /// Builds what the level scenes and the player prefab hold, as the editor would have set them up:
@@ -7,20 +7,6 @@ using UnityEngine;
 /// </summary>
 public static class PlayWorld
 {
-	public static void Set(object target, string field, object value)
-	{
-		for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new System.MissingFieldException(target.GetType().Name, field);
-	}
-
 	public static GameObject Node(GameObject parent, string name)
 	{
 		var go = new GameObject(name);
