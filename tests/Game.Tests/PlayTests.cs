@@ -270,6 +270,11 @@ public class PlayTests : EngineTest
 		StartLevel("Arena", GameSession.GameMode.Multiplayer, 1, 2, GameSession.MultiplayerMode.Mutant);
 		Player human = Local(0), bot1 = Local(1), bot2 = Local(2);
 
+		Hit(human, 300f, human);
+		Hit(bot2, 300f, human);
+		Assert.True(GameController.instance.nobodyIsMutant);
+		Assert.True(EngineHost.RunUntil(() => !human.actorHealth.isDead && !bot2.actorHealth.isDead, 400));
+
 		Hit(bot2, 200f, human);
 		Assert.True(human.isMutant);
 		Assert.Equal(2f, human.damageMultiplier);
@@ -310,5 +315,25 @@ public class PlayTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => menus.currentMenu == menus.scoreMenu, 100));
 		Assert.Equal("3", menus.scoreMenu.transform.Find("Frags0").GetComponent<SpriteText>().Text);
 		Assert.Equal(human.playerInfo.name, menus.scoreMenu.transform.Find("Name0").GetComponent<SpriteText>().Text);
+	}
+
+	[Fact]
+	public void InAMatchPlayersRespawnFarthestFromTheLivingAndFromOthersLastSpawnPoints()
+	{
+		StartLevel("Arena", GameSession.GameMode.Multiplayer, 1, 2);
+		Player human = Local(0);
+		Hit(Local(1), 200f, human);
+		Hit(Local(2), 200f, human);
+		human.transform.position = new Vector3(19f, 0f, 0f);
+		PlayWorld.SpawnPoint(new Vector3(-20f, 0f, 0f));
+		PlayWorld.SpawnPoint(new Vector3(20f, 0f, 0f));
+		LevelManager.instance.FindSpawnPoints();
+
+		var spawns = new System.Collections.Generic.List<Vector3>();
+		GameController.instance.RequestSpawnPoint(Local(1).playerInfo, (position, rotation) => spawns.Add(position));
+		GameController.instance.RequestSpawnPoint(Local(2).playerInfo, (position, rotation) => spawns.Add(position));
+
+		Assert.Equal(-20f, spawns[0].x, 2);
+		Assert.Equal(10f, spawns[1].x, 2);
 	}
 }
