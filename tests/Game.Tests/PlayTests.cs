@@ -305,6 +305,13 @@ public class PlayTests : EngineTest
 		Assert.Equal(1, score.deaths);
 		Assert.Equal(GameController.State.Playing, State);
 
+		HUD hud = CameraController.instance.playerHUDs[0];
+		hud.touchScreenInput.scoreTabPressed = true;
+		Frames(1);
+		ScoreTable table = hud.GetComponentInChildren<ScoreTable>();
+		Assert.EndsWith(")1", table.transform.Find("_playerKills").GetComponent<SpriteText>().Text.Split('\n')[1]);
+		Assert.EndsWith(human.playerInfo.name, table.transform.Find("_playerNames").GetComponent<SpriteText>().Text.Split('\n')[1]);
+
 		Assert.True(EngineHost.RunUntil(() => !bot1.actorHealth.isDead && !bot2.actorHealth.isDead && !human.actorHealth.isDead, 400));
 		Hit(bot1, 200f, human);
 		Assert.Equal(GameController.State.Playing, State);

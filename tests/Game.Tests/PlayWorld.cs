@@ -218,6 +218,12 @@ public static class PlayWorld
 		Set(hud, "_reviveBar", revive);
 		Set(hud, "_reviveBarFill", revive.transform);
 		Set(hud, "_gameplayElements", new GameObject[0]);
+		var table = Child<ScoreTable>(go, "ScoreTable");
+		foreach (string column in new[] { "_playerNames", "_playerKills", "_playerDeaths" })
+		{
+			Set(table, column, Child<SpriteText>(table.gameObject, column));
+		}
+		Set(hud, "_scoreTable", table);
 		return hud;
 	}
 
