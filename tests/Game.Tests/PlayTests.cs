@@ -343,4 +343,87 @@ public class PlayTests : EngineTest
 		Assert.Equal(-20f, spawns[0].x, 2);
 		Assert.Equal(10f, spawns[1].x, 2);
 	}
+
+	[Fact]
+	public void TheEndSwitchRaisesTheAlarmThatOpensLockedDoorsAndWakesSpawnersSirensAndTurrets()
+	{
+		StartLevel("Level1");
+		Player player = Local(0);
+		var level = new GameObject("Level");
+		level.SetActive(false);
+		var endSwitch = PlayWorld.Child<EndSwitch>(level, "EndSwitch");
+		PrefabFields.Set(endSwitch, "_objectsToDisable", new GameObject[0]);
+		PrefabFields.Set(endSwitch, "_renderersToRemoveIllum", new MeshRenderer[0]);
+		PrefabFields.Set(endSwitch, "_audioSource", PlayWorld.Child<MultiAudioSource>(level, "Sound"));
+		PrefabFields.Set(endSwitch, "_explosionSound", AudioClip.Create("Boom", 4410, 1, 44100, false, false));
+		PrefabFields.Set(endSwitch, "_powerDownSound", AudioClip.Create("PowerDown", 4410, 1, 44100, false, false));
+		var door = PlayWorld.Child<Door>(level, "LockedDoor");
+		PrefabFields.Set(door, "_isLocked", true);
+		var spawner = PlayWorld.Child<EnemySpawner>(level, "Spawner");
+		GameObject enemyPrefab = EngineHost.NewPrefab("Imp");
+		enemyPrefab.AddComponent<ActorHealth>();
+		enemyPrefab.AddComponent<Enemy>();
+		PrefabFields.Set(spawner, "_enemyPrefab", enemyPrefab);
+		PrefabFields.Set(spawner, "_spawnCount", 2);
+		var siren = PlayWorld.Child<AlarmSiren>(level, "Siren");
+		GameObject lights = PlayWorld.Node(level, "Lights");
+		PrefabFields.Set(siren, "_objectsToShow", new[] { lights });
+		var turret = PlayWorld.Child<Turret>(level, "Turret");
+		PrefabFields.Set(turret, "_model", PlayWorld.Node(level, "TurretModel"));
+		PrefabFields.Set(turret, "_gun", turret.transform);
+		turret.transform.position = player.transform.position + new Vector3(0f, 2f, 5f);
+		level.SetActive(true);
+		Frames(1);
+		Assert.False(lights.activeSelf);
+
+		WalkInto(endSwitch, player);
+		Frames(40);
+		Assert.True(LevelManager.instance.isAlarmTriggered);
+		Assert.True(door.isOpen && !door.isLocked);
+		Assert.True(lights.activeSelf);
+		Frames(120);
+		Assert.True(player.actorHealth.health < 100f);
+		Assert.Equal(2, Object.FindObjectsOfType<Enemy>().Length);
+
+		GameController.instance.RestartLevel();
+		Frames(2);
+		Assert.False(LevelManager.instance.isAlarmTriggered);
+		Assert.True(door.isLocked && !door.isOpen);
+		Assert.False(lights.activeSelf);
+		Assert.Empty(Object.FindObjectsOfType<Enemy>());
+	}
+
+	[Fact]
+	public void ASecretDoorShotOpenCountsItsSecretForTheEndOfLevelStats()
+	{
+		StartLevel("Level1");
+		Player player = Local(0);
+		var go = new GameObject("SecretDoor");
+		go.SetActive(false);
+		go.AddComponent<MeshRenderer>();
+		go.AddComponent<BoxCollider>();
+		var door = go.AddComponent<SecretDoor>();
+		var dust = PlayWorld.Child<ParticleSystem>(go, "Dust");
+		dust.gameObject.AddComponent<MeshRenderer>();
+		PrefabFields.Set(door, "_destroyEffect", dust);
+		var area = PlayWorld.Child<TriggerTracker>(go, "SecretArea");
+		PrefabFields.Set(door, "_triggerTracker", area);
+		go.SetActive(true);
+		LevelManager.instance.Reset();
+		Frames(1);
+
+		door.InflictDamage(new DamageInfo(25f, Vector3.forward, go.transform.position, Vector3.zero, player, 0));
+		Frames(2);
+		Assert.True(door.opened);
+		Assert.False(go.collider.enabled);
+		WalkInto(area, player);
+		WalkInto(area, player);
+		Assert.Equal(1, ScoreController.instance.GetScore(player.playerInfo).secretsFound);
+
+		NewExit().SendMessage("OnTriggerEnter", player.collider);
+		MenuManager menus = MenuManagerFactory.instance.GetMenuManager(0);
+		Assert.True(EngineHost.RunUntil(() => menus.currentMenu == menus.endOfLevelMenu, 600));
+		Assert.Equal("1", menus.endOfLevelMenu.transform.Find("Secrets").GetComponent<SpriteText>().Text);
+		Assert.Equal("/1", menus.endOfLevelMenu.transform.Find("SecretsTotal").GetComponent<SpriteText>().Text);
+	}
 }
