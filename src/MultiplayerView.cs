@@ -402,6 +402,9 @@ public class MultiplayerView : MonoBehaviour
 				else if (parameterInfo.ParameterType == typeof(string)) {
 					string argument = null;		buffer.Serialize(ref argument);		arguments.Add(argument);
 				}
+				else if (parameterInfo.ParameterType == typeof(MultiplayerBuffer)) {
+					MultiplayerBuffer argument = new MultiplayerBuffer(new byte[0]);		buffer.Serialize(ref argument);		arguments.Add(argument);
+				}
 				else {
 					DebugUtils.LogError("RPC Error: Parameter type " + parameterInfo.ParameterType + " unsupported");
 					return;

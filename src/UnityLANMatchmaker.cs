@@ -17,14 +17,14 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
     private static HostData _registeredHostData;
     private static bool _hostRegistered = false;
     private static bool _searchingForHosts = false;
-    private static Dictionary<IPAddress, HostData> _foundHostData;
+    private static Dictionary<EndPoint, HostData> _foundHostData;
     private Socket _broadcastListenSocket = null;
 
     public override void Awake() {
         base.Awake();
 
 		if (instance == this) {
-	        _foundHostData = new Dictionary<IPAddress, HostData>();
+	        _foundHostData = new Dictionary<EndPoint, HostData>();
 	        _registeredHostData = null;
 	        _hostRegistered = false;
 	        _instance = this;
@@ -148,8 +148,9 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
         DebugUtils.Log("Stopped searching for clients");
 	}
 
+	// The build setting names the address the search goes to (the LAN's broadcast address).
 	private IPAddress GetBroadcastAddress() {
-		return System.Net.IPAddress.Broadcast;
+		return IPAddress.Parse(BuildPrefs.GetString("lanBroadcastAddress", IPAddress.Broadcast.ToString()));
 	}
 
     private IEnumerator SearchForHosts(string gameType) {
@@ -174,8 +175,8 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
                 byte[] sendData = Encoding.UTF8.GetBytes(gameType);
                 socket.SendTo(sendData, endPoint);
             }
-			// receive any answers
-            if (IsSocketUseable(socket, true, 1000)) {
+			// receive any answers, one from each host that answered
+            while (IsSocketUseable(socket, true, 1000)) {
                 IPEndPoint server = new IPEndPoint(IPAddress.Any, 0);
                 EndPoint serverEndPoint = server;
                 DebugUtils.Log("Receiving reply from server");
@@ -195,7 +196,7 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
                         hostData.port = int.Parse(details[7]);
                         hostData.guid = details[8];
                         hostData.passwordProtected = bool.Parse(details[9]);
-                        _foundHostData[server.Address] = hostData;
+                        _foundHostData[serverEndPoint] = hostData;
                     }
                     else if (details[0] != gameType) {
                         DebugUtils.Log("Incorrect game type : " + details[0]);

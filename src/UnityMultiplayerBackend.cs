@@ -1316,7 +1316,7 @@ public class UnityMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 		
 		if (useLANMatchmaker)
 		{
-			errorCode = Network.Connect(data.ip[0], serverPort);
+			errorCode = Network.Connect(data.ip[0], data.port);
 		}
 		else
 		{
