@@ -25,7 +25,6 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
 
 		if (instance == this) {
 	        _foundHostData = new Dictionary<EndPoint, HostData>();
-	        _registeredHostData = null;
 	        _hostRegistered = false;
 	        _instance = this;
 		}
