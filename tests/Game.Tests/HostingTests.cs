@@ -111,3 +111,33 @@ public class HostingTests : EngineTest
 		Assert.Equal(new[] { "disconnected FailedToConnect" }, probe.heard);
 	}
 }
+
+public class SignInTests : EngineTest
+{
+	public override void Dispose()
+	{
+		Multiplayer.backend = null;
+		base.Dispose();
+	}
+
+	[Fact]
+	public void GameCenterAndGooglePlayRefuseSignInSoAMatchSearchEndsInFailedToAuthenticate()
+	{
+		var probe = new GameObject("Probe").AddComponent<NetProbe>();
+		new GameObject("Multiplayer").AddComponent<Multiplayer>();
+		var gameCenter = new GameObject("GameCenter").AddComponent<GameCenterMultiplayerBackend>();
+		var googlePlay = new GameObject("GooglePlay").AddComponent<GPGSMultiplayerBackend>();
+
+		Multiplayer.SwitchBackend(gameCenter);
+		gameCenter.FindMatch(2, 4, false);
+		Multiplayer.SwitchBackend(googlePlay);
+		googlePlay.FindMatch(2, 4, true);
+		bool? signedIn = null;
+		googlePlay.SignIn(ok => signedIn = ok);
+
+		Assert.Equal(new[] { "disconnected FailedToAuthenticate", "disconnected FailedToAuthenticate" }, probe.heard);
+		Assert.False(signedIn);
+		Assert.False(googlePlay.isSignedIn);
+		Assert.Equal(Multiplayer.ConnectionState.Disconnected, gameCenter.connectionState);
+	}
+}
