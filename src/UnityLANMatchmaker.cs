@@ -35,6 +35,9 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
 			_broadcastListenSocket.Close();
 			_broadcastListenSocket = null;
 		}
+		// Its broadcast and search routines end with it, so a new matchmaker starts afresh.
+		_hostRegistered = false;
+		_searchingForHosts = false;
 	}
 	
 	public static void RegisterHost(string gameType, string gameName, string comment = "") {

@@ -47,8 +47,6 @@ public class HostingTests : EngineTest
 		HostData host = backend.PollHostList()[0];
 		Assert.Equal((GameType, "127.0.0.1", backend.serverPort, Network.player.guid, 1, backend.playerLimit),
 			(host.gameType, host.ip[0], host.port, host.guid, host.connectedPlayers, host.playerLimit));
-		// The search ends after its five seconds.
-		Frames(300);
 	}
 
 	[Fact]

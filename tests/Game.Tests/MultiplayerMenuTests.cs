@@ -146,7 +146,6 @@ public class MultiplayerMenuTests : EngineTest
 		Assert.Equal(Language.Get("UI_MULTIPLAYER_CONNECTING"), rig.dialogText);
 		// Nobody answers at the host's address, so the connection fails and the dialog says so.
 		Assert.True(EngineHost.RunUntil(() => rig.dialogText == Language.Get("UI_ERROR_FAILEDTOCONNECT"), 120));
-		Frames(300);
 	}
 
 	[Fact]
