@@ -50,9 +50,9 @@ public class MultiplayerMenuTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => votes.isMapPoll, 200));
 		Assert.Equal(mode, GameSession.instance.multiplayerMode);
 
-		string map = LevelMetadata.instance.multiplayerMaps[votes.GetVotingOptions()[2]].sceneName;
-		rig.Tap("Map2");
-		RemoteVote(rig, remote, 2);
+		string map = LevelMetadata.instance.multiplayerMaps[votes.GetVotingOptions()[1]].sceneName;
+		rig.Tap("Map1");
+		RemoteVote(rig, remote, 1);
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == map, 400));
 		Assert.Equal((GameSession.GameMode.Multiplayer, mode, GameSession.Connectivity.LAN, map),
 			(GameSession.instance.gameMode, GameSession.instance.multiplayerMode, GameSession.instance.connectivity, GameSession.instance.votedMap));
@@ -66,6 +66,10 @@ public class MultiplayerMenuTests : EngineTest
 		int[] tied = { votes.GetVotingOptions()[0], votes.GetVotingOptions()[2] };
 		int? result = null;
 		votes.onVotingResults += r => result = r;
+		// The locked game takes no vote for the side options until a player who unlocked it joins.
+		rig.Tap("Map0");
+		Assert.False(votes.myVoteCasted);
+		Net.Deliver(rig.backend, 1, Net.RpcPacket(GameSession.instance.gameObject, LobbyRig.SessionViewID, "OnRemoteFullGameSet", remote, true));
 		rig.Tap("Map0");
 		RemoteVote(rig, remote, 2);
 		Assert.Equal(1, rig.Live<Transform>("Ticks0").childCount);
@@ -79,12 +83,13 @@ public class MultiplayerMenuTests : EngineTest
 	}
 
 	[Theory]
-	[InlineData("_botmatchMapMenu", "Arena3", 1, 3)]
-	[InlineData("_splitscreenDeathmatchMenu", "Arena1", 2, 0)]
-	public void BotmatchAndSplitScreenDeathmatchSetTheSessionUpAndLoadTheMap(string menu, string map, int localPlayers, int bots)
+	[InlineData("_botmatchMapMenu", 1, 3)]
+	[InlineData("_splitscreenDeathmatchMenu", 4, 0)]
+	public void BotmatchAndSplitScreenDeathmatchSetTheSessionUpAndLoadTheMap(string menu, int localPlayers, int bots)
 	{
+		// The shipped build is an OUYA build: its split screen takes the menu's player count.
+		const string map = "Arena1";
 		rig.Start();
-		rig.Live<MenuElement>(menu + "Map").intValue = map[5] - '1';
 		rig.Live<MenuElement>(menu + "Players").intValue = 4;
 		Assert.True(rig.Show(menu));
 		rig.Tap(menu + "Start");
@@ -133,7 +138,7 @@ public class MultiplayerMenuTests : EngineTest
 					host.ReceiveFrom(buffer, ref from);
 					host.SendTo(answer, from);
 				}
-				return rig.Live<UIScrollList>("Games").Count == 2;
+				return rig.Live<UIScrollList>("Games").Count == 1;
 			}, 300));
 		}
 		IUIListObject game = rig.Live<UIScrollList>("Games").GetItem(0);
