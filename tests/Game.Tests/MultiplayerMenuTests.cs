@@ -42,7 +42,9 @@ public class MultiplayerMenuTests : EngineTest
 	{
 		MultiplayerPlayer remote = HostAndJoin();
 		MultiplayerVotingSystem votes = MultiplayerVotingSystem.instance;
-		GameSession.MultiplayerMode mode = GameModeMetadata.instance.gameModes[votes.GetVotingOptions()[1]].mode;
+		GameModeMetadata.GameModeDetails option = GameModeMetadata.instance.gameModes[votes.GetVotingOptions()[1]];
+		GameSession.MultiplayerMode mode = option.mode;
+		Assert.Equal(Language.Get(option.nameTag), rig.Live<SpriteText>("MapName1").Text);
 		rig.Tap("Map1");
 		RemoteVote(rig, remote, 0);
 		RemoteVote(rig, remote, 1);

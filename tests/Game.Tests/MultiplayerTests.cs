@@ -88,6 +88,7 @@ public static class Net
 			switch (a)
 			{
 				case int i: b.Serialize(ref i); break;
+				case bool f: b.Serialize(ref f); break;
 				case string s: b.Serialize(ref s); break;
 				case Vector3 v: b.Serialize(ref v); break;
 				case Quaternion q: b.Serialize(ref q); break;
@@ -247,6 +248,13 @@ public class MultiplayerTests : EngineTest
 		Assert.Same(remote, theirs.owner);
 		Assert.Equal(Vector3.up, theirs.transform.position);
 		Assert.False(theirs.isMine);
+
+		// A late joiner is sent both objects, the host's and the remote's, to spawn.
+		int caughtUp = 0;
+		Application.RegisterLogCallback((text, stack, type) => { if (text == "Sending reliable RPC packet: " + (1 << 2)) caughtUp++; });
+		Net.Join(backend, 2);
+		Application.RegisterLogCallback(null);
+		Assert.Equal(2, caughtUp);
 
 		backend.SendMessage("OnPlayerDisconnected", Net.Peer(1));
 		EngineHost.Frame();
