@@ -84,6 +84,22 @@ public class HostingTests : EngineTest
 	}
 
 	[Fact]
+	public void HostingOnTheLanWithItsPortTakenEndsInNetworkUnavailable()
+	{
+		var probe = new GameObject("Probe").AddComponent<NetProbe>();
+		UnityMultiplayerBackend backend = Backend(true);
+		using (var other = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+		{
+			other.Bind(new IPEndPoint(IPAddress.Loopback, UnityLANMatchmaker.broadcastPort));
+			backend.StartServer();
+			Frames(2);
+		}
+		Assert.Equal(Multiplayer.ConnectionState.Disconnected, Multiplayer.connectionState);
+		Assert.False(Network.isServer);
+		Assert.Equal("disconnected NetworkUnavailable", probe.heard.Last());
+	}
+
+	[Fact]
 	public void AutomatchWithNoHostToJoinHostsAndRegistersWithTheMasterServer()
 	{
 		UnityMultiplayerBackend backend = Backend(false);
