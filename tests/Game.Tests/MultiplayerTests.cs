@@ -138,11 +138,20 @@ public static class Net
 		return backend;
 	}
 
-	/// <summary>A remote player connects, makes its channels ready and asks to join.</summary>
+	/// <summary>
+	/// A remote player connects, network-instantiates its two channels (their copies arrive here
+	/// with its index as group), makes them ready and asks to join.
+	/// </summary>
 	public static MultiplayerPlayer Join(UnityMultiplayerBackend backend, int expectedIndex)
 	{
 		NetworkPlayer peer = Peer(expectedIndex);
 		backend.SendMessage("OnPlayerConnected", peer);
+		foreach (string prefab in new[] { "_reliableChannelPrefab", "_unreliableChannelPrefab" })
+		{
+			var channel = UnityEngine.Object.Instantiate((UnityMultiplayerChannel)backend.GetType().GetField(prefab, Any).GetValue(backend));
+			channel.networkView.group = expectedIndex;
+		}
+		EngineHost.Frame();
 		Rpc(backend, "OnPlayerChannelsReady", peer, peer, "Remote", peer.guid, peer.ipAddress);
 		Rpc(backend, "OnPlayerJoined", peer, expectedIndex);
 		return Multiplayer.GetPlayerFromIndex(expectedIndex);
@@ -182,7 +191,8 @@ public class MultiplayerTests : EngineTest
 		state.Serialize(ref id);
 		state.Serialize(ref isRPC);
 		state.Serialize(ref value);
-		Net.Deliver(backend, 1, state.data);
+		UnityMultiplayerChannel unreliable = UnityEngine.Object.FindObjectsOfType<UnityMultiplayerChannel>().Single(c => c.networkView.group == 1 && c.networkView.stateSynchronization == NetworkStateSynchronization.Unreliable);
+		Net.Rpc(unreliable, "OnChannelPacket", Net.Peer(1), 1 << 0, state.data);
 		Assert.Equal(42, probe.synced);
 
 		var extra = new MultiplayerBuffer();
