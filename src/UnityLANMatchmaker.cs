@@ -177,8 +177,8 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
                 byte[] sendData = Encoding.UTF8.GetBytes(gameType);
                 socket.SendTo(sendData, endPoint);
             }
-			// receive any answers, one from each host that answered
-            while (IsSocketUseable(socket, true, 1000)) {
+			// receive any answers
+            if (IsSocketUseable(socket, true, 1000)) {
                 IPEndPoint server = new IPEndPoint(IPAddress.Any, 0);
                 EndPoint serverEndPoint = server;
                 DebugUtils.Log("Receiving reply from server");
