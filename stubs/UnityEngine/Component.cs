@@ -112,7 +112,7 @@ namespace UnityEngine
 
 		internal override void EngineDeactivate()
 		{
-			if (enabled) EngineHost.Invoke(this, "OnDisable", null, false);
+			if (m_EngineAwoken && enabled) EngineHost.Invoke(this, "OnDisable", null, false);
 			StopAllCoroutines();
 		}
 

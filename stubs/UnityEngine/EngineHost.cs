@@ -218,7 +218,7 @@ namespace UnityEngine
 			s_PendingOperation = null;
 			foreach (GameObject go in GameObject.s_All.ToArray())
 			{
-				if (!go.m_Destroyed && go.transform.parent == null && !go.m_DontDestroyOnLoad) go.DestroyNow();
+				if (!go.m_Destroyed && go.transform.parent == null && !go.m_DontDestroyOnLoad && (go.hideFlags & HideFlags.DontSaveInBuild) == 0) go.DestroyNow();
 			}
 			Application.s_LoadedLevelName = level;
 			Application.s_LoadedLevel = LevelIndex(level);

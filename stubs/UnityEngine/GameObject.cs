@@ -82,12 +82,15 @@ namespace UnityEngine
 		{
 			foreach (Component c in m_Components.ToArray())
 			{
+				// A component that switches its object off while waking stops the others waking.
+				if (nowActive && !activeInHierarchy) return;
 				if (c.m_Destroyed) continue;
 				if (nowActive) c.EngineActivate();
 				else c.EngineDeactivate();
 			}
 			foreach (Transform child in transform.ChildrenSnapshot())
 			{
+				if (nowActive && !activeInHierarchy) return;
 				if (child.gameObject.m_ActiveSelf) child.gameObject.OnHierarchyActiveChanged(nowActive);
 			}
 		}
