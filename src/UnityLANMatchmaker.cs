@@ -17,15 +17,14 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
     private static HostData _registeredHostData;
     private static bool _hostRegistered = false;
     private static bool _searchingForHosts = false;
-    private static Dictionary<IPAddress, HostData> _foundHostData;
+    private static Dictionary<EndPoint, HostData> _foundHostData;
     private Socket _broadcastListenSocket = null;
 
     public override void Awake() {
         base.Awake();
 
 		if (instance == this) {
-	        _foundHostData = new Dictionary<IPAddress, HostData>();
-	        _registeredHostData = null;
+	        _foundHostData = new Dictionary<EndPoint, HostData>();
 	        _hostRegistered = false;
 	        _instance = this;
 		}
@@ -36,6 +35,9 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
 			_broadcastListenSocket.Close();
 			_broadcastListenSocket = null;
 		}
+		// Its broadcast and search routines end with it, so a new matchmaker starts afresh.
+		_hostRegistered = false;
+		_searchingForHosts = false;
 	}
 	
 	public static void RegisterHost(string gameType, string gameName, string comment = "") {
@@ -148,8 +150,9 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
         DebugUtils.Log("Stopped searching for clients");
 	}
 
+	// The build setting names the address the search goes to (the LAN's broadcast address).
 	private IPAddress GetBroadcastAddress() {
-		return System.Net.IPAddress.Broadcast;
+		return IPAddress.Parse(BuildPrefs.GetString("lanBroadcastAddress", IPAddress.Broadcast.ToString()));
 	}
 
     private IEnumerator SearchForHosts(string gameType) {
@@ -195,7 +198,7 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
                         hostData.port = int.Parse(details[7]);
                         hostData.guid = details[8];
                         hostData.passwordProtected = bool.Parse(details[9]);
-                        _foundHostData[server.Address] = hostData;
+                        _foundHostData[serverEndPoint] = hostData;
                     }
                     else if (details[0] != gameType) {
                         DebugUtils.Log("Incorrect game type : " + details[0]);
