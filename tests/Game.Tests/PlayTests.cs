@@ -90,7 +90,10 @@ public class PlayTests : EngineTest
 		var go = new GameObject("Enemy");
 		go.SetActive(false);
 		go.transform.position = position;
-		go.AddComponent<BoxCollider>();
+		go.layer = LayerPresets.Monster;
+		var box = go.AddComponent<BoxCollider>();
+		box.center = Vector3.up;
+		box.size = new Vector3(1f, 2f, 1f);
 		PrefabFields.Set(go.AddComponent<ActorHealth>(), "_startingHealth", health);
 		var enemy = go.AddComponent<Enemy>();
 		go.SetActive(true);
@@ -122,12 +125,14 @@ public class PlayTests : EngineTest
 		StartLevel("Level1");
 		Player player = Local(0);
 		Vector3 start = player.transform.position;
+		Enemy enemy = NewEnemy(start + new Vector3(0f, 0f, 20f), 1000f);
 		Input.SetAxis("Joy1 Axis 2", -1f);
 		Input.SetKey(KeyCode.Joystick1Button5, true);
 		Frames(10);
 
 		Assert.True(player.transform.position.z > start.z + 0.5f);
 		Assert.True(player.inventory.GetAmmoCount(_pistol) < 50);
+		Assert.True(enemy.health.health < 1000f);
 	}
 
 	[Fact]
@@ -250,10 +255,10 @@ public class PlayTests : EngineTest
 		Hit(downed, 10f, null);
 		Assert.False(downed.actorHealth.isDead);
 
-		// The buddy holds the revive button; facing the downed player takes the sphere cast
-		// that the stand-in's physics never hits, so the revival is begun as that check would.
+		// The buddy faces the downed player close by and holds the revive button.
+		downed.transform.position = buddy.transform.position + buddy.transform.forward * 3f;
 		Input.SetKey(KeyCode.Joystick1Button0, true);
-		downed.actorHealth.BeginRevival();
+		Assert.True(EngineHost.RunUntil(() => downed.actorHealth.isBeingRevived, 10));
 		Frames(150);
 		Assert.False(downed.actorHealth.isDowned);
 		Assert.Equal(50f, downed.actorHealth.health);

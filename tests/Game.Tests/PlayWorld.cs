@@ -227,7 +227,10 @@ public static class PlayWorld
 		return hud;
 	}
 
-	static TouchScreenInput TouchPrefab()
+	/// <summary>
+	/// The touch controls the HUD makes.
+	/// </summary>
+	public static TouchScreenInput TouchPrefab()
 	{
 		GameObject go = EngineHost.NewPrefab("TouchScreenInput");
 		var touch = go.AddComponent<TouchScreenInput>();
@@ -239,11 +242,11 @@ public static class PlayWorld
 		Set(touch, "_hudCamera", go.AddComponent<Camera>());
 		Set(touch, "_pauseButton", Node(go, "Pause"));
 		Set(touch, "_weaponSwitcherButton", Node(go, "Switcher"));
-		Set(touch, "_virtualMoveBaseGraphic", Child<PackedSprite>(go, "MoveBase"));
-		Set(touch, "_virtualMoveStickGraphic", Child<PackedSprite>(go, "MoveStick"));
 		Set(touch, "_virtualMoveBase", Node(go, "MoveBase"));
 		Set(touch, "_virtualMoveStick", Node(go, "MoveStick"));
-		Set(touch, "_elementsToDisable", new GameObject[0]);
+		Set(touch, "_virtualMoveBaseGraphic", Child<PackedSprite>(go, "MoveBaseGraphic"));
+		Set(touch, "_virtualMoveStickGraphic", Child<PackedSprite>(go, "MoveStickGraphic"));
+		Set(touch, "_elementsToDisable", new[] { touch.transform.Find("Move").gameObject, touch.transform.Find("Fire").gameObject });
 		return touch;
 	}
 
@@ -259,7 +262,7 @@ public static class PlayWorld
 		var health = go.AddComponent<ActorHealth>();
 		var inventory = go.AddComponent<PlayerInventory>();
 		go.AddComponent<PlayerWeapon>();
-		go.AddComponent<PlayerControls>();
+		Set(go.AddComponent<PlayerControls>(), "_targetMask", (LayerMask)(LayerPresets.MonsterMask | LayerPresets.PlayerMask));
 		var movement = go.AddComponent<PlayerMovement>();
 		var animation = go.AddComponent<PlayerAnimation>();
 		var player = go.AddComponent<Player>();
