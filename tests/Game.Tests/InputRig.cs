@@ -20,12 +20,17 @@ public static class InputRig
 	}
 
 	/// <summary>
-	/// Builds the level and runs frames until the game has spawned the local player.
+	/// Builds the level and runs frames until the game has spawned the local player (both, in
+	/// co-op).
 	/// </summary>
-	public static Player Level()
+	public static Player Level(bool coop = false)
 	{
 		var framework = new GameObject("Framework");
 		framework.AddComponent<GameSession>();
+		if (coop)
+		{
+			GameSession.instance.SetupSessionForCoop(GameSession.Difficulty.Medium);
+		}
 		framework.AddComponent<SaveGameManager>();
 		framework.AddComponent<TastySoundManager>();
 		framework.AddComponent<SoundController>();
@@ -47,7 +52,7 @@ public static class InputRig
 		common.AddComponent<GameController>();
 		new GameObject("SpawnPoint").tag = "SpawnPoint";
 
-		EngineHost.RunUntil(() => PlayerManager.instance.GetLocalPlayer(0) != null, 10);
+		EngineHost.RunUntil(() => PlayerManager.instance.GetLocalPlayer(GameSession.instance.numLocalPlayers - 1) != null, 10);
 		return PlayerManager.instance.GetLocalPlayer(0);
 	}
 
@@ -79,7 +84,14 @@ public static class InputRig
 		Set(hud, "_ammoText", Child<SpriteText>(go, "Ammo"));
 		Set(hud, "_centerMessageText", Child<SpriteText>(go, "Center"));
 		Set(hud, "_genericMessageText", Child<SpriteText>(go, "Message"));
-		Set(hud, "_reviveBar", Node(go, "ReviveBar"));
+		GameObject reviveBar = Node(go, "ReviveBar");
+		Set(hud, "_reviveBar", reviveBar);
+		Set(hud, "_reviveBarFill", Node(reviveBar, "Fill").transform);
+		var damageIndicator = Child<DamageIndicator>(go, "DamageIndicator");
+		var segment = Child<MeshRenderer>(go, "Segment");
+		segment.sharedMaterial = new Material((Shader)null);
+		Set(damageIndicator, "_segments", new Renderer[] { segment });
+		Set(hud, "_damageIndicator", damageIndicator);
 		Set(hud, "_gameplayElements", new GameObject[0]);
 		var switcher = Child<WeaponSwitcher>(go, "WeaponSwitcher");
 		Set(switcher, "_playerHUD", hud);
@@ -89,20 +101,39 @@ public static class InputRig
 	}
 
 	/// <summary>
-	/// The touch controls, a child of the HUD, with the weapon switcher's halves beside them.
+	/// A button of the touch controls on the UI layer, its box as big as it is drawn.
+	/// </summary>
+	static GameObject Button(GameObject parent, string name, Vector3 at, float size)
+	{
+		GameObject go = Node(parent, name);
+		go.layer = LayerPresets.UI;
+		go.transform.localPosition = at;
+		go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1f);
+		return go;
+	}
+
+	/// <summary>
+	/// The touch controls, a child of the HUD, with the weapon switcher's halves beside them. Their
+	/// orthographic camera maps the 1280x720 screen's pixels to units, and the buttons lie 10 units
+	/// in front of it: fire at (1140, 110) of the screen, pause at (1240, 690).
 	/// </summary>
 	static TouchScreenInput TouchPrefab()
 	{
 		GameObject go = EngineHost.NewPrefab("TouchScreenInput");
 		var touch = go.AddComponent<TouchScreenInput>();
+		var camera = go.AddComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = 360f;
+		Set(touch, "_hudCamera", camera);
+		GameObject fire = Node(go, "Fire");
+		fire.transform.localPosition = new Vector3(500f, -250f, 10f);
 		Set(touch, "_moveButton", Node(go, "Move").transform);
-		Set(touch, "_fireButton", Node(go, "Fire").transform);
-		Set(touch, "_scoreTabButton", Child<MeshRenderer>(go, "ScoreTab").gameObject);
-		Set(touch, "_shootButton", Child<UIButton>(go, "Shoot"));
-		Set(touch, "_reviveButton", Child<UIButton>(go, "Revive"));
-		Set(touch, "_hudCamera", go.AddComponent<Camera>());
-		Set(touch, "_pauseButton", Node(go, "Pause"));
-		Set(touch, "_weaponSwitcherButton", Node(go, "Switcher"));
+		Set(touch, "_fireButton", fire.transform);
+		Set(touch, "_shootButton", Button(fire, "Shoot", Vector3.zero, 120f).AddComponent<UIButton>());
+		Set(touch, "_reviveButton", Button(go, "Revive", Vector3.zero, 120f).AddComponent<UIButton>());
+		Set(touch, "_scoreTabButton", Button(go, "ScoreTab", new Vector3(-600f, 330f, 10f), 60f).AddComponent<MeshRenderer>().gameObject);
+		Set(touch, "_pauseButton", Button(go, "Pause", new Vector3(600f, 330f, 10f), 60f));
+		Set(touch, "_weaponSwitcherButton", Button(go, "Switcher", new Vector3(0f, 320f, 10f), 200f));
 		Set(touch, "_virtualMoveBase", Node(go, "MoveBase"));
 		Set(touch, "_virtualMoveStick", Node(go, "MoveStick"));
 		Set(touch, "_virtualMoveBaseGraphic", Child<PackedSprite>(go, "MoveBaseGraphic"));
@@ -123,7 +154,7 @@ public static class InputRig
 		go.AddComponent<ActorHealth>();
 		var inventory = go.AddComponent<PlayerInventory>();
 		go.AddComponent<PlayerWeapon>();
-		go.AddComponent<PlayerControls>();
+		Set(go.AddComponent<PlayerControls>(), "_targetMask", (LayerMask)LayerPresets.PlayerMask);
 		Set(go.AddComponent<PlayerMovement>(), "_lookVector", go.transform);
 		var player = go.AddComponent<Player>();
 		player.audioSource = go.AddComponent<MultiAudioSource>();
@@ -134,13 +165,30 @@ public static class InputRig
 		tree.gameObject.AddComponent<Animation>();
 		Set(player, "_meshRenderer", mesh);
 		Set(player, "_animationTree", tree);
-		Set(player, "_eyePosition", Child<Transform>(go, "Eye"));
+		Transform eye = Child<Transform>(go, "Eye");
+		Set(player, "_eyePosition", eye);
+		Set(player, "_downedCameraPosition", Child<Transform>(go, "DownedCamera"));
+		player.autoTargetPosition = eye;
+		var hitSound = Child<MultiSoundBank>(go, "HitSound");
+		Set(hitSound, "_clips", new System.Collections.Generic.List<AudioClip> { AudioClip.Create("Hit", 4410, 1, 44100, false, false) });
+		Set(player, "_playerHitSound", hitSound);
 		Set(player, "_playerModel", new[] { model });
 		Set(player, "_mutantTrail", Child<TrailRenderer>(go, "Trail"));
 		Set(player, "_mutantLoopSource", Child<MultiAudioSource>(go, "MutantLoop"));
 
 		Weapon[] weapons = { Weapon(go, "Pistol", 0), Weapon(go, "Shotgun", 1) };
 		Set(inventory, "_selectableWeapons", weapons);
+		var animationDriver = go.AddComponent<PlayerAnimation>();
+		Set(animationDriver, "_modelTransform", model.transform);
+		Set(animationDriver, "_rootTransform", model.transform);
+		Set(animationDriver, "_spineTransform", model.transform);
+		Set(animationDriver, "_animationTree", tree);
+		Set(animationDriver, "_characterAnimation", tree.animation);
+		Set(animationDriver, "_characterRenderer", mesh);
+		Set(animationDriver, "_eyePosition", eye);
+		Set(animationDriver, "_eyeRootTransform", eye);
+		Set(animationDriver, "_weaponRenderers", new Renderer[] { Child<MeshRenderer>(model, "Hand0"), Child<MeshRenderer>(model, "Hand1") });
+		Set(animationDriver, "_weaponMuzzleFlashRenderers", new Renderer[0]);
 		Set(player, "_startingWeapon", weapons[0]);
 		Set(player, "_instakillWeapon", weapons[0]);
 		return go;

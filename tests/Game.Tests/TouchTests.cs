@@ -7,12 +7,12 @@ public class TouchTests : InputTest
 	PlayerControls _controls;
 	Weapon _shotgun;
 
-	void Spawn()
+	void Spawn(bool coop = false)
 	{
 		PhoneBuild();
 		Screen.width = 1280;
 		Screen.height = 720;
-		_player = InputRig.Level();
+		_player = InputRig.Level(coop);
 		_controls = _player.GetComponent<PlayerControls>();
 		_shotgun = _player.inventory.GetWeaponFromIndex(1);
 		_player.inventory.UnlockWeapon(_shotgun);
@@ -159,5 +159,39 @@ public class TouchTests : InputTest
 		Input.SetJoystickNames();
 		Assert.True(EngineHost.RunUntil(() => touch.touchControlsEnabled, 300));
 		Assert.True(touch.transform.Find("Move").gameObject.activeSelf);
+	}
+
+	/// <summary>
+	/// In co-op each player's buttons answer in its half of the tablet: player 0 holds the right one.
+	/// </summary>
+	[Fact]
+	public void FingersOnTheButtonsFireReviveAndPause()
+	{
+		Spawn(true);
+		Weapon pistol = _player.playerWeapon.selectedWeapon;
+		_player.inventory.SetAmmoCount(pistol, 10);
+
+		Touches(Finger(0, 1140f, 110f, TouchPhase.Began));
+		Touches(Finger(0, 1140f, 110f, TouchPhase.Stationary));
+		Assert.True(_controls.isTriggerPulled);
+		Assert.True(_player.inventory.GetAmmoCount(pistol) < 10);
+		Touches(Finger(0, 1140f, 110f, TouchPhase.Ended));
+		Touches();
+		Assert.False(_controls.isTriggerPulled);
+
+		Player buddy = PlayerManager.instance.GetLocalPlayer(1);
+		buddy.transform.position = _player.transform.position + _player.transform.forward * 3f;
+		buddy.actorHealth.InflictDamage(new DamageInfo(1000f, Vector3.forward, Vector3.zero, Vector3.zero, null, -1));
+		Assert.True(EngineHost.RunUntil(() => _player.CanPerformRevive(), 10));
+		Touches(Finger(1, 1140f, 110f, TouchPhase.Began));
+		Touches(Finger(1, 1140f, 110f, TouchPhase.Stationary));
+		Assert.True(buddy.actorHealth.isBeingRevived);
+		Touches(Finger(1, 1140f, 110f, TouchPhase.Ended));
+		Touches();
+		Assert.False(buddy.actorHealth.isBeingRevived);
+
+		Touches(Finger(2, 1240f, 690f, TouchPhase.Began));
+		Input.SetTouches(Finger(2, 1240f, 690f, TouchPhase.Stationary));
+		Assert.True(EngineHost.RunUntil(() => _player.playerMenu.currentMenu == _player.playerMenu.pauseMenu, 120));
 	}
 }
