@@ -193,6 +193,6 @@ public class SoundController : SingletonBehaviour<SoundController>
 	private SoundLibrary 					_library;
 	
 	[SerializeField]
-	private SoundLibrary[]					_libraryCollection = new SoundLibrary[0];
+	private SoundLibrary[]					_libraryCollection;
 	#endregion
 }

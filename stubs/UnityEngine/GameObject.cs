@@ -106,6 +106,7 @@ namespace UnityEngine
 		{
 			if (componentType == typeof(Transform)) return transform;
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			Object.FillSerializedDefaults(c, 0);
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))

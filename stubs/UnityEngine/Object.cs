@@ -107,6 +107,33 @@ namespace UnityEngine
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
 		}
 
+		/// <summary>
+		/// A script's serialized fields are never null after the engine loads it: arrays and lists come empty,
+		/// strings empty, and serializable classes as new instances, seven levels deep as Unity's serializer goes.
+		/// </summary>
+		internal static void FillSerializedDefaults(object target, int depth)
+		{
+			if (depth > 7) return;
+			for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!IsSerialized(f) || f.GetValue(target) != null) continue;
+					Type type = f.FieldType;
+					object value = null;
+					if (type == typeof(string)) value = "";
+					else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
+					else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+					else if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Object).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly && type.GetConstructor(Type.EmptyTypes) != null)
+					{
+						value = Activator.CreateInstance(type);
+						FillSerializedDefaults(value, depth + 1);
+					}
+					if (value != null) f.SetValue(target, value);
+				}
+			}
+		}
+
 		internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
 		{
 			for (Type t = from.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
