@@ -1,5 +1,5 @@
-using System.Reflection;
 using UnityEngine;
+using static PrefabFields;
 
 /// <summary>
 /// What an offline botmatch level and the player prefab hold for the bot and animation tests: the
@@ -26,24 +26,9 @@ static class BotArena
 		return condition();
 	}
 
-	public static void Set(object target, string field, object value)
-	{
-		for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new System.MissingFieldException(target.GetType().Name, field);
-	}
-
 	static GameObject Child(GameObject parent, string name, Vector3 localPosition)
 	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
+		var go = PlayWorld.Node(parent, name);
 		go.transform.localPosition = localPosition;
 		return go;
 	}

@@ -45,9 +45,9 @@ public class BotTests : EngineTest
 		var effect = new GameObject("Dust");
 		effect.AddComponent<MeshRenderer>();
 		var secretDoor = door.AddComponent<SecretDoor>();
-		BotArena.Set(secretDoor, "_customAINode", behindDoor);
-		BotArena.Set(secretDoor, "_destroyEffect", effect.AddComponent<ParticleSystem>());
-		BotArena.Set(secretDoor, "_triggerTracker", door.AddComponent<TriggerTracker>());
+		PrefabFields.Set(secretDoor, "_customAINode", behindDoor);
+		PrefabFields.Set(secretDoor, "_destroyEffect", effect.AddComponent<ParticleSystem>());
+		PrefabFields.Set(secretDoor, "_triggerTracker", door.AddComponent<TriggerTracker>());
 		AINode start = map.GetNode(0);
 		var path = new AINodePath(map.GetNode(4), false);
 		var entrancePath = new AINodePath(map.GetNode(4), true);

@@ -11,12 +11,7 @@ public class HostingTests : EngineTest
 
 	public HostingTests()
 	{
-		// A free port for this run's LAN search, so runs side by side do not meet.
-		using (var probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
-		{
-			probe.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-			UnityLANMatchmaker.broadcastPort = ((IPEndPoint)probe.LocalEndPoint).Port;
-		}
+		Net.FreeBroadcastPort();
 	}
 
 	public override void Dispose()

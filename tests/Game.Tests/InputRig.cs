@@ -1,5 +1,6 @@
 using UnityEngine;
 using static PrefabFields;
+using static PlayWorld;
 
 /// <summary>
 /// A single-player level as its scene and prefabs hold it, for the input tests: the objects kept
@@ -7,18 +8,6 @@ using static PrefabFields;
 /// </summary>
 public static class InputRig
 {
-	static GameObject Node(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		return Node(parent, name).AddComponent<T>();
-	}
-
 	/// <summary>
 	/// Builds the level and runs frames until the game has spawned the local player (both, in
 	/// co-op).

@@ -1,15 +1,12 @@
-using System.Reflection;
 using UnityEngine;
+using static PrefabFields;
 
 /// <summary>
 /// Builds what the main menu scene holds (session, save, sound and a MenuManagerFactory) and the
 /// MenuManager prefab with its menus, their controllers and buttons wired as the prefab wires them.
 /// </summary>
-public class MenuRig
+public class MenuRig : MenuManagerRig
 {
-	public readonly GameObject prefab = EngineHost.NewPrefab("MenuManager");
-	public MenuManager manager;
-
 	public MenuRig()
 	{
 		var scene = new GameObject("Session");
@@ -17,30 +14,8 @@ public class MenuRig
 		scene.AddComponent<SaveGameManager>();
 		Set(scene.AddComponent<QualityController>(), "_customSettings", new[] { new QualityController.CustomSettings() });
 		scene.AddComponent<PurchaseDatabase>();
-		var sound = new GameObject("Sound");
-		Set(sound.AddComponent<SoundController>(), "_libraryCollection", new SoundLibrary[0]);
-		sound.AddComponent<TastySoundManager>();
-		sound.AddComponent<MultiAudioManager>();
-		sound.AddComponent<MusicManager>();
-
-		var camera = prefab.AddComponent<Camera>();
-		var starter = prefab.AddComponent<GameStarter>();
-		var mm = prefab.AddComponent<MenuManager>();
-		Set(mm, "_menuCamera", camera);
-		Set(mm, "_gameStarter", starter);
-		var capture = Child(prefab, "Capture").AddComponent<CaptureBlurredShot>();
-		Set(mm, "_captureEffect", capture);
-		var shot = Child(capture.gameObject, "Shot");
-		shot.AddComponent<MeshRenderer>();
-		Set(mm, "_captureEffectSprite", shot.AddComponent<Sprite>());
-
-		var logo = Child(prefab, "Logo");
-		var heading = logo.AddComponent<MenuHeading>();
-		Set(heading, "_logoElement", Child(logo, "LogoImage").AddComponent<MenuElementBase>());
-		var headingElement = Child(logo, "Heading");
-		Child(headingElement, "Text").AddComponent<SpriteText>();
-		Set(heading, "_headingElement", headingElement.AddComponent<MenuElement>());
-		mm.logoElement = heading;
+		var mm = NewManager();
+		var starter = prefab.GetComponent<GameStarter>();
 
 		mm.loadingMenu = NewMenu("Loading");
 		mm.loadingMenu.doNotRecordInLinkHistories = true;
@@ -50,18 +25,7 @@ public class MenuRig
 		mm.fadeToBlackOverlay = Element<MenuElement>(mm.fadeToBlackMenu, "Overlay");
 		mm.fadeToBlackOverlay.gameObject.AddComponent<UIPanel>();
 
-		var dialogMenu = NewMenu("Dialog");
-		dialogMenu.doNotRecordInLinkHistories = true;
-		var dialog = mm.dialogController = dialogMenu.gameObject.AddComponent<DialogController>();
-		Set(dialog, "_dialogMenu", dialogMenu);
-		Set(dialog, "_okButton", Button(dialogMenu, "OK", dialog, "OkPressed"));
-		Set(dialog, "_backButton", Button(dialogMenu, "Back", dialog, "BackPressed"));
-		foreach (string text in new[] { "_okText", "_backText", "_dialogText" })
-		{
-			var sprite = Element<SpriteText>(dialogMenu, text);
-			sprite.localized = true;
-			Set(dialog, text, sprite);
-		}
+		NewDialog(mm);
 
 		var pauseMenu = mm.pauseMenu = NewMenu("Pause");
 		var slotMenu = NewMenu("SelectSlot");
@@ -176,20 +140,6 @@ public class MenuRig
 	}
 
 	/// <summary>
-	/// Makes the scene's MenuManagerFactory from the prefab and runs frames until its manager starts.
-	/// </summary>
-	public MenuManager Start()
-	{
-		var factory = new GameObject("MenuManagerFactory");
-		factory.SetActive(false);
-		Set(factory.AddComponent<MenuManagerFactory>(), "_menuManagerPrefab", prefab.GetComponent<MenuManager>());
-		factory.SetActive(true);
-		EngineHost.Frame();
-		EngineHost.Frame();
-		return manager = MenuManagerFactory.instance.GetMenuManager(0);
-	}
-
-	/// <summary>
 	/// Leaves a save on disk, as an earlier run would have: slot files start at 60, co-op after the
 	/// three single-player slots.
 	/// </summary>
@@ -201,91 +151,5 @@ public class MenuRig
 			save.players[i] = new SaveGame.PlayerSave { playerHealth = 80f, inventoryDetails = new SaveGame.InventorySave[4] };
 		}
 		Framework.SaveSystem.SaveGameData(60 + (coop ? 3 : 0) + slot, save);
-	}
-
-	public Menu NewMenu(string name)
-	{
-		return Child(prefab, name).AddComponent<Menu>();
-	}
-
-	public static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	public static T Element<T>(Component parent, string name) where T : Component
-	{
-		return Child(parent.gameObject, name).AddComponent<T>();
-	}
-
-	/// <summary>
-	/// A menu button: a UIButton naming its controller's method, the MenuElement and, if given,
-	/// the menu it links to.
-	/// </summary>
-	public static MenuElement Button(Component parent, string name, MonoBehaviour controller, string method, Menu link = null)
-	{
-		var go = Child(parent.gameObject, name);
-		var button = go.AddComponent<UIButton>();
-		button.scriptWithMethodToInvoke = controller;
-		button.methodToInvoke = method;
-		var element = go.AddComponent<MenuElement>();
-		Set(element, "_linkToMenu", link);
-		return element;
-	}
-
-	/// <summary>
-	/// The live copy of a prefab object, by name.
-	/// </summary>
-	public T Live<T>(string name) where T : Component
-	{
-		foreach (T found in manager.GetComponentsInChildren<T>(true))
-		{
-			if (found.name == name)
-			{
-				return found;
-			}
-		}
-		return null;
-	}
-
-	/// <summary>
-	/// Runs frames until the manager's current menu is the named one and has come in.
-	/// </summary>
-	public bool Await(string menu)
-	{
-		// One frame more, as a tap comes in a later frame than the one that brought the menu in.
-		bool shown = EngineHost.RunUntil(() => manager.currentMenu != null && manager.currentMenu.name == menu && !manager.currentMenu.isTransitioning, 120);
-		EngineHost.Frame();
-		return shown;
-	}
-
-	public bool Show(string menu)
-	{
-		manager.Show(Live<Menu>(menu));
-		return Await(menu);
-	}
-
-	/// <summary>
-	/// Taps a live button, as the UI manager hands it a finger pressed and lifted.
-	/// </summary>
-	public void Tap(string button)
-	{
-		Live<UIButton>(button).Tap();
-	}
-
-	public static void Set(object target, string field, object value)
-	{
-		for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new System.MissingFieldException(target.GetType().Name, field);
 	}
 }

@@ -265,26 +265,26 @@ public class MenuTests : EngineTest
 		{
 			var c = new AnimationClip { name = clip };
 			player.AddClip(c, clip);
-			MenuRig.Set(title, clip, c);
+			PrefabFields.Set(title, clip, c);
 		}
-		MenuRig.Set(title, "_menuClips", new AnimationClip[0]);
-		MenuRig.Set(title, "_playerModelAnimation", player);
-		MenuRig.Set(title, "_player2ModelAnimation", MenuRig.Element<Animation>(title, "Player2"));
+		PrefabFields.Set(title, "_menuClips", new AnimationClip[0]);
+		PrefabFields.Set(title, "_playerModelAnimation", player);
+		PrefabFields.Set(title, "_player2ModelAnimation", MenuRig.Element<Animation>(title, "Player2"));
 		var lift = MenuRig.Element<Animation>(title, "Lift");
 		lift.AddClip(new AnimationClip { name = "Door close" }, "Door close");
 		var door = lift.gameObject.AddComponent<Door>();
-		MenuRig.Set(door, "_animation", lift);
-		MenuRig.Set(title, "_doorAnimation", lift);
-		MenuRig.Set(title, "_elevatorDoor", door);
+		PrefabFields.Set(door, "_animation", lift);
+		PrefabFields.Set(title, "_doorAnimation", lift);
+		PrefabFields.Set(title, "_elevatorDoor", door);
 		foreach (string body in new[] { "player1MaterialHolder", "player2MaterialHolder" })
 		{
 			var skin = MenuRig.Element<MeshRenderer>(title, body);
 			skin.material = new Material((Shader)null);
-			MenuRig.Set(title, body, skin.gameObject);
+			PrefabFields.Set(title, body, skin.gameObject);
 		}
-		MenuRig.Set(title, "_doorCloseSoundEvent", "Lift_Door_Close");
-		MenuRig.Set(title, "_shotgunPumpSoundEvent", "Shotgun_Pump");
-		MenuRig.Set(title, "_uiSoundLibrary", MenuRig.Element<SoundLibrary>(title, "UISounds"));
+		PrefabFields.Set(title, "_doorCloseSoundEvent", "Lift_Door_Close");
+		PrefabFields.Set(title, "_shotgunPumpSoundEvent", "Shotgun_Pump");
+		PrefabFields.Set(title, "_uiSoundLibrary", MenuRig.Element<SoundLibrary>(title, "UISounds"));
 		scene.SetActive(true);
 
 		rig.Start();
@@ -360,11 +360,11 @@ public class MenuTests : EngineTest
 		var cutscene = scene.AddComponent<CutsceneController>();
 		var credits = MenuRig.Element<CreditsScroller>(cutscene, "Credits");
 		var list = MenuRig.Element<UIScrollList>(credits, "List");
-		MenuRig.Set(credits, "_scrollList", list);
-		MenuRig.Set(credits, "_messageTarget", cutscene);
-		MenuRig.Set(credits, "_creditsScrollSpeed", 1f);
-		MenuRig.Set(cutscene, "_credits", credits);
-		MenuRig.Set(cutscene, "_cutsceneLength", 1f);
+		PrefabFields.Set(credits, "_scrollList", list);
+		PrefabFields.Set(credits, "_messageTarget", cutscene);
+		PrefabFields.Set(credits, "_creditsScrollSpeed", 1f);
+		PrefabFields.Set(cutscene, "_credits", credits);
+		PrefabFields.Set(cutscene, "_cutsceneLength", 1f);
 		scene.SetActive(true);
 
 		Frames(30);
@@ -381,30 +381,30 @@ public class MenuTests : EngineTest
 		new GameObject("Session").AddComponent<GameSession>();
 		var menu = new GameObject("Values").AddComponent<Menu>();
 		var volume = MenuRig.Element<MenuElement>(menu, "Volume");
-		MenuRig.Set(volume, "_type", MenuElement.Type.Ranged);
+		PrefabFields.Set(volume, "_type", MenuElement.Type.Ranged);
 		var slider = MenuRig.Element<SliderValueDisplayAndDelegate>(volume, "Slider");
-		MenuRig.Set(slider, "_slider", slider.gameObject.AddComponent<UISlider>());
-		MenuRig.Set(slider, "_element", volume);
+		PrefabFields.Set(slider, "_slider", slider.gameObject.AddComponent<UISlider>());
+		PrefabFields.Set(slider, "_element", volume);
 		var toggle = MenuRig.Element<MenuElement>(menu, "Toggle");
-		MenuRig.Set(toggle, "_type", MenuElement.Type.Boolean);
+		PrefabFields.Set(toggle, "_type", MenuElement.Type.Boolean);
 		var onOff = MenuRig.Element<ToggleValueDisplay>(toggle, "OnOff");
 		var on = MenuRig.Element<PackedSprite>(onOff, "On");
-		MenuRig.Set(onOff, "onSprite", on);
-		MenuRig.Set(onOff, "offSprite", MenuRig.Element<PackedSprite>(onOff, "Off"));
+		PrefabFields.Set(onOff, "onSprite", on);
+		PrefabFields.Set(onOff, "offSprite", MenuRig.Element<PackedSprite>(onOff, "Off"));
 		var choice = MenuRig.Element<MenuElement>(menu, "Choice");
-		MenuRig.Set(choice, "_type", MenuElement.Type.Ranged);
-		MenuRig.Set(choice, "_minValue", 2);
+		PrefabFields.Set(choice, "_type", MenuElement.Type.Ranged);
+		PrefabFields.Set(choice, "_minValue", 2);
 		var names = MenuRig.Element<StringValueDisplay>(choice, "Names");
-		MenuRig.Set(names, "_text", names.gameObject.AddComponent<SpriteText>());
-		MenuRig.Set(names, "_valueTextsFromMinValue", new[] { "A", "B", "C" });
+		PrefabFields.Set(names, "_text", names.gameObject.AddComponent<SpriteText>());
+		PrefabFields.Set(names, "_valueTextsFromMinValue", new[] { "A", "B", "C" });
 		var map = MenuRig.Element<MenuElement>(menu, "Map");
-		MenuRig.Set(map, "_type", MenuElement.Type.Ranged);
+		PrefabFields.Set(map, "_type", MenuElement.Type.Ranged);
 		var mapName = MenuRig.Element<MapStringValueControl>(map, "MapName");
-		MenuRig.Set(mapName, "mapSelectElement", map);
-		MenuRig.Set(mapName, "_text", mapName.gameObject.AddComponent<SpriteText>());
-		MenuRig.Set(mapName, "_mapImageRenderer", mapName.gameObject.AddComponent<MeshRenderer>());
-		MenuRig.Set(mapName, "_startButton", MenuRig.Element<MenuElement>(menu, "Start"));
-		MenuRig.Set(mapName, "_lockIconRenderer", MenuRig.Element<MeshRenderer>(menu, "Lock"));
+		PrefabFields.Set(mapName, "mapSelectElement", map);
+		PrefabFields.Set(mapName, "_text", mapName.gameObject.AddComponent<SpriteText>());
+		PrefabFields.Set(mapName, "_mapImageRenderer", mapName.gameObject.AddComponent<MeshRenderer>());
+		PrefabFields.Set(mapName, "_startButton", MenuRig.Element<MenuElement>(menu, "Start"));
+		PrefabFields.Set(mapName, "_lockIconRenderer", MenuRig.Element<MeshRenderer>(menu, "Lock"));
 		EngineHost.Frame();
 
 		volume.intValue = 25;

@@ -107,7 +107,7 @@ public class MultiplayerMenuTests : EngineTest
 		title.SetActive(false);
 		var model = LobbyRig.Element<MeshRenderer>(title.transform, "Player");
 		model.sharedMaterial = new Material((Shader)null);
-		Net.Set(title.AddComponent<TitleMenu>(), "player1MaterialHolder", model.gameObject);
+		PrefabFields.Set(title.AddComponent<TitleMenu>(), "player1MaterialHolder", model.gameObject);
 		title.GetComponent<TitleMenu>().enabled = false;
 		title.SetActive(true);
 		rig.Start();

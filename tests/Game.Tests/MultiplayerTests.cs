@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static PrefabFields;
 
 /// <summary>
 /// A script on a synced object, as the game's own are: it hears the multiplayer messages, syncs one
@@ -40,14 +43,14 @@ public static class Net
 {
 	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-	public static void Set(object target, string field, object value)
+	/// <summary>A free port for this run's LAN searches, so runs side by side do not meet.</summary>
+	public static void FreeBroadcastPort()
 	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
+		using (var probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
 		{
-			FieldInfo f = t.GetField(field, Any | BindingFlags.DeclaredOnly);
-			if (f != null) { f.SetValue(target, value); return; }
+			probe.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+			UnityLANMatchmaker.broadcastPort = ((IPEndPoint)probe.LocalEndPoint).Port;
 		}
-		throw new MissingFieldException(field);
 	}
 
 	public static NetworkPlayer Peer(int index)

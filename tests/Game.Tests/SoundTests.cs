@@ -1,15 +1,10 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static PrefabFields;
 
 public class SoundTests : EngineTest
 {
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
-	}
-
 	static AudioClip Clip(string name, float seconds = 1f)
 	{
 		return AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false, false);
