@@ -65,14 +65,8 @@ public static class InputRig
 
 	static HUD HUDPrefab()
 	{
-		GameObject go = EngineHost.NewPrefab("HUD");
-		go.AddComponent<Camera>();
-		var hud = go.AddComponent<HUD>();
-		Set(hud, "_touchScreenInputPrefab", TouchPrefab());
-		Set(hud, "_healthText", Child<SpriteText>(go, "Health"));
-		Set(hud, "_ammoText", Child<SpriteText>(go, "Ammo"));
-		Set(hud, "_centerMessageText", Child<SpriteText>(go, "Center"));
-		Set(hud, "_genericMessageText", Child<SpriteText>(go, "Message"));
+		HUD hud = NewHUD(TouchPrefab());
+		GameObject go = hud.gameObject;
 		GameObject reviveBar = Node(go, "ReviveBar");
 		Set(hud, "_reviveBar", reviveBar);
 		Set(hud, "_reviveBarFill", Node(reviveBar, "Fill").transform);

@@ -20,10 +20,7 @@ public class LobbyRig : MenuManagerRig
 		backend.matchmakerServerGameType = "NEON_SHADOW_1.1";
 		Viewed<GameSession>("Session", SessionViewID, typeof(SaveGameManager));
 		Viewed<MultiplayerVotingSystem>("Voting", VotingViewID);
-		var mm = NewManager();
-		var starter = prefab.GetComponent<GameStarter>();
-		mm.loadingMenu = NewMenu("Loading");
-		mm.loadingMenu.doNotRecordInLinkHistories = true;
+		var mm = NewManager(out var starter);
 		mm.pauseMenu = NewMenu("Pause");
 		mm.buyNowMenu = NewMenu("Buy");
 
@@ -152,7 +149,4 @@ public class LobbyRig : MenuManagerRig
 		Set(element, "_maxValue", max);
 		return element;
 	}
-
-	/// <summary>The text the dialog shows.</summary>
-	public string dialogText { get { return Live<SpriteText>("_dialogText").Text; } }
 }

@@ -13,9 +13,9 @@ public abstract class MenuManagerRig
 
 	/// <summary>
 	/// The scene's sound objects, and the prefab's MenuManager with its camera, game starter,
-	/// capture effect and logo.
+	/// capture effect, logo and loading menu.
 	/// </summary>
-	protected MenuManager NewManager()
+	protected MenuManager NewManager(out GameStarter starter)
 	{
 		var sound = new GameObject("Sound");
 		Set(sound.AddComponent<SoundController>(), "_libraryCollection", new SoundLibrary[0]);
@@ -24,7 +24,7 @@ public abstract class MenuManagerRig
 		sound.AddComponent<MusicManager>();
 
 		var camera = prefab.AddComponent<Camera>();
-		var starter = prefab.AddComponent<GameStarter>();
+		starter = prefab.AddComponent<GameStarter>();
 		var mm = prefab.AddComponent<MenuManager>();
 		Set(mm, "_menuCamera", camera);
 		Set(mm, "_gameStarter", starter);
@@ -41,6 +41,8 @@ public abstract class MenuManagerRig
 		Child(headingElement, "Text").AddComponent<SpriteText>();
 		Set(heading, "_headingElement", headingElement.AddComponent<MenuElement>());
 		mm.logoElement = heading;
+		mm.loadingMenu = NewMenu("Loading");
+		mm.loadingMenu.doNotRecordInLinkHistories = true;
 		return mm;
 	}
 
@@ -147,4 +149,7 @@ public abstract class MenuManagerRig
 	{
 		Live<UIButton>(button).Tap();
 	}
+
+	/// <summary>The text the dialog shows.</summary>
+	public string dialogText { get { return Live<SpriteText>("_dialogText").Text; } }
 }

@@ -14,11 +14,7 @@ public class MenuRig : MenuManagerRig
 		scene.AddComponent<SaveGameManager>();
 		Set(scene.AddComponent<QualityController>(), "_customSettings", new[] { new QualityController.CustomSettings() });
 		scene.AddComponent<PurchaseDatabase>();
-		var mm = NewManager();
-		var starter = prefab.GetComponent<GameStarter>();
-
-		mm.loadingMenu = NewMenu("Loading");
-		mm.loadingMenu.doNotRecordInLinkHistories = true;
+		var mm = NewManager(out var starter);
 		mm.loadingMenu.hideLogoAndHeading = true;
 		Element<MeshRenderer>(mm.loadingMenu, "Spinner").gameObject.AddComponent<LoadingIndicator>();
 		mm.fadeToBlackMenu = NewMenu("FadeToBlack");

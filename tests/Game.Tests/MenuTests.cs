@@ -89,7 +89,7 @@ public class MenuTests : EngineTest
 
 		rig.Tap("Quit");
 		Assert.True(rig.Await("Dialog"));
-		Assert.Equal(Language.Get("UI_QUIT_TEXT"), rig.Live<SpriteText>("_dialogText").Text);
+		Assert.Equal(Language.Get("UI_QUIT_TEXT"), rig.dialogText);
 		rig.Tap("Back");
 		Assert.True(rig.Await("Pause"));
 		Assert.Equal(0, quits);
@@ -139,7 +139,7 @@ public class MenuTests : EngineTest
 
 		rig.Tap("Slot0");
 		Assert.True(rig.Await("Dialog"));
-		Assert.Equal(Language.Get("UI_OVERWRITE"), rig.Live<SpriteText>("_dialogText").Text);
+		Assert.Equal(Language.Get("UI_OVERWRITE"), rig.dialogText);
 		rig.Tap("Back");
 		Assert.True(rig.Await("SelectSlot"));
 
@@ -171,7 +171,7 @@ public class MenuTests : EngineTest
 		rig.Tap("Difficulty3");
 		rig.Tap("Start");
 		Assert.True(rig.Await("Dialog"));
-		Assert.Equal(Language.Get("UI_ARE_YOU_SURE_NIGHTMARE"), rig.Live<SpriteText>("_dialogText").Text);
+		Assert.Equal(Language.Get("UI_ARE_YOU_SURE_NIGHTMARE"), rig.dialogText);
 		rig.Tap("Back");
 		Assert.True(rig.Await("Difficulty"));
 		rig.Tap("Start");
@@ -214,7 +214,7 @@ public class MenuTests : EngineTest
 		rig.Tap("Continue");
 		Assert.True(rig.Await("Buy"));
 		rig.Tap("Buy");
-		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_PURCHASE_FAILED"), 120));
+		Assert.True(EngineHost.RunUntil(() => rig.dialogText == Language.Get("UI_PURCHASE_FAILED"), 120));
 		rig.Tap("OK");
 		Assert.True(rig.Await("Buy"));
 		Assert.False(GameSession.isGameUnlocked);
@@ -238,14 +238,14 @@ public class MenuTests : EngineTest
 		Assert.True(rig.Await("Buy"));
 
 		rig.Tap("Restore");
-		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_RESTORE_PURCHASE_FAILED"), 120));
+		Assert.True(EngineHost.RunUntil(() => rig.dialogText == Language.Get("UI_RESTORE_PURCHASE_FAILED"), 120));
 		rig.Tap("OK");
 		Assert.True(rig.Await("Buy"));
 		Assert.False(GameSession.isGameUnlocked);
 
 		OuyaSDK.HostMarkPurchased("IAP_FULL_GAME_UNLOCK");
 		rig.Tap("Restore");
-		Assert.True(EngineHost.RunUntil(() => rig.Live<SpriteText>("_dialogText").Text == Language.Get("UI_PURCHASE_RESTORED"), 120));
+		Assert.True(EngineHost.RunUntil(() => rig.dialogText == Language.Get("UI_PURCHASE_RESTORED"), 120));
 		rig.Tap("OK");
 		Assert.True(rig.Await("Pause"));
 		Assert.True(GameSession.isGameUnlocked);

@@ -189,16 +189,26 @@ public static class PlayWorld
 		return go.AddComponent<Camera>();
 	}
 
-	static HUD HUDPrefab()
+	/// <summary>
+	/// A HUD prefab with its camera, the touch controls it makes and its message texts.
+	/// </summary>
+	public static HUD NewHUD(TouchScreenInput touch)
 	{
 		GameObject go = EngineHost.NewPrefab("HUD");
 		go.AddComponent<Camera>();
 		var hud = go.AddComponent<HUD>();
-		Set(hud, "_touchScreenInputPrefab", TouchPrefab());
+		Set(hud, "_touchScreenInputPrefab", touch);
 		Set(hud, "_healthText", Child<SpriteText>(go, "Health"));
 		Set(hud, "_ammoText", Child<SpriteText>(go, "Ammo"));
 		Set(hud, "_centerMessageText", Child<SpriteText>(go, "Center"));
 		Set(hud, "_genericMessageText", Child<SpriteText>(go, "Message"));
+		return hud;
+	}
+
+	static HUD HUDPrefab()
+	{
+		HUD hud = NewHUD(TouchPrefab());
+		GameObject go = hud.gameObject;
 		Set(hud, "_genericMessageIconAnchor", Node(go, "Icon").transform);
 		var indicator = Child<DamageIndicator>(go, "DamageIndicator");
 		var segments = new Renderer[4];

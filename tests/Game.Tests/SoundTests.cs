@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static PrefabFields;
+using static PlayWorld;
 
 public class SoundTests : EngineTest
 {
@@ -48,13 +49,6 @@ public class SoundTests : EngineTest
 			if (source.isPlaying && source.clip.name == clipName) return source;
 		}
 		return null;
-	}
-
-	static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
 	}
 
 	[Fact]
