@@ -1,15 +1,11 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static PrefabFields;
+using static PlayWorld;
 
 public class SoundTests : EngineTest
 {
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
-	}
-
 	static AudioClip Clip(string name, float seconds = 1f)
 	{
 		return AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false, false);
@@ -53,13 +49,6 @@ public class SoundTests : EngineTest
 			if (source.isPlaying && source.clip.name == clipName) return source;
 		}
 		return null;
-	}
-
-	static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
 	}
 
 	[Fact]
