@@ -31,7 +31,7 @@ public abstract class MenuManagerRig
 		var capture = Child(prefab, "Capture").AddComponent<CaptureBlurredShot>();
 		Set(mm, "_captureEffect", capture);
 		var shot = Child(capture.gameObject, "Shot");
-		shot.AddComponent<MeshRenderer>();
+		shot.AddComponent<MeshRenderer>().sharedMaterial = new Material("Capture");
 		Set(mm, "_captureEffectSprite", shot.AddComponent<Sprite>());
 
 		var logo = Child(prefab, "Logo");

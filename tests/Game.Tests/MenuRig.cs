@@ -21,7 +21,7 @@ public class MenuRig : MenuManagerRig
 		mm.fadeToBlackOverlay = Element<MenuElement>(mm.fadeToBlackMenu, "Overlay");
 		mm.fadeToBlackOverlay.gameObject.AddComponent<UIPanel>();
 
-		NewDialog(mm);
+		var dialog = NewDialog(mm);
 
 		var pauseMenu = mm.pauseMenu = NewMenu("Pause");
 		var slotMenu = NewMenu("SelectSlot");
@@ -43,6 +43,8 @@ public class MenuRig : MenuManagerRig
 		Button(pauseMenu, "SettingsButton", null, null, settingsMenu);
 		Set(pause, "quitButton", Button(pauseMenu, "Quit", pause, "OnQuitPressed"));
 		Set(pause, "backToTitleButton", Button(pauseMenu, "BackToTitle", pause, "OnBackToTitlePressed"));
+		Button(pauseMenu, "Achievements", pause, "ShowAchievements");
+		Set(pause, "_googlePlaySignInDialog", dialog);
 
 		Button(splitScreenMenu, "NewCoop", null, null, slotMenu);
 		var loadCoop = Button(splitScreenMenu, "LoadCoop", null, null, slotMenu);

@@ -43,11 +43,12 @@ public class MenuTests : EngineTest
 		Assert.NotEqual(Quaternion.identity, rig.Live<LoadingIndicator>("Spinner").transform.rotation);
 	}
 
-	static int quits;
+	static int quits, pauseHides;
 
 	static void CountQuits(string text, string stack, LogType type)
 	{
 		if (text == "Application.Quit") quits++;
+		if (text.StartsWith("Pause menu hidden")) pauseHides++;
 	}
 
 	public override void Dispose()
@@ -98,6 +99,102 @@ public class MenuTests : EngineTest
 		Assert.True(rig.Await("Dialog"));
 		rig.Tap("OK");
 		Assert.Equal(1, quits);
+	}
+
+	/// <summary>
+	/// A running level with one player whose menus come from the rig's MenuManager prefab.
+	/// </summary>
+	MenuManager InLevel(GameSession.GameMode mode)
+	{
+		GameSession.instance.gameObject.AddComponent<Multiplayer>();
+		UnityEngine.Object.DontDestroyOnLoad(TastySoundManager.instance.gameObject);
+		GameSession.instance.SetupSessionForMultiplayer(mode, GameSession.MultiplayerMode.Deathmatch, GameSession.Connectivity.Offline, 1, 0, 3);
+		SaveGameManager.instance.SelectSlot(false, 0);
+		Application.LoadLevel("Level1");
+		EngineHost.Frame();
+		PhoneBuild();
+		PlayWorld.Level(PlayWorld.PlayerPrefab(PlayWorld.NewWeapon("Pistol", 0, 10f, 50)), rig.prefab.GetComponent<MenuManager>());
+		Assert.True(EngineHost.RunUntil(() => GameController.instance.stateMachine.state == GameController.State.Playing, 30));
+		return rig.manager = MenuManagerFactory.instance.GetMenuManager(0);
+	}
+
+	static void PressBack()
+	{
+		Input.SetKey(KeyCode.Escape, true);
+		EngineHost.Frame();
+		Input.SetKey(KeyCode.Escape, false);
+	}
+
+	[Fact]
+	public void InALevelBackPausesAndResumesAchievementsAskToSignInAndBackToTitleSaves()
+	{
+		var mm = InLevel(GameSession.GameMode.SinglePlayer);
+		new GameObject("GooglePlay").AddComponent<GPGManager>().gameObject.AddComponent<GPGSMultiplayerBackend>();
+		Application.RegisterLogCallback(CountQuits);
+		quits = pauseHides = 0;
+		Assert.False(mm.isOpen);
+		PressBack();
+		Assert.True(rig.Await("Pause"));
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(rig.Live<MenuElement>("Continue").gameObject.activeSelf);
+		Assert.True(rig.Live<MenuElement>("BackToTitle").gameObject.activeSelf);
+		Assert.False(rig.Live<MenuElement>("Quit").gameObject.activeSelf);
+
+		// Back unpauses rather than quitting. The stand-in's panels dismiss at once, so the player's
+		// controls see the same press with the menu closed and pause again.
+		PressBack();
+		Assert.Equal(1, pauseHides);
+		Assert.Equal(0, quits);
+		Assert.True(rig.Await("Pause"));
+		rig.Tap("Continue");
+		Frames(60);
+		Assert.False(mm.isOpen);
+		Assert.Equal(1f, Time.timeScale);
+
+		PressBack();
+		Assert.True(rig.Await("Pause"));
+		rig.Tap("Achievements");
+		Assert.True(rig.Await("Dialog"));
+		Assert.Equal(Language.Get("UI_MULTIPLAYER_NOT_LOGGED_IN_GOOGLE"), rig.dialogText);
+		rig.Tap("OK");
+		Assert.True(EngineHost.RunUntil(() => rig.dialogText == Language.Get("UI_ERROR_FAILEDTOAUTHENTICATE"), 120));
+		rig.Tap("Back");
+		Assert.True(rig.Await("Pause"));
+
+		// The save made as the level started is written over with the player's health now.
+		Player player = PlayerManager.instance.GetLocalPlayer(0);
+		player.health.InflictDamage(new DamageInfo(30f, Vector3.forward, player.transform.position, Vector3.zero, null, 0));
+		float health = player.health.health;
+		rig.Tap("BackToTitle");
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 200));
+		var save = Framework.SaveSystem.LoadGameData<SaveGame>(60);
+		Assert.Equal("Level1", save.currentLevel);
+		Assert.InRange(save.players[0].playerHealth, 1f, 99f);
+		Assert.Equal(health, save.players[0].playerHealth);
+	}
+
+	[Fact]
+	public void InAMatchBackToTitleLeavesOnlyOnceConfirmedAndSavesNothing()
+	{
+		var mm = InLevel(GameSession.GameMode.Multiplayer);
+		mm.Show(mm.pauseMenu);
+		Assert.True(rig.Await("Pause"));
+		Assert.False(rig.Live<MenuElement>("NewGame").gameObject.activeSelf);
+		Assert.False(rig.Live<MenuElement>("LoadGame").gameObject.activeSelf);
+
+		rig.Tap("BackToTitle");
+		Assert.True(rig.Await("Dialog"));
+		Assert.Equal(Language.Get("UI_BACK_TO_TITLE_TEXT"), rig.dialogText);
+		rig.Tap("Back");
+		Assert.True(rig.Await("Pause"));
+		Assert.Equal("Level1", Application.loadedLevelName);
+
+		rig.Tap("BackToTitle");
+		Assert.True(rig.Await("Dialog"));
+		rig.Tap("OK");
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 200));
+		Assert.False(Framework.SaveSystem.SaveSlotUsed(60));
+		Assert.Equal(GameSession.GameMode.SinglePlayer, GameSession.instance.gameMode);
 	}
 
 	[Fact]

@@ -144,9 +144,9 @@ public static class PlayWorld
 
 	/// <summary>
 	/// A level scene: the controllers under one LevelCommon object, a spawn point and the level's
-	/// own pieces, added by the caller.
+	/// own pieces, added by the caller; menus is the MenuManager prefab if not the level flow's own.
 	/// </summary>
-	public static GameObject Level(GameObject playerPrefab)
+	public static GameObject Level(GameObject playerPrefab, MenuManager menus = null)
 	{
 		var common = new GameObject("LevelCommon");
 		common.tag = "LevelCommon";
@@ -162,7 +162,7 @@ public static class PlayWorld
 		var players = common.AddComponent<PlayerManager>();
 		Set(players, "_playerPrefab", playerPrefab);
 		var factory = common.AddComponent<MenuManagerFactory>();
-		Set(factory, "_menuManagerPrefab", MenuManagerPrefab());
+		Set(factory, "_menuManagerPrefab", menus ?? MenuManagerPrefab());
 		common.AddComponent<GameController>();
 		common.SetActive(true);
 		SpawnPoint(new Vector3(10f, 0f, 10f));
