@@ -8,7 +8,9 @@ using System.Collections.Generic;
 /// </summary>
 public class AINodeMap : SingletonBehaviour<AINodeMap>
 {
-	[SerializeField] private float _linkDistance = 8f;
+	// PlayerBot snaps back to the nearest node beyond 5 units and steps on within 1.5, so a longer
+	// link could never be walked.
+	[SerializeField] private float _linkDistance = 6.5f;
 	[SerializeField] private float _sightDistance = 40f;
 
 	private List<AINode> _nodes;

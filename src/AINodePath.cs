@@ -25,8 +25,8 @@ public class AINodePath
 
 	/// <summary>
 	/// The neighbour that is the next step to the target: the open one nearest to it along the map,
-	/// if nearer than current. The target itself at the target; null when current is null or no
-	/// step brings it closer.
+	/// if nearer than current. The target itself at the target; current itself when no step brings
+	/// it closer, so that a bot stays on its node; null when current is null.
 	/// </summary>
 	public AINode GetNextNode(AINode current)
 	{
@@ -38,7 +38,7 @@ public class AINodePath
 		{
 			return _target;
 		}
-		AINode best = null;
+		AINode best = current;
 		float bestDistance = Distance(current);
 		foreach (int index in current.neighbours)
 		{

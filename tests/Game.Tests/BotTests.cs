@@ -32,6 +32,28 @@ public class BotTests : EngineTest
 	}
 
 	[Fact]
+	public void ABotWhosePathLeadsNowhereFallsBackToWandering()
+	{
+		BotArena.Level(1, new Vector3(0f, 0f, 0f));
+		BotArena.NodeMap(new Vector3(0f, 0f, 0f), new Vector3(6f, 0f, 0f), new Vector3(30f, 0f, 0f));
+		new GameObject("EndSwitch").AddComponent<EndSwitch>().transform.position = new Vector3(30f, 0f, 0f);
+		PlayerBot bot = BotArena.SpawnBots()[0].GetComponent<PlayerBot>();
+
+		Assert.True(BotArena.RunUntil(() => bot.stateMachine.state == PlayerBot.State.Wandering, 150));
+	}
+
+	[Fact]
+	public void ABotOnNodesTooFarApartToWalkFallsBackToWandering()
+	{
+		BotArena.Level(1, new Vector3(0f, 0f, 0f));
+		BotArena.NodeMap(new Vector3(0f, 0f, 0f), new Vector3(7f, 0f, 0f), new Vector3(14f, 0f, 0f), new Vector3(21f, 0f, 0f));
+		new GameObject("EndSwitch").AddComponent<EndSwitch>().transform.position = new Vector3(21f, 0f, 0f);
+		PlayerBot bot = BotArena.SpawnBots()[0].GetComponent<PlayerBot>();
+
+		Assert.True(BotArena.RunUntil(() => bot.stateMachine.state == PlayerBot.State.Wandering, 150));
+	}
+
+	[Fact]
 	public void PathsGoAroundTheNodeBehindASecretDoorUntilItIsShotOpen()
 	{
 		AINodeMap map = BotArena.NodeMap(new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 6f), new Vector3(6f, 0f, 6f), new Vector3(12f, 0f, 6f), new Vector3(12f, 0f, 0f));
