@@ -102,6 +102,14 @@ public class AT_StateTransition : AT_Node
         // if the from state is current, then run 
         if(m_fromState.Current)
         {
+            // A from state that is current again cuts the blend short, which resets the
+            // conditions as a finished blend does.
+            if(m_firing)
+            {
+                m_firing = false;
+                ResetConditions(true);
+            }
+            
             // Conditions are only evaluated while the from state is current. PostProcess runs
             // afterwards so each condition can clear its per-call state.
             valid = AreConditionsMet(timeDelta);
@@ -118,10 +126,11 @@ public class AT_StateTransition : AT_Node
             }
             
             
-            // Firing ends once the from state has fully faded out.
-            if(m_fromState.ActualBlendWeight == 0)
+            // Firing ends once the from state has fully faded out, as a finished blend does.
+            if(m_fromState.ActualBlendWeight == 0 && m_firing)
             {
                 m_firing = false;
+                ResetConditions(true);
             }
             
             valid = false;
@@ -136,9 +145,11 @@ public class AT_StateTransition : AT_Node
             m_progress += progressDelta;
             m_progress = Mathf.Clamp(m_progress, 0.0f, 1.0f);
             
-            // The two local weights always sum to 1.
+            // The two local weights sum to 1; a to state that another transition has left
+            // is blended out by that one.
             m_fromState.SetLocalBlendWeight(1.0f - m_progress);
-            m_toState.SetLocalBlendWeight(m_progress);
+            if(m_toState.Current)
+                m_toState.SetLocalBlendWeight(m_progress);
             
             // stop
             if(m_progress >= 1.0f)

@@ -108,6 +108,31 @@ public class AnimationTests : EngineTest
 		Assert.True(tree.m_states[0].Current);
 	}
 
+	[Fact]
+	public void ATransitionFiredWhileAnotherStillBlendsEndsWithTheCurrentStateAtFullWeight()
+	{
+		AnimationTree tree = Tree("Crouch", "Aim", "Throw");
+		Link(tree, 0, 1, 0.5f, new AT_RequestCondition("Aim"));
+		Link(tree, 1, 2, 0.1f, new AT_RequestCondition("Throw"));
+		Link(tree, 2, 0, 0.1f, new AT_AnimLoopCondition { animationName = "Throw" });
+		Animation clips = tree.animation;
+		Frames(1);
+		tree.SendRequest("Aim");
+		Frames(6);
+		tree.SendRequest("Throw");
+		Frames(30);
+
+		Assert.True(tree.m_states[2].Current);
+		Assert.Equal(1f, clips["Throw"].weight, 3);
+		Assert.False(clips["Crouch"].enabled || clips["Aim"].enabled);
+
+		Frames(30);
+
+		Assert.True(tree.m_states[0].Current);
+		Assert.Equal(1f, clips["Crouch"].weight, 3);
+		Assert.False(clips["Aim"].enabled || clips["Throw"].enabled);
+	}
+
 	static Animation Clips(params string[] names)
 	{
 		var animation = new GameObject("Prop").AddComponent<Animation>();
