@@ -51,7 +51,7 @@ namespace UnityEngine
 		{
 			if (m_Done) return false;
 			int frame = Time.frameCount;
-			if (m_Wait is WaitForFixedUpdate) return phase == EngineHost.Phase.AfterFixedUpdate && frame > m_YieldFrame;
+			if (m_Wait is WaitForFixedUpdate) return phase == EngineHost.Phase.AfterFixedUpdate && Time.fixedStepCount > m_YieldFrame;
 			if (m_Wait is WaitForEndOfFrame) return phase == EngineHost.Phase.EndOfFrame;
 			if (phase != EngineHost.Phase.AfterUpdate) return false;
 			if (m_Wait is WaitForSeconds) return frame > m_YieldFrame && Time.time >= m_ResumeTime;
@@ -92,7 +92,7 @@ namespace UnityEngine
 					continue;
 				}
 				m_Wait = current;
-				m_YieldFrame = Time.frameCount;
+				m_YieldFrame = (current is WaitForFixedUpdate) ? Time.fixedStepCount : Time.frameCount;
 				if (current is WaitForSeconds w) m_ResumeTime = Time.time + w.m_Seconds;
 				return;
 			}

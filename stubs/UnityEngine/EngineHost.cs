@@ -26,8 +26,11 @@ namespace UnityEngine
 			Input.NewFrame();
 			RunNextFrameActions();
 			RunStarts();
-			Broadcast("FixedUpdate");
-			ResumeCoroutines(Phase.AfterFixedUpdate);
+			while (Time.NextFixedStep())
+			{
+				Broadcast("FixedUpdate");
+				ResumeCoroutines(Phase.AfterFixedUpdate);
+			}
 			RunStarts();
 			Broadcast("Update");
 			ResumeCoroutines(Phase.AfterUpdate);

@@ -6,11 +6,11 @@ namespace UnityEngine
 		static float s_TimeScale = 1f;
 
 		public static float time { get; private set; }
-		public static float deltaTime { get; private set; }
+		public static float deltaTime { get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; } }
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float fixedTime { get { return time; } }
+		public static float fixedTime { get; private set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static float realtimeSinceStartup { get; private set; }
@@ -20,6 +20,9 @@ namespace UnityEngine
 		public static int captureFramerate { get; set; }
 
 		static float s_LevelLoadTime;
+		static float s_DeltaTime;
+		static bool s_InFixedStep;
+		internal static int fixedStepCount;
 
 		public static float timeScale
 		{
@@ -33,8 +36,21 @@ namespace UnityEngine
 			unscaledDeltaTime = unscaled;
 			unscaledTime += unscaled;
 			realtimeSinceStartup += unscaled;
-			deltaTime = unscaled * s_TimeScale;
-			time += deltaTime;
+			s_DeltaTime = unscaled * s_TimeScale;
+			time += s_DeltaTime;
+		}
+
+		/// <summary>Starts the next fixed step when a whole fixedDeltaTime of game time has passed since the last one;
+		/// while in it, deltaTime reads fixedDeltaTime as in Unity's FixedUpdate. False ends the frame's fixed steps.</summary>
+		internal static bool NextFixedStep()
+		{
+			s_InFixedStep = fixedTime + fixedDeltaTime <= time;
+			if (s_InFixedStep)
+			{
+				fixedTime += fixedDeltaTime;
+				fixedStepCount++;
+			}
+			return s_InFixedStep;
 		}
 
 		internal static void OnLevelLoaded()
@@ -44,8 +60,9 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = s_LevelLoadTime = 0f;
-			frameCount = 0;
+			time = s_DeltaTime = fixedTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = s_LevelLoadTime = 0f;
+			frameCount = fixedStepCount = 0;
+			s_InFixedStep = false;
 			s_TimeScale = 1f;
 			fixedDeltaTime = 0.02f;
 		}

@@ -128,11 +128,31 @@ public class PlayTests : EngineTest
 		Enemy enemy = NewEnemy(start + new Vector3(0f, 0f, 20f), 1000f);
 		Input.SetAxis("Joy1 Axis 2", -1f);
 		Input.SetKey(KeyCode.Joystick1Button5, true);
-		Frames(10);
+		Frames(12);
 
 		Assert.True(player.transform.position.z > start.z + 0.5f);
 		Assert.True(player.inventory.GetAmmoCount(_pistol) < 50);
 		Assert.True(enemy.health.health < 1000f);
+	}
+
+	[Fact]
+	public void MovementRunsByTheFixedStepSoAPlayerCoversItsVelocityInASecondOfAnyFrameLength()
+	{
+		Input.SetJoystickNames("Controller (Xbox 360 For Windows)");
+		StartLevel("Level1");
+		Player player = Local(0);
+		PrefabFields.Set(player.GetComponent<PlayerMovement>(), "_gravityMultiplier", 0f);
+		Input.SetAxis("Joy1 Axis 2", -1f);
+		Frames(60);
+		float speed = player.GetComponent<PlayerMovement>().velocity.z;
+		float start = player.transform.position.z;
+		Frames(30);
+		for (int i = 0; i < 5; i++)
+		{
+			EngineHost.Frame(0.1f);
+		}
+
+		Assert.InRange(player.transform.position.z - start, speed - 0.2f, speed + 0.2f);
 	}
 
 	[Fact]
