@@ -67,8 +67,8 @@ public static class Gamepad
     private static List<IGamepadBackend> _gamepadBackends;
 
     /// <summary>
-    /// Built lazily with the Unity backend ahead of the Xperia Play backend; RegisterBackend puts
-    /// new ones in front of both.
+    /// Built lazily with the Unity backend ahead of the OUYA backend (on OUYA builds) and the Xperia
+    /// Play backend; RegisterBackend puts new ones in front of them.
     /// </summary>
     private static List<IGamepadBackend> gamepadBackends
     {
@@ -78,6 +78,8 @@ public static class Gamepad
             {
                 _gamepadBackends = new List<IGamepadBackend>();
                 _gamepadBackends.Add(UnityGamepadBackend.instance);
+                if(GameSession.isOuyaBuild)
+                    _gamepadBackends.Add(OuyaGamepadBackend.instance);
                 _gamepadBackends.Add(new XperiaPlayGamepadBackend());
             }
 

@@ -100,6 +100,7 @@ namespace UnityEngine
 			MasterServer.Reset();
 			Social.Reset();
 			QualitySettings.Reset();
+			SystemInfo.deviceModel = "Stand-in";
 		}
 
 		/// <summary>Runs an engine action at the start of the next frame, as network events arrive.</summary>

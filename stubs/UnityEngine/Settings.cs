@@ -83,7 +83,8 @@ namespace UnityEngine
 
 	public static class SystemInfo
 	{
-		public static string deviceModel { get { return "Stand-in"; } }
+		/// <summary>Host-facing, as Screen's sizes are: a host or a test sets the device it plays.</summary>
+		public static string deviceModel { get; set; } = "Stand-in";
 		public static string deviceName { get { return Environment.MachineName; } }
 		public static string deviceUniqueIdentifier { get { return "0"; } }
 		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }

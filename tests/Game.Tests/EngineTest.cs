@@ -18,6 +18,7 @@ public abstract class EngineTest : IDisposable
 	{
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
 		typeof(BuildPrefs).GetField("_prefs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, false);
 		EngineHost.Reset();
 	}
 

@@ -107,6 +107,35 @@ public class GamepadTests : InputTest
 	}
 
 	[Fact]
+	public void OnAnXperiaPlayTheTouchPadGivesPlayerOnesSticksAndItsKeysTheButtons()
+	{
+		Application.platform = RuntimePlatform.Android;
+		SystemInfo.deviceModel = "R800i";
+		AndroidInput.SetSecondaryTouches(new Touch { position = new Vector2(966f * 0.2f + 90f, 180f) });
+		Input.SetKey(KeyCode.JoystickButton0, true);
+		EngineHost.Frame();
+
+		Assert.Equal("Xperia Play", Gamepad.GetGamepadName(0));
+		Assert.Equal(new Vector2(1f, 0f), Gamepad.GetAnalogStick(Gamepad.AnalogStick.LeftAnalog, 0));
+		Assert.Equal(Vector2.zero, Gamepad.GetAnalogStick(Gamepad.AnalogStick.RightAnalog, 0));
+		Assert.True(Gamepad.GetButtonDown(Gamepad.Button.Cross, 0));
+	}
+
+	[Fact]
+	public void OnAnOuyaBuildAControllerReadThroughOuyaInputReachesTheGame()
+	{
+		new GameObject("GameSession").AddComponent<GameSession>();
+		OuyaInput.HostConnect(1, true);
+		OuyaInput.HostSetAxis(1, 0, 1f);
+		OuyaInput.HostSetButton(1, 96, true);
+		EngineHost.Frame();
+
+		Assert.True(Gamepad.IsGamepadAvailable(1));
+		Assert.Equal(new Vector2(1f, 0f), Gamepad.GetAnalogStick(Gamepad.AnalogStick.LeftAnalog, 1));
+		Assert.True(Gamepad.GetButtonDown(Gamepad.Button.Cross, 1));
+	}
+
+	[Fact]
 	public void AConnectedMogaAnswersForPlayerOneAheadOfTheJoysticks()
 	{
 		Application.platform = RuntimePlatform.Android;
