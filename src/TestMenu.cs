@@ -23,6 +23,9 @@ public class TestMenu : MonoBehaviour
 		// Assumes a Unity backend object is in the scene; otherwise this cast gives null and the
 		// next call throws.
 		UnityMultiplayerBackend backend = Multiplayer.backend as UnityMultiplayerBackend;
+		// The master server and the facilitator share one host, as the multiplayer menu sets them.
+		backend.masterServerAddress = BuildPrefs.GetString("masterServerAddress", backend.masterServerAddress);
+		backend.facilitatorAddress = BuildPrefs.GetString("masterServerAddress", backend.facilitatorAddress);
 		backend.RequestHostList();
 
 		// Turn on host migration for this demo.

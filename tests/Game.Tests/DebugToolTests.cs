@@ -11,7 +11,6 @@ public class DebugToolTests : EngineTest
 		go.AddComponent<Multiplayer>();
 		go.AddComponent<NetworkView>();
 		var backend = go.AddComponent<UnityMultiplayerBackend>();
-		backend.masterServerAddress = backend.facilitatorAddress = BuildPrefs.GetString("masterServerAddress", null);
 		foreach (string channel in new[] { "_reliableChannelPrefab", "_unreliableChannelPrefab" })
 		{
 			var prefab = EngineHost.NewPrefab(channel);
@@ -82,10 +81,12 @@ public class DebugToolTests : EngineTest
 	[Fact]
 	public void TheTestMenuStartsAServerAndAnRPCToAllComesBack()
 	{
-		Backend();
+		Backend().useMasterServer = true;
 		var menu = new GameObject("TestMenu");
 		menu.AddComponent<MultiplayerView>().observed = menu.AddComponent<TestMenu>();
 		Frames(1);
+		Assert.Equal("127.0.0.1", MasterServer.ipAddress);
+		Assert.Equal("127.0.0.1", Network.natFacilitatorIP);
 
 		Click("Start Server");
 		Assert.True(EngineHost.RunUntil(() => Drawn("Send join request"), 60));
