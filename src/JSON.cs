@@ -91,8 +91,8 @@ public class JSON : MonoBehaviour
 				inArray = true;
 			}
 			else if (c == _END_OBJECT || c == _END_ARRAY) {
-				if( expectValue || currentString != null ) {
-					// Insert null object key.
+				if( expectValue || currentString.Trim() != string.Empty ) {
+					// Insert the value that is there: quoted, or unquoted text.
 					if( inArray ) 
 						arrayStructure.Add( currentString );
 					else {
@@ -126,9 +126,9 @@ public class JSON : MonoBehaviour
 			
 			else if (c == _COMMA)
 			{
-				if (expectValue || currentString != null )
+				if (expectValue || currentString.Trim() != string.Empty )
 				{
-					// Insert null object key.
+					// Insert the value that is there: quoted, or unquoted text.
 					if( inArray )
 						arrayStructure.Add( currentString );
 					else {
@@ -146,9 +146,9 @@ public class JSON : MonoBehaviour
 			}
 		}
 		
-		if (expectValue || currentString != null)
+		if (expectValue || currentString.Trim() != string.Empty)
 		{
-			// Insert null object key.
+			// Insert the value that is there: quoted, or unquoted text.
 			if( inArray )
 				arrayStructure.Add( currentString );
 			else {

@@ -6,11 +6,16 @@ public class DataReaderTests : EngineTest
 	[Fact]
 	public void JsonObjectsAndArraysComeBackAsTablesAndLists()
 	{
-		Hashtable root = JSON.ParseJSON("{\"name\":\"Arena\",\"size\":{\"w\":\"16\",\"h\":\"9\"},\"spawns\":[\"a\",\"b\"]}");
+		Hashtable root = JSON.ParseJSON("{\"name\":\"Arena\",\"size\":{\"w\":\"16\",\"h\":\"9\"},\"spawns\":[\"a\",\"b\"],\"bots\":[{\"a\":\"1\"}, {\"b\":\"2\"}],\"x\":{}}");
 
 		Assert.Equal("Arena", root["name"]);
 		Assert.Equal("9", ((Hashtable)root["size"])["h"]);
 		Assert.Equal(new ArrayList { "a", "b" }, (ArrayList)root["spawns"]);
+		// Only the values that are there are stored: no empty entry after a closing bracket.
+		Assert.Equal(5, root.Count);
+		Assert.Equal(2, ((Hashtable)root["size"]).Count);
+		Assert.Equal(2, ((ArrayList)root["bots"]).Count);
+		Assert.Empty((Hashtable)root["x"]);
 	}
 
 	[Fact]
