@@ -40,8 +40,7 @@ public class SoundLibrary : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// A bank hands out its clips in turn. An empty name gives null. A name no bank holds gives a
-	/// blank placeholder clip of one second (the game's art is not here), made once per name.
+	/// A bank hands out its clips in turn. An empty name, or one that no bank holds, gives null.
 	/// </summary>
 	public AudioClip GetSoundFromLibrary(string soundName)
 	{
@@ -58,22 +57,12 @@ public class SoundLibrary : MonoBehaviour
 			}
 		}
 		
-		AudioClip placeholder;
-		if(!_placeholders.TryGetValue(soundName, out placeholder))
-		{
-			DebugUtils.LogWarning("Sound not in the library, using a blank placeholder: " + soundName);
-			placeholder = AudioClip.Create(soundName, 44100, 1, 44100, false, false);
-			_placeholders[soundName] = placeholder;
-		}
-		
-		return placeholder;
+		return null;
 	}
 	#endregion
 	
 	#region Private variable declarations
 	[SerializeField]
 	private List<SoundBank> _soundBanks = new List<SoundBank>();
-	
-	private Dictionary<string, AudioClip> _placeholders = new Dictionary<string, AudioClip>();
 	#endregion
 }

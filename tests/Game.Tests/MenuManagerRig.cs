@@ -18,10 +18,12 @@ public abstract class MenuManagerRig
 	protected MenuManager NewManager(out GameStarter starter)
 	{
 		var sound = new GameObject("Sound");
-		Set(sound.AddComponent<SoundController>(), "_libraryCollection", new SoundLibrary[0]);
+		sound.SetActive(false);
+		Set(sound.AddComponent<SoundController>(), "_libraryCollection", new[] { SoundTests.Library(SoundTests.Clip("Music_MainMenu")) });
 		sound.AddComponent<TastySoundManager>();
 		sound.AddComponent<MultiAudioManager>();
 		sound.AddComponent<MusicManager>();
+		sound.SetActive(true);
 
 		var camera = prefab.AddComponent<Camera>();
 		starter = prefab.AddComponent<GameStarter>();

@@ -6,7 +6,7 @@ using static PlayWorld;
 
 public class SoundTests : EngineTest
 {
-	static AudioClip Clip(string name, float seconds = 1f)
+	internal static AudioClip Clip(string name, float seconds = 1f)
 	{
 		return AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false, false);
 	}
@@ -25,7 +25,8 @@ public class SoundTests : EngineTest
 		Object.Instantiate(root);
 	}
 
-	static SoundLibrary Library(params AudioClip[] clips)
+	/// <summary>A library of one bank a clip, named after it: a blank clip stands for the missing art.</summary>
+	internal static SoundLibrary Library(params AudioClip[] clips)
 	{
 		var library = EngineHost.NewPrefab("Library").AddComponent<SoundLibrary>();
 		var banks = new List<SoundBank>();
@@ -70,7 +71,10 @@ public class SoundTests : EngineTest
 		Assert.False(source.isPlaying);
 		Assert.Null(SoundController.GetAudioChannel(loop));
 
-		// A sound the library lacks plays a blank placeholder once and is let go when it ends.
+		// A sound that no bank holds plays nothing; merged in later, it plays once and is let go
+		// when it ends.
+		Assert.Equal(-1, SoundController.FireEvent("Found_Secret"));
+		SoundController.instance.AddLibraries(Library(Clip("Found_Secret")));
 		int secret = SoundController.FireEvent("Found_Secret");
 		Assert.True(secret > loop);
 		source = Source(secret);
@@ -86,7 +90,7 @@ public class SoundTests : EngineTest
 	[Fact]
 	public void MusicManagerStartsFadesAndStopsMusicAcrossMenuAndLevel()
 	{
-		SoundRig();
+		SoundRig(Clip("Music_MainMenu"), Clip("Music_Level"), Clip("Music_Level_End"));
 		TastySoundManager.instance.MusicLevel = 0.5f;
 
 		MusicManager.instance.StartMenuMusic();
@@ -186,7 +190,7 @@ public class SoundTests : EngineTest
 		EngineHost.Reset();
 
 		new GameObject("SaveGameManager").AddComponent<SaveGameManager>();
-		SoundRig();
+		SoundRig(Clip("Music_Level"));
 		Frames(1);
 		MusicManager.instance.StartMusic("Music_Level_Start");
 		var machine = new GameObject("Machine");
