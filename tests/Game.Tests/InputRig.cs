@@ -161,17 +161,7 @@ public static class InputRig
 
 		Weapon[] weapons = { Weapon(go, "Pistol", 0), Weapon(go, "Shotgun", 1) };
 		Set(inventory, "_selectableWeapons", weapons);
-		var animationDriver = go.AddComponent<PlayerAnimation>();
-		Set(animationDriver, "_modelTransform", model.transform);
-		Set(animationDriver, "_rootTransform", model.transform);
-		Set(animationDriver, "_spineTransform", model.transform);
-		Set(animationDriver, "_animationTree", tree);
-		Set(animationDriver, "_characterAnimation", tree.animation);
-		Set(animationDriver, "_characterRenderer", mesh);
-		Set(animationDriver, "_eyePosition", eye);
-		Set(animationDriver, "_eyeRootTransform", eye);
-		Set(animationDriver, "_weaponRenderers", new Renderer[] { Child<MeshRenderer>(model, "Hand0"), Child<MeshRenderer>(model, "Hand1") });
-		Set(animationDriver, "_weaponMuzzleFlashRenderers", new Renderer[0]);
+		WireAnimation(go.AddComponent<PlayerAnimation>(), model, tree, mesh, eye, new Renderer[] { Child<MeshRenderer>(model, "Hand0"), Child<MeshRenderer>(model, "Hand1") });
 		Set(player, "_startingWeapon", weapons[0]);
 		Set(player, "_instakillWeapon", weapons[0]);
 		return go;

@@ -315,16 +315,7 @@ public static class PlayWorld
 		}
 
 		Set(movement, "_lookVector", eye);
-		Set(animation, "_modelTransform", model.transform);
-		Set(animation, "_rootTransform", model.transform);
-		Set(animation, "_spineTransform", model.transform);
-		Set(animation, "_animationTree", tree);
-		Set(animation, "_characterAnimation", tree.animation);
-		Set(animation, "_characterRenderer", mesh);
-		Set(animation, "_eyePosition", eye);
-		Set(animation, "_eyeRootTransform", eye);
-		Set(animation, "_weaponRenderers", new Renderer[0]);
-		Set(animation, "_weaponMuzzleFlashRenderers", new Renderer[0]);
+		WireAnimation(animation, model, tree, mesh, eye, new Renderer[0]);
 		Set(animation, "_footAudioSource", player.audioSource);
 
 		foreach (Weapon weapon in weapons)
@@ -340,6 +331,24 @@ public static class PlayWorld
 	/// <summary>
 	/// A launcher's rocket and the explosion it makes.
 	/// </summary>
+	/// <summary>
+	/// A player prefab's PlayerAnimation over one model transform (its root and spine alike), the
+	/// tree with its Animation, and the eye.
+	/// </summary>
+	public static void WireAnimation(PlayerAnimation animation, GameObject model, AnimationTree tree, SkinnedMeshRenderer mesh, Transform eye, Renderer[] weaponRenderers)
+	{
+		Set(animation, "_modelTransform", model.transform);
+		Set(animation, "_rootTransform", model.transform);
+		Set(animation, "_spineTransform", model.transform);
+		Set(animation, "_animationTree", tree);
+		Set(animation, "_characterAnimation", tree.animation);
+		Set(animation, "_characterRenderer", mesh);
+		Set(animation, "_eyePosition", eye);
+		Set(animation, "_eyeRootTransform", eye);
+		Set(animation, "_weaponRenderers", weaponRenderers);
+		Set(animation, "_weaponMuzzleFlashRenderers", new Renderer[0]);
+	}
+
 	public static GameObject Rocket()
 	{
 		GameObject explosion = EngineHost.NewPrefab("Explosion");
