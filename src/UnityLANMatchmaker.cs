@@ -17,7 +17,7 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
     private static HostData _registeredHostData;
     private static bool _hostRegistered = false;
     private static bool _searchingForHosts = false;
-    private static Dictionary<EndPoint, HostData> _foundHostData;
+    private static Dictionary<EndPoint, HostData> _foundHostData = new Dictionary<EndPoint, HostData>();
     private Socket _broadcastListenSocket = null;
 
     public override void Awake() {

@@ -88,6 +88,10 @@ public class DebugToolTests : EngineTest
 		Assert.Equal("127.0.0.1", MasterServer.ipAddress);
 		Assert.Equal("127.0.0.1", Network.natFacilitatorIP);
 
+		// In LAN mode the menu polls the matchmaker's list before any LAN search has woken it.
+		Click("Using Master Server");
+		Assert.True(Drawn("Refresh") && Drawn("Exit"));
+
 		Click("Start Server");
 		Assert.True(EngineHost.RunUntil(() => Drawn("Send join request"), 60));
 		Click("Send join request");

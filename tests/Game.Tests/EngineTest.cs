@@ -12,6 +12,9 @@ using Xunit;
 /// </summary>
 public abstract class EngineTest : IDisposable
 {
+	static readonly FieldInfo lanHostList = typeof(UnityLANMatchmaker).GetField("_foundHostData", BindingFlags.NonPublic | BindingFlags.Static);
+	static readonly bool lanHostListAtStart = lanHostList.GetValue(null) != null;
+
 	protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
 	protected EngineTest()
@@ -19,6 +22,8 @@ public abstract class EngineTest : IDisposable
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
 		typeof(BuildPrefs).GetField("_prefs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, false);
+		// The LAN host list as a new run holds it, before any matchmaker wakes.
+		lanHostList.SetValue(null, lanHostListAtStart ? Activator.CreateInstance(lanHostList.FieldType) : null);
 		EngineHost.Reset();
 	}
 
