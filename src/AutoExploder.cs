@@ -25,7 +25,8 @@ public class AutoExploder : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
-		if (other.gameObject.tag == "Player")
+		// A player inside at a restart was not counted again, so its exit is not counted either.
+		if (other.gameObject.tag == "Player" && _playersInside > 0)
 		{
 			--_playersInside;
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -243,6 +244,10 @@ public class PlayTests : EngineTest
 		Hit(enemy, 100f, player);
 		var crate = new GameObject("Crate");
 		ObjectTracker.TrackedDestroy(crate);
+		var exploder = new GameObject("Exploder");
+		exploder.AddComponent<SphereCollider>();
+		PrefabFields.Set(exploder.AddComponent<AutoExploder>(), "_explosionPrefab", EngineHost.NewPrefab("Blast"));
+		WalkInto(exploder.transform, player);
 		player.transform.position = new Vector3(30f, 0f, 30f);
 
 		Hit(player, 130f, enemy);
@@ -260,6 +265,13 @@ public class PlayTests : EngineTest
 		Assert.True(crate.activeSelf);
 		Assert.True(gibs == null);
 		Assert.Equal(GameController.State.Playing, State);
+
+		// The player inside the exploder at the restart walks out and back in: it explodes again.
+		exploder.SendMessage("OnTriggerExit", player.collider);
+		int blasts = Object.FindObjectsOfType<Transform>().Count(t => t.name == "Blast(Clone)");
+		WalkInto(exploder.transform, player);
+		Frames(1);
+		Assert.True(Object.FindObjectsOfType<Transform>().Count(t => t.name == "Blast(Clone)") > blasts);
 	}
 
 	[Fact]
