@@ -139,12 +139,12 @@ public static class EventSystem
 	/// <summary>
 	/// Removes every entry equal to eventInfo from its GameObject's list. This relies on the stored
 	/// copies being identical field for field, which Subscribe ensures by filling gameObject before
-	/// storing either copy.
+	/// storing either copy. A subscriber that is not a Component has no GameObject entry.
 	/// </summary>
 	private static void RemoveEventFromGameObject(EventInfo eventInfo)
 	{
 		List<EventInfo> eventList;
-		if (_gameObjectEvents.TryGetValue(eventInfo.gameObject, out eventList))
+		if ((object)eventInfo.gameObject != null && _gameObjectEvents.TryGetValue(eventInfo.gameObject, out eventList))
 		{
 			for (int i = 0; i < eventList.Count; i ++)
 			{

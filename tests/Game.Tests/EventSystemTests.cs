@@ -10,6 +10,12 @@ public class EventSystemTests : EngineTest
 		public void OnDeath() { deaths++; }
 	}
 
+	class PlainListener
+	{
+		public int scores;
+		public void OnScore(int points) { scores += points; }
+	}
+
 	[Fact]
 	public void PublishReachesSubscribersUntilTheyUnsubscribe()
 	{
@@ -23,6 +29,15 @@ public class EventSystemTests : EngineTest
 		EventSystem.Trigger("test.score", 5);
 		Assert.Equal(5, listener.scores);
 		Assert.Empty(EventSystem.GetSubscribers("test.score"));
+
+		// An object that is no Component leaves by name and with the whole event alike.
+		var plain = new PlainListener();
+		EventSystem.Subscribe("test.score", plain, (EventSystem.IntParameterDelegate)plain.OnScore);
+		EventSystem.UnSubscribe("test.score", plain);
+		EventSystem.Subscribe("test.score", plain, (EventSystem.IntParameterDelegate)plain.OnScore);
+		EventSystem.UnSubscribeAll("test.score");
+		EventSystem.Trigger("test.score", 5);
+		Assert.Equal(0, plain.scores);
 	}
 
 	[Fact]
