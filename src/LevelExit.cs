@@ -18,9 +18,9 @@ public class LevelExit : MonoBehaviour
 		if (other.gameObject.layer == LayerPresets.Player)
 		{
 			Player component = other.gameObject.GetComponent<Player>();
-			// The list is kept free of duplicates, so a player with several colliders is counted
-			// once.
-			if (component != null && !_playersInExit.Contains(component))
+			// A player is listed once for each of its colliders inside, so it stays listed until the
+			// last of them has left.
+			if (component != null)
 			{
 				_playersInExit.Add(component);
 			}

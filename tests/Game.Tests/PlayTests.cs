@@ -77,6 +77,23 @@ public class PlayTests : EngineTest
 	}
 
 	[Fact]
+	public void ACoopLevelEndsOnceBothPlayersStandInTheExit()
+	{
+		Input.SetJoystickNames("Controller (Xbox 360 For Windows)");
+		StartLevel("Level1", GameSession.GameMode.Coop, 2);
+		LevelExit exit = NewExit();
+		Collider feet = Local(0).gameObject.AddComponent<SphereCollider>();
+
+		// The first player walks in with both its colliders, then half of it steps back out.
+		WalkInto(exit, Local(0));
+		exit.SendMessage("OnTriggerEnter", feet);
+		exit.SendMessage("OnTriggerExit", feet);
+		Assert.Equal(GameController.State.Playing, State);
+		WalkInto(exit, Local(1));
+		Assert.Equal(GameController.State.Finishing, State);
+	}
+
+	[Fact]
 	public void FinishingTheLastLevelOfAnEpisodeGoesBackToTheTitleScreen()
 	{
 		StartLevel("Ending");
