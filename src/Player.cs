@@ -476,7 +476,7 @@ public class Player : Actor
 			);
 		}
 
-		if(Input.GetKeyDown(KeyCode.Y))
+		if(Debug.isDebugBuild && Input.GetKeyDown(KeyCode.Y))
 		{
 			health.KillImmediate();
 		}
