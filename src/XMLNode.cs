@@ -42,6 +42,11 @@ public class XMLNode : Hashtable
 					list = (XMLNodeList)obj;
 					nextNodeIsList = true;
 				}
+				else if( obj is XMLNode && i != nodes.Length - 1 )
+				{
+					// A single child node: the path goes on inside it.
+					node = (XMLNode)obj;
+				}
 				else
 				{
 					if( i != nodes.Length - 1 )

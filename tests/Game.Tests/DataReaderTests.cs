@@ -23,12 +23,15 @@ public class DataReaderTests : EngineTest
 	{
 		var first = new XMLNode { { "title", "Hangar" } };
 		var second = new XMLNode { { "title", "Reactor &amp; Core" } };
-		// Child elements are always held as lists, as the XML parser builds them.
+		// Repeated child elements are held as lists.
 		var root = new XMLNode { { "levels", new XMLNodeList { new XMLNode { { "level", new XMLNodeList { first, second } } } } } };
+		root.Add("settings", new XMLNode { { "audio", new XMLNode { { "volume", "7" } } } });
 
 		Assert.Equal("Hangar", root.GetValue("levels>0>level>0>title"));
 		Assert.Same(second, root.GetNode("levels>0>level>1"));
 		Assert.Equal(2, root.GetNodeList("levels>0>level").Count);
+		// A single child node is held as it is, and a path goes on through it.
+		Assert.Equal("7", root.GetValue("settings>audio>volume"));
 		Assert.Equal("Reactor & Core", root.GetValue("levels>0>level>1>title").UnescapeXML());
 		Assert.Equal("&lt;", "&amp;lt;".UnescapeXML());
 	}
