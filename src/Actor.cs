@@ -38,7 +38,7 @@ public class Actor : MonoBehaviour
 	{
 		Vector3 currentNodePosition = transform.position;
 		
-		if (currentNodePosition != _lastPositionSampled)
+		if (currentNodePosition != _lastPositionSampled || _lastAINodeSampled == null)
 		{
 			_lastPositionSampled = currentNodePosition;
 			
