@@ -235,9 +235,7 @@ public class Pickup : MonoBehaviour
 				inventory.GiveAmmo(_rewardedWeapon, adjustedRewardedAmmo); 
 				if (player.playerHUD != null)
 				{
-					// The message shows the base amount, while the inventory received the
-					// difficulty-adjusted amount.
-					player.playerHUD.ShowGenericMessage("[ICON] " + _rewardedAmmo.ToString(), _rewardedWeapon.ammoIconPrefab.GetComponent<SpriteBase>());
+					player.playerHUD.ShowGenericMessage("[ICON] " + adjustedRewardedAmmo.ToString(), _rewardedWeapon.ammoIconPrefab.GetComponent<SpriteBase>());
 				}
 			}
 			break;
