@@ -85,6 +85,8 @@ public class PlayerAnimation : MonoBehaviour {
     private void Update()
     {
         Vector3 playerVelocity = transform.InverseTransformDirection(_playerMovement.velocity);
+        // Only ground speed runs the legs and footsteps, not falling.
+        playerVelocity.y = 0f;
 
         if (_enableDebugging)
         {
