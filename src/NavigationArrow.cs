@@ -25,9 +25,11 @@ public class NavigationArrow : MonoBehaviour {
 			// A downed coop buddy overrides the path, so the arrow leads to the buddy.
 			if(buddy != null && buddy.health.isDowned) {
 				_currentWaypoint = buddy.GetClosestNode();
+				_currentPlayerNode = null;
 			} else if(path != null) {
 				AINode node = _hud.player.GetClosestNode();
-				// The path target is only re-queried when the player's closest node changes.
+				// The path target is only re-queried when the player's closest node changes, or
+				// when the arrow has led elsewhere or nowhere since.
 				if(_currentPlayerNode != node)
 				{
 					_currentPlayerNode = node;
@@ -43,6 +45,7 @@ public class NavigationArrow : MonoBehaviour {
 				}
 			} else {
 				_currentWaypoint = null;
+				_currentPlayerNode = null;
 			}
 			
 			if(_currentWaypoint != null) {
