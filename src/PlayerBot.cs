@@ -488,7 +488,7 @@ public class PlayerBot : MonoBehaviour
 				// after 45 seconds.
 				weight -= 50f * Mathf.Max(0f, 1f - timeSinceVisited / 45f);
 			}
-			foreach (int visibleNode in node.visibleNodes)
+			foreach (int visibleNode in neighbour.visibleNodes)
 			{
 				if (_wanderSightTime.ContainsKey(visibleNode))
 				{
