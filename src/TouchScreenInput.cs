@@ -144,9 +144,9 @@ public class TouchScreenInput : MonoBehaviour
 		if (SingletonBehaviour<GameSession>.instance.isTabletSplitScreen)
 		{
 			// In tablet split-screen each player's half is rotated, so the window width comes from
-			// screen height and the height from half the screen width. Screen.height / 2 is
+			// screen height and the height from half the screen width. Screen.width / 2 is
 			// integer division.
-			_windowWidth = Screen.height / 2;
+			_windowWidth = Screen.height;
 			_windowHeight = Screen.width / 2;
 			_windowDPI /= 2f;
 		}
