@@ -176,9 +176,9 @@ public class MultiAudioSource : MonoBehaviour
 		if (clip != null)
 		{
 			pitch = bank.GetPitch();
-			// The adjustment and sound level are applied here as the one-shot scale, on top of the
-			// source volume set inside PlayOneShot.
-			PlayOneShot(clip, bank.volume * _volumeAdjustment * SingletonBehaviour<TastySoundManager>.instance.SoundLevel);
+			// The bank's volume is the one-shot scale; the adjustment and sound level are already in
+			// the source volume set inside PlayOneShot.
+			PlayOneShot(clip, bank.volume);
 		}
 	}
 

@@ -111,7 +111,7 @@ public class MutantOutlineEffect : MonoBehaviour
 			effectCamera = go.camera;
 			// Starts disabled; it only draws through the explicit RenderWithShader call.
 			effectCamera.backgroundColor = Color.magenta;
-			effectCamera.clearFlags = CameraClearFlags.SolidColor;
+			effectCamera.clearFlags = CameraClearFlags.Nothing;
 			effectCamera.useOcclusionCulling = false;
 			effectCamera.enabled = false;
 			_effectCameraDictionary[inputCamera] = effectCamera;

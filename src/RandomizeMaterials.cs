@@ -102,6 +102,11 @@ public class RandomizeMaterials : MonoBehaviour
             bool changed = false;
             for(int i = 0; i < materials.Length; ++i)
             {
+                // An empty material slot has nothing to replace.
+                if (materials[i] == null)
+                {
+                    continue;
+                }
                 // One draw per source material is reused for every renderer in the hierarchy, so
                 // all its uses get the same replacement.
                 if (replacementMap.ContainsKey(materials[i]))

@@ -136,6 +136,26 @@ public class ScreenEffectTests : EngineTest
 	}
 
 	[Fact]
+	public void RandomizingSwapsANominatedMaterialOnEveryRendererPastAnEmptySlot()
+	{
+		var stone = PrefabFields.Blank("Stone");
+		var moss = PrefabFields.Blank("Moss");
+		var wall = new GameObject("Wall");
+		var first = PlayWorld.Child<MeshRenderer>(wall, "First");
+		var second = PlayWorld.Child<MeshRenderer>(wall, "Second");
+		first.sharedMaterials = new Material[] { null, stone };
+		second.sharedMaterial = stone;
+		var randomize = wall.AddComponent<RandomizeMaterials>();
+		var mossOnly = new RandomizeMaterials.MaterialAliasSet { sourceMaterial = stone, sourceWeight = 0f };
+		mossOnly.aliases = new[] { new RandomizeMaterials.MaterialAlias { replacementMaterial = moss } };
+		PrefabFields.Set(randomize, "_aliasSets", new[] { mossOnly });
+
+		randomize.Randomize();
+		Assert.Same(moss, first.sharedMaterials[1]);
+		Assert.Same(moss, second.sharedMaterial);
+	}
+
+	[Fact]
 	public void AScrollingMaterialMovesEachFrameAndIsDroppedWithItsLastUser()
 	{
 		var lava = PrefabFields.Blank("Lava");
