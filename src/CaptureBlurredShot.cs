@@ -11,6 +11,8 @@ public class CaptureBlurredShot : MonoBehaviour
 	
 	public static bool capturingShot = false;
 
+    private Texture _debugTexture;
+
     /// <summary>
     /// Renders the cameras in depth order into a reduced texture, blurs it and returns a new
     /// Texture2D the caller owns.
@@ -135,7 +137,13 @@ public class CaptureBlurredShot : MonoBehaviour
             var p = SingletonBehaviour<PlayerManager>.instance.GetLocalPlayer(0);
             if (p != null)
             {
-                _debugTargetRenderer.material.mainTexture = Capture(SingletonBehaviour<CameraController>.instance.GetPlayerCamera(0), p.GetComponent<PlayerWeapon>().weaponCamera);
+                // Each capture but the fallback is a new texture, so the last one is destroyed first.
+                if (_debugTexture != null && _debugTexture != _fallbackTexture)
+                {
+                    Destroy(_debugTexture);
+                }
+                _debugTexture = Capture(SingletonBehaviour<CameraController>.instance.GetPlayerCamera(0), p.GetComponent<PlayerWeapon>().weaponCamera);
+                _debugTargetRenderer.material.mainTexture = _debugTexture;
                 _debugTargetRenderer.GetComponent<Sprite>().SetUVs(new Rect(0, 0, 1, 1));
             }
         }

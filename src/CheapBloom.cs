@@ -19,6 +19,19 @@ public class CheapBloom : MonoBehaviour
         }
     }
 
+    private void OnDisable()
+    {
+        // The buffers are made again by the next render once enabled.
+        if (_bloomBuffers != null)
+        {
+            foreach (RenderTexture buffer in _bloomBuffers)
+            {
+                DestroyImmediate(buffer);
+            }
+            _bloomBuffers = null;
+        }
+    }
+
     /// <summary>
     /// Two quarter-resolution buffers, made again if missing or destroyed; they keep their size if
     /// the screen resizes.

@@ -92,4 +92,16 @@ public class CoopDisplayEffect : MonoBehaviour
 
 		return effectCamera;
 	}
+
+	private void OnDestroy()
+	{
+		// The hidden effect cameras outlive scene loads, so they go with this component.
+		if (_effectCameraDictionary != null)
+		{
+			foreach (Camera effectCamera in _effectCameraDictionary.Values)
+			{
+				Destroy(effectCamera.gameObject);
+			}
+		}
+	}
 }

@@ -64,7 +64,7 @@ public class GenerateLightProbes : MonoBehaviour {
 					// then we do one with our min spacing to make sure it's not too close to a wall
 					// Finally we do a bunch of raycasts to create a bounding box, to determine whether there is actually a wall in all directions
 					if(!Physics.CheckSphere(checkPosition, _minSpacing*0.01f, mask) &&
-					   		Physics.CheckSphere(checkPosition, _minSpacing*2f, mask) &&
+					   		!Physics.CheckSphere(checkPosition, _minSpacing*2f, mask) &&
 							RayHitsWall(checkPosition, Vector3.left) &&
 							RayHitsWall(checkPosition, Vector3.right) &&
 							RayHitsWall(checkPosition, Vector3.up) &&

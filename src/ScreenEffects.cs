@@ -315,6 +315,18 @@ public class ScreenEffects : MonoBehaviour
 		return camOutput;
 	}
 
+	private void OnDestroy()
+	{
+		// The hidden distortion cameras outlive scene loads, so they go with this component.
+		if (_effectCameraDictionary != null)
+		{
+			foreach (Camera effectCamera in _effectCameraDictionary.Values)
+			{
+				Destroy(effectCamera.gameObject);
+			}
+		}
+	}
+
 	/// <summary>
 	/// Cameras with lower depth than this one are rendered by hand before it, as AddCamera disables
 	/// them.

@@ -10,8 +10,8 @@ public class SoundBank
 	private List<AudioClip> _soundsList = new List<AudioClip>();
 	
 	/// <summary>
-	/// Copies the clips in array order, so GetRandomClip hands out every clip once before
-	/// repeating.
+	/// Copies the clips in array order; GetRandomClip draws them from the list at random, so it
+	/// hands out every clip once before repeating.
 	/// </summary>
 	private void FillList() {
 		foreach(AudioClip clip in _sounds) 
@@ -31,8 +31,9 @@ public class SoundBank
 		
 		if(_soundsList.Count > 0) 
 		{
-			AudioClip newClip = _soundsList[0];
-			_soundsList.RemoveAt(0);
+			int index = Random.Range(0, _soundsList.Count);
+			AudioClip newClip = _soundsList[index];
+			_soundsList.RemoveAt(index);
 			
 			return newClip;
 		}

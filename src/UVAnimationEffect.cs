@@ -18,11 +18,14 @@ public class UVAnimationEffect : MonoBehaviour
 
 	/// <summary>
 	/// Swaps every scene renderer using the target material for the shared animated copy. It runs
-	/// again after each level load, and each run adds another reference.
+	/// again after each level load; only the first run adds a reference, which OnDestroy removes.
 	/// </summary>
 	private void ReplaceSceneMaterials()
 	{
-		_replacementMaterial = UVAnimationManager.instance.Add(_targetMaterial, _animationType, _frameOffset, _frameDuration);
+		if (_replacementMaterial == null)
+		{
+			_replacementMaterial = UVAnimationManager.instance.Add(_targetMaterial, _animationType, _frameOffset, _frameDuration);
+		}
 		// Scans every renderer in the scene, which costs more as the scene grows.
 		Object[] renderers = FindObjectsOfType(typeof(Renderer));
 		foreach (System.Object renderer in renderers)

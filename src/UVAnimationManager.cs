@@ -150,6 +150,7 @@ public class UVAnimationManager : AutoSingletonBehaviour<UVAnimationManager>
 				if (animatedMaterial.refCount == 0)
 				{
 					_animatedMaterials.Remove(animatedMaterial.sourceMaterial);
+					Destroy(animatedMaterial.material);
 				}
 				// Returns the source material, letting callers put it back.
 				return otherMaterial;
