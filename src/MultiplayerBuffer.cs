@@ -111,7 +111,7 @@ public class MultiplayerBuffer
 			Serialize(ref packetSize);
 			CheckReadLength(packetSize);
 			// The count is in bytes. The bit buffer reads bits, so it is multiplied by 8.
-			buffer.data = _buffer.Read(packetSize * 8);
+			buffer = new MultiplayerBuffer(_buffer.Read(packetSize * 8));
 		}
 	}
 

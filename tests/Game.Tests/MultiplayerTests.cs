@@ -295,7 +295,7 @@ public class MultiplayerTests : EngineTest
 
 		var r = new MultiplayerBuffer(w.data);
 		bool b2 = false; char c2 = ' '; byte y2 = 0; short s2 = 0; int i2 = 0; float f2 = 0; Quaternion q2 = Quaternion.identity;
-		Vector3 v2 = Vector3.zero; MultiplayerPlayer p2 = null; string t2 = null; var inner2 = new MultiplayerBuffer(new byte[0]);
+		Vector3 v2 = Vector3.zero; MultiplayerPlayer p2 = null; string t2 = null; MultiplayerBuffer inner2 = null;
 		r.Serialize(ref b2); r.Serialize(ref c2); r.Serialize(ref y2); r.Serialize(ref s2); r.Serialize(ref i2);
 		r.Serialize(ref f2); r.Serialize(ref q2); r.Serialize(ref v2); r.Serialize(ref p2); r.Serialize(ref t2); r.Serialize(ref inner2);
 		int i3 = 0;
