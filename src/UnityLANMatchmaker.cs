@@ -101,6 +101,10 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
             _broadcastListenSocket.Bind(new IPEndPoint(IPAddress.Any, broadcastPort));
         }
         catch {
+            if (_broadcastListenSocket != null) {
+                _broadcastListenSocket.Close();
+                _broadcastListenSocket = null;
+            }
             DebugUtils.LogError("Error setting up broadcast port");
             UnityMultiplayerBackend backend = (FindObjectOfType(typeof(UnityMultiplayerBackend)) as UnityMultiplayerBackend);
             backend.SendMessage("OnFailedToBroadcastLAN");
@@ -110,43 +114,46 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
         // start listening
         DebugUtils.Log("Started searching for clients");
         _hostRegistered = true;
-        while (Network.isServer && _hostRegistered) {
-            if (IsSocketUseable(_broadcastListenSocket, true, 1000)) {
-                byte[] receivedData = new byte[1024];
-                EndPoint client = new IPEndPoint(IPAddress.Any, 0);
-                _broadcastListenSocket.ReceiveFrom(receivedData, ref client);
+        try {
+            while (Network.isServer && _hostRegistered) {
+                if (IsSocketUseable(_broadcastListenSocket, true, 1000)) {
+                    byte[] receivedData = new byte[1024];
+                    EndPoint client = new IPEndPoint(IPAddress.Any, 0);
+                    _broadcastListenSocket.ReceiveFrom(receivedData, ref client);
 
-                string queriedGameType = Encoding.UTF8.GetString(receivedData).Trim('\0');
-                DebugUtils.Log("Found client looking for game type: ", queriedGameType);
-                if (queriedGameType == _registeredHostData.gameType) {
-                    _registeredHostData.connectedPlayers = Network.connections.Length + 1;
-                    string hostDetails = (_registeredHostData.gameType + splitChar +
-                        _registeredHostData.gameName + splitChar +
-                        _registeredHostData.comment + splitChar +
-                        _registeredHostData.useNat.ToString() + splitChar +
-                        _registeredHostData.connectedPlayers.ToString() + splitChar +
-                        _registeredHostData.playerLimit.ToString() + splitChar +
-                        _registeredHostData.ip[0] + splitChar +
-                        _registeredHostData.port.ToString() + splitChar +
-                        _registeredHostData.guid + splitChar +
-                        _registeredHostData.passwordProtected.ToString());
-                    byte[] sendData = Encoding.UTF8.GetBytes(hostDetails);
-                    _broadcastListenSocket.SendTo(sendData, client);
+                    string queriedGameType = Encoding.UTF8.GetString(receivedData).Trim('\0');
+                    DebugUtils.Log("Found client looking for game type: ", queriedGameType);
+                    if (queriedGameType == _registeredHostData.gameType) {
+                        _registeredHostData.connectedPlayers = Network.connections.Length + 1;
+                        string hostDetails = (_registeredHostData.gameType + splitChar +
+                            _registeredHostData.gameName + splitChar +
+                            _registeredHostData.comment + splitChar +
+                            _registeredHostData.useNat.ToString() + splitChar +
+                            _registeredHostData.connectedPlayers.ToString() + splitChar +
+                            _registeredHostData.playerLimit.ToString() + splitChar +
+                            _registeredHostData.ip[0] + splitChar +
+                            _registeredHostData.port.ToString() + splitChar +
+                            _registeredHostData.guid + splitChar +
+                            _registeredHostData.passwordProtected.ToString());
+                        byte[] sendData = Encoding.UTF8.GetBytes(hostDetails);
+                        _broadcastListenSocket.SendTo(sendData, client);
+                    }
+                    else {
+                        DebugUtils.Log(queriedGameType + " != " + _registeredHostData.gameType);
+                    }
                 }
-                else {
-                    DebugUtils.Log(queriedGameType + " != " + _registeredHostData.gameType);
-                }
-            }
 
-            float waitTime = Time.realtimeSinceStartup + refreshTime;
-            while (Time.realtimeSinceStartup < waitTime) {
-                yield return null;
+                float waitTime = Time.realtimeSinceStartup + refreshTime;
+                while (Time.realtimeSinceStartup < waitTime) {
+                    yield return null;
+                }
             }
         }
-
-        _broadcastListenSocket.Close();
-        _broadcastListenSocket = null;
-        _hostRegistered = false;
+        finally {
+            _broadcastListenSocket.Close();
+            _broadcastListenSocket = null;
+            _hostRegistered = false;
+        }
         DebugUtils.Log("Stopped searching for clients");
 	}
 
@@ -166,56 +173,59 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker> {
         _foundHostData.Clear();
         DebugUtils.Log("Starting searching for hosts");
 
-        while (timeLeft > 0) {
-            while (lastRealTime + _hostSearchInterval > Time.realtimeSinceStartup) {
-                yield return null;
-            } 
+        try {
+            while (timeLeft > 0) {
+                while (lastRealTime + _hostSearchInterval > Time.realtimeSinceStartup) {
+                    yield return null;
+                } 
 
-			// send our request
-            if (IsSocketUseable(socket, false, 1000)) {
-                DebugUtils.Log("Sending request to server");
-                byte[] sendData = Encoding.UTF8.GetBytes(gameType);
-                socket.SendTo(sendData, endPoint);
-            }
-			// receive any answers
-            if (IsSocketUseable(socket, true, 1000)) {
-                IPEndPoint server = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint serverEndPoint = server;
-                DebugUtils.Log("Receiving reply from server");
-                byte[] receivedData = new byte[1024];
-                if (socket.ReceiveFrom(receivedData, ref serverEndPoint) > 0) {
-                    string hostDetails = Encoding.UTF8.GetString(receivedData).Trim('\0');
-                    string[] details = hostDetails.Split(splitChar);
-                    if (details.Length == 10 && details[0] == gameType) {
-                        HostData hostData = new HostData();
-                        hostData.gameType = details[0];
-                        hostData.gameName = details[1];
-                        hostData.comment = details[2];
-                        hostData.useNat = bool.Parse(details[3]);
-                        hostData.connectedPlayers = int.Parse(details[4]);
-                        hostData.playerLimit = int.Parse(details[5]);
-                        hostData.ip = new string[] { details[6] };
-                        hostData.port = int.Parse(details[7]);
-                        hostData.guid = details[8];
-                        hostData.passwordProtected = bool.Parse(details[9]);
-                        _foundHostData[serverEndPoint] = hostData;
-                    }
-                    else if (details[0] != gameType) {
-                        DebugUtils.Log("Incorrect game type : " + details[0]);
-                    }
-                    else {
-                        DebugUtils.Log("Malformed packet with " + details.Length + " elements: " + hostDetails);
+    			// send our request
+                if (IsSocketUseable(socket, false, 1000)) {
+                    DebugUtils.Log("Sending request to server");
+                    byte[] sendData = Encoding.UTF8.GetBytes(gameType);
+                    socket.SendTo(sendData, endPoint);
+                }
+    			// receive any answers
+                if (IsSocketUseable(socket, true, 1000)) {
+                    IPEndPoint server = new IPEndPoint(IPAddress.Any, 0);
+                    EndPoint serverEndPoint = server;
+                    DebugUtils.Log("Receiving reply from server");
+                    byte[] receivedData = new byte[1024];
+                    if (socket.ReceiveFrom(receivedData, ref serverEndPoint) > 0) {
+                        string hostDetails = Encoding.UTF8.GetString(receivedData).Trim('\0');
+                        string[] details = hostDetails.Split(splitChar);
+                        if (details.Length == 10 && details[0] == gameType) {
+                            HostData hostData = new HostData();
+                            hostData.gameType = details[0];
+                            hostData.gameName = details[1];
+                            hostData.comment = details[2];
+                            hostData.useNat = bool.Parse(details[3]);
+                            hostData.connectedPlayers = int.Parse(details[4]);
+                            hostData.playerLimit = int.Parse(details[5]);
+                            hostData.ip = new string[] { details[6] };
+                            hostData.port = int.Parse(details[7]);
+                            hostData.guid = details[8];
+                            hostData.passwordProtected = bool.Parse(details[9]);
+                            _foundHostData[serverEndPoint] = hostData;
+                        }
+                        else if (details[0] != gameType) {
+                            DebugUtils.Log("Incorrect game type : " + details[0]);
+                        }
+                        else {
+                            DebugUtils.Log("Malformed packet with " + details.Length + " elements: " + hostDetails);
+                        }
                     }
                 }
+
+                timeLeft -= Time.realtimeSinceStartup - lastRealTime;
+                lastRealTime = Time.realtimeSinceStartup;
+                yield return null;
             }
-
-            timeLeft -= Time.realtimeSinceStartup - lastRealTime;
-            lastRealTime = Time.realtimeSinceStartup;
-            yield return null;
         }
-
-        socket.Close();
-        _searchingForHosts = false;
+        finally {
+            socket.Close();
+            _searchingForHosts = false;
+        }
 
         DebugUtils.Log("Stopped searching for hosts");
     }

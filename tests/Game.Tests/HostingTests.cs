@@ -73,9 +73,34 @@ public class HostingTests : EngineTest
 		Assert.Equal(new[] { "100", "200" }, hosts.Select(h => h.guid).OrderBy(g => g));
 	}
 
-	static byte[] Answer(string name, string guid)
+	static byte[] Answer(string name, string guid, string port = "5001")
 	{
-		return Encoding.UTF8.GetBytes(string.Join(((char)0x7F).ToString(), GameType, name, "", "False", "1", "4", "127.0.0.1", "5001", guid, "False"));
+		return Encoding.UTF8.GetBytes(string.Join(((char)0x7F).ToString(), GameType, name, "", "False", "1", "4", "127.0.0.1", port, guid, "False"));
+	}
+
+	[Fact]
+	public void ASearchEndedByAnAnswerItCannotReadLetsTheNextSearchRun()
+	{
+		UnityMultiplayerBackend backend = Backend(true);
+		using (var listener = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+		{
+			listener.Bind(new IPEndPoint(IPAddress.Loopback, UnityLANMatchmaker.broadcastPort));
+			backend.RequestHostList();
+			var buffer = new byte[1024];
+			for (int frame = 0; frame < 300; frame++)
+			{
+				while (listener.Available > 0)
+				{
+					EndPoint from = new IPEndPoint(IPAddress.Any, 0);
+					listener.ReceiveFrom(buffer, ref from);
+					listener.SendTo(Answer("Host", "100", frame < 120 ? "none" : "5001"), from);
+				}
+				if (frame == 120) backend.RequestHostList();
+				EngineHost.Frame();
+			}
+		}
+
+		Assert.Equal("100", Assert.Single(backend.PollHostList()).guid);
 	}
 
 	[Fact]
