@@ -343,7 +343,9 @@ public class GameCenterMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 		MultiplayerPlayer player = new MultiplayerPlayer();
 		// This is a provisional index. AssignPlayerIndices renumbers everyone on connect, but
 		// players arriving later keep this one.
-		player.playerIndex = Multiplayer.players.Count;
+		player.playerIndex = 0;
+		while( Multiplayer.GetPlayerFromIndex( player.playerIndex ) != null )
+			player.playerIndex++;
 		player.state = MultiplayerPlayer.ConnectionState.WaitingToJoin;
 		player.name = playerId;
 		Multiplayer.players.Add( player );
@@ -520,6 +522,9 @@ public class GameCenterMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 	IEnumerator SearchForMorePlayers()
 	{
 		_addingNewPlayers = false;
+
+		while( connectionState == Multiplayer.ConnectionState.Connecting )
+			yield return null;
 
 		while( connectionState == Multiplayer.ConnectionState.Connected )
 		{

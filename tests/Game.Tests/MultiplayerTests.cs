@@ -281,6 +281,33 @@ public class MultiplayerTests : EngineTest
 	}
 
 	[Fact]
+	public void AGameCenterHostWhoseMatchIsFoundEarlyStillSearchesAndALateJoinerTakesTheFreeIndex()
+	{
+		new GameObject("Multiplayer").AddComponent<Multiplayer>();
+		var gameCenter = new GameObject("GameCenter").AddComponent<GameCenterMultiplayerBackend>();
+		Multiplayer.SwitchBackend(gameCenter);
+		// The stand-in refuses sign-in and matches; disabled, the backend does not hear that, and the
+		// plug-in's events come from here: signed in, a match found with one player still to connect.
+		gameCenter.enabled = false;
+		gameCenter.FindMatch(2, 4, false);
+		gameCenter.SendMessage("OnPlayerAuthenticated");
+		gameCenter.enabled = true;
+		int searches = 0;
+		Application.RegisterLogCallback((text, stack, type) => { if (text.StartsWith("Add players failed")) searches++; });
+		gameCenter.SendMessage("OnMatchMakerFoundMatch", 1);
+		gameCenter.SendMessage("OnGCPlayerConnected", "2000");
+		EngineHost.Frame();
+		Application.RegisterLogCallback(null);
+		Assert.True(gameCenter.isHost);
+		Assert.Equal(1, searches);
+
+		gameCenter.SendMessage("OnGCPlayerConnected", "3000");
+		gameCenter.SendMessage("OnGCPlayerDisconnected", "2000");
+		gameCenter.SendMessage("OnGCPlayerConnected", "4000");
+		Assert.Equal(new[] { 0, 1, 2 }, Multiplayer.players.Select(p => p.playerIndex));
+	}
+
+	[Fact]
 	public void ABufferReadsBackEveryTypeItWrites()
 	{
 		new GameObject("Multiplayer").AddComponent<Multiplayer>();
