@@ -45,6 +45,7 @@ public class MultiplayerObjectManager : AutoSingletonBehaviour<MultiplayerObject
 		if (prefab == null)
 		{
 			DebugUtils.LogError("Error: prefab is null");
+			return null;
 		}
 		
 		// First locate the index of the prefab

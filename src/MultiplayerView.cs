@@ -440,7 +440,7 @@ public class MultiplayerView : MonoBehaviour
 				}
 				// otherwise check if the frame was dropped or again out of order
 				else {
-					int frameDelta = frame - (int)(_currentFrame);
+					int frameDelta = (sbyte)(frame - _currentFrame);
 					if (frameDelta <= 0 && frameDelta > -128) {
 						DebugUtils.LogWarning("Out of order frame: " + _currentFrame + " -> " + frame + " = " + frameDelta);
 						return;	// skip this packet
