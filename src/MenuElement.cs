@@ -206,7 +206,10 @@ public class MenuElement : MenuElementBase
 		if(target != null)
 		{
 			// Linked as MenuManager would link it, with this button noted for VerifyButtonPressInHistory.
-			target.SetLinkedFromMenu(owner.doNotRecordInLinkHistories ? owner.linkedFromMenu : owner, this);
+			if(!owner.VerifyMenuLinkInHistory(target))
+			{
+				target.SetLinkedFromMenu(owner.doNotRecordInLinkHistories ? owner.linkedFromMenu : owner, this);
+			}
 			owner.menuManager.Show(target);
 		}
 	}

@@ -206,9 +206,10 @@ public class MenuManager : MonoBehaviour
 			// Record history for new menu by adding in the menu we're transitioning to for history
 			if(!menuChangeOptionsSet.Contains(MenuChangeOption.DoNotRecordHistory))
 			{
-				// History is only rewritten when the link differs, so returning to a menu keeps
-				// its original back-link and no loop to itself forms.
-				if(toMenu.linkedFromMenu == null || toMenu.linkedFromMenu != currentMenu)
+				// History is only rewritten when the link differs and the new menu is not one the
+				// current menu links back to, so returning to a menu keeps its original back-link
+				// and no loop forms.
+				if((toMenu.linkedFromMenu == null || toMenu.linkedFromMenu != currentMenu) && !currentMenu.VerifyMenuLinkInHistory(toMenu))
 				{
 					// Skip current menu in the link history if it doesn't record history links
 					if(currentMenu.doNotRecordInLinkHistories)

@@ -33,6 +33,10 @@ public class MenuTests : EngineTest
 		settings.PerformBackAction();
 		Assert.True(rig.Await("Pause"));
 		Assert.False(settings.gameObject.activeSelf);
+		// Shown back again without the no-history option, the menu keeps its own back-link.
+		rig.Tap("SettingsButton");
+		Assert.True(rig.Show("Pause"));
+		Assert.Null(mm.pauseMenu.linkedFromMenu);
 		mm.Hide();
 		Assert.True(EngineHost.RunUntil(() => !mm.isOpen, 120));
 		Assert.False(mm.pauseMenu.gameObject.activeSelf);
