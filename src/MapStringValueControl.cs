@@ -37,8 +37,8 @@ public class MapStringValueControl : MenuElementValueDisplay {
 	{
 		if(_mapImageRenderer == null) return;
 		
-		// With a single map maxValue is also 0, so this message shows even when one level exists.
-		if(element.maxValue == 0) {
+		// maxValue is the last map's index, so only with no maps at all is it below 0.
+		if(element.maxValue < 0) {
 			_text.Text = string.Empty + Color.red + "No levels found!";
 			return;
 		}

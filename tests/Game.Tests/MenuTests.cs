@@ -523,6 +523,9 @@ public class MenuTests : EngineTest
 		Assert.Equal(Language.Get("MAP_ARENA_2"), mapName.GetComponent<SpriteText>().Text);
 		map.StepValue(5);
 		Assert.Equal(2, map.intValue);
+		LevelMetadata.instance.multiplayerMaps = new[] { LevelMetadata.instance.multiplayerMaps[0] };
+		menu.BringIn();
+		Assert.Equal(Language.Get("MAP_ARENA_1"), mapName.GetComponent<SpriteText>().Text);
 	}
 
 	[Fact]
