@@ -15,6 +15,7 @@ public class DebugMenu : MonoBehaviour
 	private string _loadingText = string.Empty;
 
 	private int _currentButtonIndex;
+	private int _confirmedFrame = -1;
 
 	[SerializeField] private string _getPath = "http://server.example/Projects/get.php?level=";
 	[SerializeField] private string _listPath = "http://server.example/Projects/list.php";
@@ -40,7 +41,12 @@ public class DebugMenu : MonoBehaviour
 		if (_currentButtonIndex == index - 1)
 		{
 			if (Gamepad.GetButtonDown(Gamepad.Button.Cross) || Input.GetKeyDown(KeyCode.Return))
-				return true;
+			{
+				// OnGUI runs for several events a frame; the press acts in the first of them only.
+				bool first = _confirmedFrame != Time.frameCount;
+				_confirmedFrame = Time.frameCount;
+				return first;
+			}
 		
 			return GUILayout.Button("> " + message + " <", GUILayout.MinWidth(buttonWidth), GUILayout.MinHeight(buttonHeight));
 		}

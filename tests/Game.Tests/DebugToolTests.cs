@@ -53,6 +53,17 @@ public class DebugToolTests : EngineTest
 		Click("+");
 		Assert.Equal(2, GameSession.instance.numLocalPlayers);
 		Assert.Equal(GameSession.GameMode.Coop, GameSession.instance.gameMode);
+		// Down to "+" and confirm it; the engine sends OnGUI again for the frame's next GUI event.
+		for (int i = 0; i < 10; i++)
+		{
+			Input.SetKey(KeyCode.DownArrow, i % 2 == 0);
+			Frames(1);
+		}
+		Input.SetKey(KeyCode.Return, true);
+		Frames(1);
+		menu.SendMessage("OnGUI");
+		Input.SetKey(KeyCode.Return, false);
+		Assert.Equal(3, GameSession.instance.numLocalPlayers);
 
 		Click("D1M1");
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "D1M1", 5));
