@@ -170,6 +170,7 @@ public class VotingMenuController : MonoBehaviour
 		
 		MultiplayerVotingSystem.instance.onVoteCasted -= OnMultiplayerVoteCast;
 		MultiplayerVotingSystem.instance.onVotingResults -= OnMultiplayerVoteResults;
+		MultiplayerVotingSystem.instance.onVotingOptionsSet -= OnMultiplayerVotingOptionsSet;
 	}
 	
 	void MapSelectedBy( int playerIndex, int mapIndex )

@@ -82,6 +82,11 @@ public class MultiplayerMenuTests : EngineTest
 		Assert.Equal(2, votes.GetVotes()[1]);
 		Assert.True(EngineHost.RunUntil(() => result != null, 200));
 		Assert.Contains(result.Value, tied);
+
+		// Closed and opened again, the menu takes each new set of options once.
+		Assert.True(rig.Show("Pause"));
+		Assert.True(rig.Show("VotingMenu"));
+		Assert.Single(PrefabFields.Get<System.Action<System.Collections.Generic.List<int>>>(votes, "onVotingOptionsSet").GetInvocationList());
 	}
 
 	[Theory]
