@@ -170,13 +170,13 @@ public class MultiplayMenuController : MonoBehaviour
 		
 		// The sign-in attempt is made only once per run, because the static flag lasts as long as
 		// the process and not just the menu.
-		if( menuShown == _onlineDeathmatchMenu.menu && !_askedToSignInYet )
+		if( menuShown == _onlineDeathmatchMenu.menu )
 		{
 			bool useUnityNetworkForAutomatch = BuildPrefs.GetBool( "useUnityNetworkForAutomatch" , false );
 			
 			// Google Play sign-in is skipped on Ouya and console builds and when automatch goes
 			// through Unity networking.
-			if( !GameSession.isOuyaBuild && !GameSession.isConsoleBuild && !useUnityNetworkForAutomatch )
+			if( !_askedToSignInYet && !GameSession.isOuyaBuild && !GameSession.isConsoleBuild && !useUnityNetworkForAutomatch )
 			{
 				GPGSMultiplayerBackend backend = FindObjectOfType( typeof( GPGSMultiplayerBackend ) ) as GPGSMultiplayerBackend;
 				if( backend != null && !backend.isSignedIn )

@@ -57,16 +57,19 @@ public class LobbyRig : MenuManagerRig
 		Set(mp, "buyGameMenu", mm.buyNowMenu);
 		Set(mp, "_googlePlaySignInDialog", dialog);
 		Nested(mp, "_multiplayerMenu", multiplayer, "lanButton", "onlineButton", "splitScreenButton");
-		Nested(mp, "_onlineDeathmatchMenu", NewMenu("Online"), "inviteFriends", "viewInvitesElement", "automatch");
+		Menu online = Nested(mp, "_onlineDeathmatchMenu", NewMenu("Online"), "inviteFriends", "viewInvitesElement", "automatch");
 		Menu lan = Nested(mp, "_lanDeathmatchMenu", NewMenu("Lan"), "hostGameButton", "joinGameButton");
 		Button(lan, "Host", mp, "HostGame");
 		Nested(mp, "_splitScreenMenu", NewMenu("SplitScreen"), "newCoopButton", "loadCoopButton");
 		Nested(mp, "_botmatchModeMenu", NewMenu("BotmatchMode"));
 		Menu customize = Nested(mp, "_customizeMenu", NewMenu("Customize"), "primarySliderElement", "secondarySliderElement", "illuminationSliderElement");
 		Set(mp.GetType().GetField("_customizeMenu", Any).GetValue(mp), "characterNameTextField", Element<UITextField>(customize, "Name"));
-		var proxy = customize.gameObject.AddComponent<MenuControllerProxy>();
-		Set(proxy, "_thisMenu", customize);
-		Set(proxy, "_menuController", mp);
+		foreach (Menu proxied in new[] { online, customize })
+		{
+			var proxy = proxied.gameObject.AddComponent<MenuControllerProxy>();
+			Set(proxy, "_thisMenu", proxied);
+			Set(proxy, "_menuController", mp);
+		}
 		foreach (string field in new[] { "_splitscreenDeathmatchMenu", "_botmatchMapMenu" })
 		{
 			Menu menu = Nested(mp, field, NewMenu(field), "numberOfPlayersElement");

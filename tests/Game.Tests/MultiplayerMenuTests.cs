@@ -163,8 +163,11 @@ public class MultiplayerMenuTests : EngineTest
 	[Fact]
 	public void TheHostsSessionDetailsStartItsMapAndAnOtherVersionIsRefused()
 	{
+		// The menu scene loaded again, after sign-in was asked for: invites stay off on this build.
+		MultiplayMenuController._askedToSignInYet = true;
 		rig.Start();
 		Assert.True(rig.Show("Online"));
+		Assert.False(rig.Live<MenuElement>("inviteFriends").gameObject.activeSelf);
 		GameObject session = GameSession.instance.gameObject;
 		Multiplayer.SwitchBackend(rig.backend);
 		Net.Deliver(rig.backend, 0, Net.RpcPacket(session, LobbyRig.SessionViewID, "OnSessionDetailsRequestResponse", 2, 0, 20, "Arena2", "1.2"));
