@@ -126,7 +126,7 @@ public class MenuListLayout : MenuElementBase
     {
         foreach(MenuElementBase el in _orderedMenuElements)
         {
-            if (el is MenuElement)
+            if (el is MenuElement && (!onlySelectableElements || (el as MenuElement).IsSelectable))
                 return el as MenuElement;
             if (el is MenuListLayout)
             {

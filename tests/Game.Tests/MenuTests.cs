@@ -529,6 +529,16 @@ public class MenuTests : EngineTest
 	}
 
 	[Fact]
+	public void ALayoutWithNoDefaultSelectsItsFirstEnabledElement()
+	{
+		var layout = new GameObject("List").AddComponent<MenuListLayout>();
+		GameObject heading = MenuRig.Child(layout.gameObject, "Heading"), button = MenuRig.Child(layout.gameObject, "Button");
+		button.transform.position = Vector3.down;
+		heading.AddComponent<MenuElement>().elementEnabled = false;
+		Assert.Same(button.AddComponent<MenuElement>(), layout.GetDefaultSelectedElement());
+	}
+
+	[Fact]
 	public void ANewMultiplayerGameSetsTheMatchUpAndLoadsItsMap()
 	{
 		var mm = rig.Start();
