@@ -199,7 +199,7 @@ public class MenuHeading : Menu
     public void SetHeadingText(string newHeadingText, System.Action onFinish)
     {
         if (_atStart)
-            DismissHeading(onFinish);
+            _headingElement.gameObject.SetActive(false);
         _atStart = false;
         DebugUtils.Log("Setting heading to \"", newHeadingText, "\"");
         // An empty heading means the logo is shown instead.

@@ -47,6 +47,15 @@ public class MenuTests : EngineTest
 		Assert.NotEqual(Quaternion.identity, rig.Live<LoadingIndicator>("Spinner").transform.rotation);
 	}
 
+	[Fact]
+	public void TheFirstHeadingSetFinishesOnce()
+	{
+		var mm = rig.Start();
+		int finished = 0;
+		mm.logoElement.SetHeadingText("UI_SETTINGS", () => finished++);
+		Assert.Equal(1, finished);
+	}
+
 	static int quits, pauseHides;
 
 	static void CountQuits(string text, string stack, LogType type)
