@@ -22,6 +22,7 @@ public abstract class EngineTest : IDisposable
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
 		typeof(BuildPrefs).GetField("_prefs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(GameSession).GetProperty("isOuyaBuild").SetValue(null, false);
+		MultiplayMenuController._askedToSignInYet = false;
 		// The LAN host list as a new run holds it, before any matchmaker wakes.
 		lanHostList.SetValue(null, lanHostListAtStart ? Activator.CreateInstance(lanHostList.FieldType) : null);
 		EngineHost.Reset();
