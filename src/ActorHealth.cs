@@ -123,7 +123,7 @@ public class ActorHealth : DamageReceiver
 		{
 			return false;
 		}
-		if (GameSession.isMutant && SingletonBehaviour<GameController>.hasInstance && !GameController.instance.nobodyIsMutant)
+		if (GameSession.isMutant && GameController.hasInstance && !GameController.instance.nobodyIsMutant)
 		{
 			return victim.isMutant || attackingPlayer.isMutant;
 		}

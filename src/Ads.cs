@@ -30,7 +30,7 @@ public class Ads : SingletonBehaviour<Ads>
 		Debug.Log("try to show ad");
 		// Needs the ads build flag and the save data's first entry allowing ads; with no preloaded
 		// ad, this does nothing.
-		if (BuildPrefs.GetBool("isUsingAds", false) && SingletonBehaviour<SaveGameManager>.hasInstance && SingletonBehaviour<SaveGameManager>.instance.globalSaveData != null && SingletonBehaviour<SaveGameManager>.instance.globalSaveData[0].shouldShowAds)
+		if (BuildPrefs.GetBool("isUsingAds", false) && SaveGameManager.hasInstance && SaveGameManager.instance.globalSaveData != null && SaveGameManager.instance.globalSaveData[0].shouldShowAds)
 		{
 			Debug.Log("show ad");
 			if (AppLovin.HasPreloadedInterstitial())

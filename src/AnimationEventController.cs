@@ -101,7 +101,7 @@ public class AnimationEventController : MonoBehaviour {
 
 	public void PlaySound(string soundEvent)
 	{
-		if( SingletonBehaviour<SoundController>.hasInstance )
+		if( SoundController.hasInstance )
 		{
 			SoundController.FireEvent(soundEvent, -1);
 		}

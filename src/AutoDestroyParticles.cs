@@ -43,7 +43,7 @@ public class AutoDestroyParticles : MonoBehaviour
     {
         // Also destroys through the tracker when disabled early, but only while playing and while
         // the tracker exists.
-        if (!_systemsHaveFinished && AutoSingletonBehaviour<ObjectTracker>.hasInstance && Application.isPlaying)
+        if (!_systemsHaveFinished && ObjectTracker.hasInstance && Application.isPlaying)
         {
             _systemsHaveFinished = true;
             ObjectTracker.TrackedDestroy(gameObject);

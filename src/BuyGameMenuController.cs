@@ -32,8 +32,8 @@ public class BuyGameMenuController : MonoBehaviour
             {
                 // The unlock is saved before the dialog is shown, so it is kept even if the player
                 // never presses OK.
-                SingletonBehaviour<SaveGameManager>.instance.globalSaveData[0].boughtFullGameOnOUYA = true;
-                SingletonBehaviour<SaveGameManager>.instance.SaveGlobalData();
+                SaveGameManager.instance.globalSaveData[0].boughtFullGameOnOUYA = true;
+                SaveGameManager.instance.SaveGlobalData();
 
                 buyGameMenu.menuManager.dialogController.ShowDialog("UI_PURCHASE_SUCCESS", DialogController.DialogType.Ok, 
                     () => 
@@ -89,8 +89,8 @@ public class BuyGameMenuController : MonoBehaviour
 
         if(purchasedFullGame)
         {
-            SingletonBehaviour<SaveGameManager>.instance.globalSaveData[0].boughtFullGameOnOUYA = true;
-            SingletonBehaviour<SaveGameManager>.instance.SaveGlobalData();
+            SaveGameManager.instance.globalSaveData[0].boughtFullGameOnOUYA = true;
+            SaveGameManager.instance.SaveGlobalData();
 
             buyGameMenu.menuManager.dialogController.ShowDialog("UI_PURCHASE_RESTORED", DialogController.DialogType.Ok, 
                 () => 
@@ -131,7 +131,7 @@ public class BuyGameMenuController : MonoBehaviour
     {
         // This runs on the CoroutineUtils singleton, so the timeout still fires if this menu is
         // deactivated meanwhile.
-        AutoSingletonBehaviour<CoroutineUtils>.instance.StartCoroutine(RestorePurchasesRoutine());
+        CoroutineUtils.instance.StartCoroutine(RestorePurchasesRoutine());
     }
 
     IEnumerator RestorePurchasesRoutine()
@@ -164,7 +164,7 @@ public class BuyGameMenuController : MonoBehaviour
 		buyGameMenu.PerformBackAction();
         // If the buy menu was opened while the game was still starting, going back also loads the
         // title screen.
-        if (SingletonBehaviour<GameController>.hasInstance && SingletonBehaviour<GameController>.instance.stateMachine.state == GameController.State.Starting)
+        if (GameController.hasInstance && GameController.instance.stateMachine.state == GameController.State.Starting)
         {
             buyGameMenu.menuManager.gameStarter.LoadTitleScreen(false);
         }

@@ -49,7 +49,7 @@ public class CameraController : SingletonBehaviour<CameraController>
 			playerHUDs[i] = hud;
 		}
 
-		AutoSingletonBehaviour<TransitionCamera>.instance.Hide();
+		TransitionCamera.instance.Hide();
 	}
 
 	public void DestroyPlayerCameras()
@@ -93,7 +93,7 @@ public class CameraController : SingletonBehaviour<CameraController>
 
 	public void ShowTransitionCamera()
 	{
-		AutoSingletonBehaviour<TransitionCamera>.instance.Show();
+		TransitionCamera.instance.Show();
 	}
 
 	public void EachHUD(Action<HUD> action)

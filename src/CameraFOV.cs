@@ -67,7 +67,7 @@ public class CameraFOV : MonoBehaviour {
 		// Scales by the viewport's height over width: a half-height split view (1 by 0.5) gives
 		// ratio 0.5, so 90 becomes 45.
 		float ratio = camera.rect.height / camera.rect.width;
-		if(SingletonBehaviour<GameSession>.instance.isTabletSplitScreen)
+		if(GameSession.instance.isTabletSplitScreen)
 			ratio = 1f;
 		
 		camera.fieldOfView = _capturedCameraFOV * ratio;

@@ -41,9 +41,9 @@ public class CaptureBlurredShot : MonoBehaviour
 		float width = Screen.width;
 		float height = Screen.height;
 
-		if (SingletonBehaviour<GameSession>.instance.numLocalPlayers > 1 && cameraList.Count > 0 && cameraList[0] != null)
+		if (GameSession.instance.numLocalPlayers > 1 && cameraList.Count > 0 && cameraList[0] != null)
         {
-            if (SingletonBehaviour<GameSession>.instance.isTabletSplitScreen)
+            if (GameSession.instance.isTabletSplitScreen)
             {
                 // Tablet split screen swaps the axes and halves one, so the target matches one
                 // player's half.
@@ -134,7 +134,7 @@ public class CaptureBlurredShot : MonoBehaviour
     {
         if (_debugTargetRenderer != null)
         {
-            var p = SingletonBehaviour<PlayerManager>.instance.GetLocalPlayer(0);
+            var p = PlayerManager.instance.GetLocalPlayer(0);
             if (p != null)
             {
                 // Each capture but the fallback is a new texture, so the last one is destroyed first.
@@ -142,7 +142,7 @@ public class CaptureBlurredShot : MonoBehaviour
                 {
                     Destroy(_debugTexture);
                 }
-                _debugTexture = Capture(SingletonBehaviour<CameraController>.instance.GetPlayerCamera(0), p.GetComponent<PlayerWeapon>().weaponCamera);
+                _debugTexture = Capture(CameraController.instance.GetPlayerCamera(0), p.GetComponent<PlayerWeapon>().weaponCamera);
                 _debugTargetRenderer.material.mainTexture = _debugTexture;
                 _debugTargetRenderer.GetComponent<Sprite>().SetUVs(new Rect(0, 0, 1, 1));
             }

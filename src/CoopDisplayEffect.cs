@@ -27,7 +27,7 @@ public class CoopDisplayEffect : MonoBehaviour
 
 	public void RenderImageEffect(RenderTexture targetTexture)
 	{
-		if (_insideEffect || SingletonBehaviour<GameSession>.instance.gameMode != GameSession.GameMode.Coop)
+		if (_insideEffect || GameSession.instance.gameMode != GameSession.GameMode.Coop)
 		{
 			return;
 		}

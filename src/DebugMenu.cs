@@ -111,17 +111,17 @@ public class DebugMenu : MonoBehaviour
 		
 		if (Button("-", buttonHeight, buttonHeight, ref currentIndex))
 		{
-			SingletonBehaviour<GameSession>.instance.numLocalPlayers = Mathf.Max(1, SingletonBehaviour<GameSession>.instance.numLocalPlayers - 1);
+			GameSession.instance.numLocalPlayers = Mathf.Max(1, GameSession.instance.numLocalPlayers - 1);
 		}
 		
-		GUILayout.Label("Players: " + SingletonBehaviour<GameSession>.instance.numLocalPlayers);
+		GUILayout.Label("Players: " + GameSession.instance.numLocalPlayers);
 		
 		if (Button("+", buttonHeight, buttonHeight, ref currentIndex))
 		{
-			SingletonBehaviour<GameSession>.instance.numLocalPlayers = Mathf.Min(4, SingletonBehaviour<GameSession>.instance.numLocalPlayers + 1);
+			GameSession.instance.numLocalPlayers = Mathf.Min(4, GameSession.instance.numLocalPlayers + 1);
 		}
 		
-		SingletonBehaviour<GameSession>.instance.gameMode = (SingletonBehaviour<GameSession>.instance.numLocalPlayers > 1 ? GameSession.GameMode.Coop : GameSession.GameMode.SinglePlayer);
+		GameSession.instance.gameMode = (GameSession.instance.numLocalPlayers > 1 ? GameSession.GameMode.Coop : GameSession.GameMode.SinglePlayer);
 
 		GUILayout.EndHorizontal();
 		

@@ -145,8 +145,8 @@ public class DebugSessionMenu : MonoBehaviour
         {
             // Session settings are set before the server starts so the loaded level sees online
             // single-player.
-            SingletonBehaviour<GameSession>.instance.numLocalPlayers = 1;
-            SingletonBehaviour<GameSession>.instance.connectivity = GameSession.Connectivity.Online;
+            GameSession.instance.numLocalPlayers = 1;
+            GameSession.instance.connectivity = GameSession.Connectivity.Online;
             currentMenu = ConnectingMenu;
 
             unityBackend.StartServer();
@@ -162,8 +162,8 @@ public class DebugSessionMenu : MonoBehaviour
             if (GUILayout.Button(host.gameName + " - " + host.connectedPlayers + " / " + host.playerLimit, GUILayout.MinHeight(minButtonHeight))
                 && host.connectedPlayers < host.playerLimit)
             {
-                SingletonBehaviour<GameSession>.instance.numLocalPlayers = 1;
-                SingletonBehaviour<GameSession>.instance.connectivity = GameSession.Connectivity.Online;
+                GameSession.instance.numLocalPlayers = 1;
+                GameSession.instance.connectivity = GameSession.Connectivity.Online;
                 unityBackend.Connect(host);
                 currentMenu = ConnectingMenu;
             }
@@ -184,9 +184,9 @@ public class DebugSessionMenu : MonoBehaviour
     {
         if (GUILayout.Button("Find Match", GUILayout.MinHeight(minButtonHeight)))
         {
-            SingletonBehaviour<GameSession>.instance.connectivity = GameSession.Connectivity.Online;
-            SingletonBehaviour<GameSession>.instance.numLocalPlayers = 1;
-            SingletonBehaviour<GameSession>.instance.gameMode = GameSession.GameMode.Multiplayer;
+            GameSession.instance.connectivity = GameSession.Connectivity.Online;
+            GameSession.instance.numLocalPlayers = 1;
+            GameSession.instance.gameMode = GameSession.GameMode.Multiplayer;
             // The two calls differ only in the last argument; both ask for two to four players.
             gameCenterBackend.FindMatch(2, 4, false);
             currentMenu = ConnectingMenu;
@@ -194,9 +194,9 @@ public class DebugSessionMenu : MonoBehaviour
 
         if (GUILayout.Button("Find Match With Matchmaker", GUILayout.MinHeight(minButtonHeight)))
         {
-            SingletonBehaviour<GameSession>.instance.connectivity = GameSession.Connectivity.Online;
-            SingletonBehaviour<GameSession>.instance.numLocalPlayers = 1;
-            SingletonBehaviour<GameSession>.instance.gameMode = GameSession.GameMode.Multiplayer;
+            GameSession.instance.connectivity = GameSession.Connectivity.Online;
+            GameSession.instance.numLocalPlayers = 1;
+            GameSession.instance.gameMode = GameSession.GameMode.Multiplayer;
             gameCenterBackend.FindMatch(2, 4, true);
             currentMenu = ConnectingMenu;
         }
@@ -228,16 +228,16 @@ public class DebugSessionMenu : MonoBehaviour
 
 		// Each selector writes straight into the session singleton every pass, so picks take
 		// effect at once.
-		SingletonBehaviour<GameSession>.instance.gameMode = SelectEnum("Game Mode", SingletonBehaviour<GameSession>.instance.gameMode);
-		SingletonBehaviour<GameSession>.instance.connectivity = SelectEnum("Connectivity", SingletonBehaviour<GameSession>.instance.connectivity);
-		SingletonBehaviour<GameSession>.instance.difficulty = SelectEnum("Difficulty", SingletonBehaviour<GameSession>.instance.difficulty);
+		GameSession.instance.gameMode = SelectEnum("Game Mode", GameSession.instance.gameMode);
+		GameSession.instance.connectivity = SelectEnum("Connectivity", GameSession.instance.connectivity);
+		GameSession.instance.difficulty = SelectEnum("Difficulty", GameSession.instance.difficulty);
 
 		GUILayout.BeginHorizontal();
 
-		GUILayout.Label("Number of players: " + SingletonBehaviour<GameSession>.instance.numLocalPlayers);
+		GUILayout.Label("Number of players: " + GameSession.instance.numLocalPlayers);
 		for (int i = 1; i <= 4; ++i)
 		{
-			if (GUILayout.Button(i.ToString(), GUILayout.MinHeight(minButtonHeight))) SingletonBehaviour<GameSession>.instance.numLocalPlayers = i;
+			if (GUILayout.Button(i.ToString(), GUILayout.MinHeight(minButtonHeight))) GameSession.instance.numLocalPlayers = i;
 		}
 
 		GUILayout.EndHorizontal();
@@ -254,7 +254,7 @@ public class DebugSessionMenu : MonoBehaviour
 			// Switches back to the Unity backend in case another was made active before.
 			Multiplayer.SwitchBackend(unityBackend);
 
-			SingletonBehaviour<GameSession>.instance.connectivity = GameSession.Connectivity.LAN;
+			GameSession.instance.connectivity = GameSession.Connectivity.LAN;
 			unityBackend.Connect(debugIP);
 			currentMenu = ConnectingMenu;
 		}

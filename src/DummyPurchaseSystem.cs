@@ -24,9 +24,9 @@ public class DummyPurchaseSystem : PurchaseSystemBase
 	{
 		// Does nothing if a system is already registered or no PurchaseDatabase exists. The
 		// component lives on the database's GameObject.
-		if (!PurchaseSystem.hasInstance && SingletonBehaviour<PurchaseDatabase>.hasInstance)
+		if (!PurchaseSystem.hasInstance && PurchaseDatabase.hasInstance)
 		{
-			PurchaseSystemBase purchaseSystem = SingletonBehaviour<PurchaseDatabase>.instance.gameObject.AddComponent<DummyPurchaseSystem>();
+			PurchaseSystemBase purchaseSystem = PurchaseDatabase.instance.gameObject.AddComponent<DummyPurchaseSystem>();
 			PurchaseSystem.RegisterSystem(purchaseSystem);
 		}
 	}
@@ -64,7 +64,7 @@ public class DummyPurchaseSystem : PurchaseSystemBase
 		List<PurchaseDatabase.Product> unlockedProducts = new List<PurchaseDatabase.Product>();
 
 		//Restore any unlocked non-consumable products
-		foreach (PurchaseDatabase.Product product in SingletonBehaviour<PurchaseDatabase>.instance.products.Values)
+		foreach (PurchaseDatabase.Product product in PurchaseDatabase.instance.products.Values)
 		{
 			// A product counts as unlocked when this PlayerPrefs key exists; its value is never
 			// read.
@@ -83,11 +83,11 @@ public class DummyPurchaseSystem : PurchaseSystemBase
 		// Unknown ids skip the delay and report Error at once.
 		PurchaseResponse response = PurchaseResponse.Error;
 
-		if (SingletonBehaviour<PurchaseDatabase>.instance.products.ContainsKey(id))
+		if (PurchaseDatabase.instance.products.ContainsKey(id))
 		{
 			yield return CoroutineUtils.WaitForRealSeconds(1f);
 
-			PurchaseDatabase.Product productInfo = SingletonBehaviour<PurchaseDatabase>.instance.products[id];
+			PurchaseDatabase.Product productInfo = PurchaseDatabase.instance.products[id];
 			//Check if this is a non-consumable that's already been unlocked
 			if (productInfo.type == PurchaseDatabase.Product.Type.NonConsumable &&
 				PlayerPrefs.HasKey("DummyPurchaseSystem-NonConsumable-"+productInfo.id))

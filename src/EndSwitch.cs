@@ -79,7 +79,7 @@ public class EndSwitch : DamageReceiver
 		_audioSource.PlayOneShot(_powerDownSound);
 		// The alarm is raised half a second after the explosion and power-down sounds start.
 		yield return new WaitForSeconds(0.5f);
-		SingletonBehaviour<LevelManager>.instance.TriggerAlarm();
+		LevelManager.instance.TriggerAlarm();
 	}
 	
 	public override void InflictDamage(DamageInfo damageInfo)

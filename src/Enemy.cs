@@ -107,7 +107,7 @@ public class Enemy : Actor
 	private void OnDeath(DeathInfo deathInfo)
 	{
 		Player killer = deathInfo.killer as Player;
-		if (killer != null && SingletonBehaviour<ScoreController>.hasInstance)
+		if (killer != null && ScoreController.hasInstance)
 		{
 			ScoreController.instance.ScoreKill(killer.playerInfo, null, killer.inventory.GetWeaponFromIndex(deathInfo.weaponIndex));
 		}

@@ -42,7 +42,7 @@ public class Explosion : MonoBehaviour
 	{
 		if (_sound != null)
 		{
-			SingletonBehaviour<MultiAudioManager>.instance.PlayOneShot(_sound, transform.position);
+			MultiAudioManager.instance.PlayOneShot(_sound, transform.position);
 		}
 
 		// The explosion of a network clone is only for show; the owner's machine deals its damage.

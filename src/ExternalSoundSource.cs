@@ -4,7 +4,7 @@ public class ExternalSoundSource : MonoBehaviour
 {
 	void Start ()
 	{
-		SingletonBehaviour<TastySoundManager>.instance.RegisterExternalSource(audio);
+		TastySoundManager.instance.RegisterExternalSource(audio);
 	}
 	
 	/// <summary>
@@ -12,9 +12,9 @@ public class ExternalSoundSource : MonoBehaviour
 	/// </summary>
 	public virtual void OnDestroy()
 	{
-		if( SingletonBehaviour<TastySoundManager>.hasInstance )
+		if( TastySoundManager.hasInstance )
 		{
-			SingletonBehaviour<TastySoundManager>.instance.DeregisterExternalSource(audio);
+			TastySoundManager.instance.DeregisterExternalSource(audio);
 		}
 	}
 }

@@ -29,7 +29,7 @@ public class FadeMusicEvent : MusicEvent
 	
 	public override int FireEvent(int id)
 	{
-		if(SingletonBehaviour<TastySoundManager>.hasInstance)
+		if(TastySoundManager.hasInstance)
 		{
 			AudioChannel channel = null;
 			// The id stays registered, so the same channel can be faded again or stopped later.
@@ -41,7 +41,7 @@ public class FadeMusicEvent : MusicEvent
 			
 			if(channel != null)
 			{
-				SingletonBehaviour<TastySoundManager>.instance.FadeMusic( channel, targetVolume, fadeTime, true );
+				TastySoundManager.instance.FadeMusic( channel, targetVolume, fadeTime, true );
 			}
 			else
 			{

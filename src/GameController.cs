@@ -379,7 +379,7 @@ public class GameController : SingletonBehaviour<GameController>
 
 			// Blocks here until the game is unlocked if the next level needs the full version;
 			// nothing else leaves this loop.
-			if(!GameSession.isGameUnlocked && ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails.fullversionLevel)
+			if(!GameSession.isGameUnlocked && LevelMetadata.instance.currentLevelDetails.fullversionLevel)
 			{
 				yield return CoroutineUtils.WaitForRealSeconds(0.25f);
 				MenuManagerFactory.instance.ForEachMenuManager(
@@ -460,7 +460,7 @@ public class GameController : SingletonBehaviour<GameController>
 			// Before a cutscene, play drops to one full-screen menu manager, and the loading
 			// screen callback moves the machine on; the loop waits for that. The last level of an
 			// episode has no next level and ends as any other level does.
-			LevelMetadata.LevelDetails nextLevel = ScriptableObjectSingleton<LevelMetadata>.instance.GetNextLevel(ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails);
+			LevelMetadata.LevelDetails nextLevel = LevelMetadata.instance.GetNextLevel(LevelMetadata.instance.currentLevelDetails);
 			if(nextLevel != null && nextLevel.isCutscene)
 			{
 				MenuManagerFactory.instance.RegenerateMenuManagers(1);
@@ -599,7 +599,7 @@ public class GameController : SingletonBehaviour<GameController>
 		}
 		else
 		{
-			LevelMetadata.LevelDetails nextLevelDetails = ScriptableObjectSingleton<LevelMetadata>.instance.GetNextLevel(ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails);
+			LevelMetadata.LevelDetails nextLevelDetails = LevelMetadata.instance.GetNextLevel(LevelMetadata.instance.currentLevelDetails);
 			// After the last level of an episode the game goes back to the title screen, whose
 			// load ends this level's objects and this routine with them.
 			if(nextLevelDetails == null)
@@ -985,7 +985,7 @@ public class GameController : SingletonBehaviour<GameController>
 	{
 		if (SaveGameManager.instance.IsSaveSlotSelected(GameSession.instance.gameMode == GameSession.GameMode.Coop))
 		{
-			SaveGameManager.instance.Save(ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails);
+			SaveGameManager.instance.Save(LevelMetadata.instance.currentLevelDetails);
 		}
 	}
 
@@ -1011,7 +1011,7 @@ public class GameController : SingletonBehaviour<GameController>
 	[RPC]
 	private void OnNetworkedExplosionCreated(int prefabIndex, int viewID, Vector3 position, float damage, int weaponIndex)
 	{
-		GameObject prefabToSpawn = ScriptableObjectSingleton<MultiplayerPrefabList>.instance.GetPrefabFromIndex(prefabIndex);
+		GameObject prefabToSpawn = MultiplayerPrefabList.instance.GetPrefabFromIndex(prefabIndex);
 		MultiplayerView owner = MultiplayerView.Find(viewID);
 		// An explosion whose prefab or owner cannot be found on this peer is dropped without a
 		// message.
@@ -1040,7 +1040,7 @@ public class GameController : SingletonBehaviour<GameController>
 
 		// A prefab must be on the shared prefab list and its owner must have a view, because peers
 		// look both up by index and by view ID.
-		int prefabIndex = ScriptableObjectSingleton<MultiplayerPrefabList>.instance.GetPrefabIndex(explosionPrefab);
+		int prefabIndex = MultiplayerPrefabList.instance.GetPrefabIndex(explosionPrefab);
 		MultiplayerView ownerMultiplayerView = owner.GetComponent<MultiplayerView>();
 		if(prefabIndex != -1 && ownerMultiplayerView != null)
 		{

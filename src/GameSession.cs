@@ -138,19 +138,19 @@ public class GameSession : SingletonBehaviour<GameSession> {
 
 	public static LevelMetadata.DifficultyMultipliers CurrentDifficultyMultipliers {
 		get {
-			if (!SingletonBehaviour<GameSession>.hasInstance){
+			if (!GameSession.hasInstance){
 				return new LevelMetadata.DifficultyMultipliers();
 			}
 
 			switch (instance.difficulty){
 			case Difficulty.Easy:
-				return ScriptableObjectSingleton<LevelMetadata>.instance.easyDifficultyMultipliers;
+				return LevelMetadata.instance.easyDifficultyMultipliers;
 			case Difficulty.Medium:
-				return ScriptableObjectSingleton<LevelMetadata>.instance.normalDifficultyMultipliers;
+				return LevelMetadata.instance.normalDifficultyMultipliers;
 			case Difficulty.Hard:
-				return ScriptableObjectSingleton<LevelMetadata>.instance.hardDifficultyMultipliers;
+				return LevelMetadata.instance.hardDifficultyMultipliers;
 			case Difficulty.Nightmare:
-				return ScriptableObjectSingleton<LevelMetadata>.instance.nightmareDifficultyMultipliers;
+				return LevelMetadata.instance.nightmareDifficultyMultipliers;
 			}
 			return null;
 		}
@@ -302,7 +302,7 @@ public class GameSession : SingletonBehaviour<GameSession> {
 			//update the MenuManager if we got a compatibility error
 			Multiplayer.Disconnect();
 		
-			MenuManager manager = SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager();
+			MenuManager manager = MenuManagerFactory.instance.GetMenuManager();
 			manager.multiplayerMenuController.ShowVersionError(float.Parse(clientCompatibility) < float.Parse(versionNumber));
 			return;
 		}
@@ -446,12 +446,12 @@ public class GameSession : SingletonBehaviour<GameSession> {
 		if (_playerColours.ContainsKey(player)) {
 			return _playerColours[player];
 		}
-		return ScriptableObjectSingleton<LevelMetadata>.instance.defaultPlayer1Colours;
+		return LevelMetadata.instance.defaultPlayer1Colours;
 	}
 	
 	public void ShowInviteDialog() {
 		inviteStatus = InviteStatus.None;
-		MenuManager menuManager = SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager();
+		MenuManager menuManager = MenuManagerFactory.instance.GetMenuManager();
 		menuManager.dialogController.ShowDialog("UI_INVITED_TO_MULTIPLAYER", DialogController.DialogType.OkBack,
 		                                     delegate {
 													menuManager.dialogController.HideDialog();

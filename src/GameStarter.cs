@@ -38,7 +38,7 @@ public class GameStarter : MonoBehaviour
 
 		if(save && GameController.hasInstance && session.gameMode != GameSession.GameMode.Multiplayer && SaveGameManager.instance.IsSaveSlotSelected(isCoop))
 		{
-			SaveGameManager.instance.Save(ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails);
+			SaveGameManager.instance.Save(LevelMetadata.instance.currentLevelDetails);
 		}
 
 		if(Multiplayer.connectionState != Multiplayer.ConnectionState.Disconnected)
@@ -52,7 +52,7 @@ public class GameStarter : MonoBehaviour
 		session.numLocalPlayers = 1;
 		session.numBots = 0;
 
-		LoadScene(ScriptableObjectSingleton<LevelMetadata>.instance.titleScreenSceneName);
+		LoadScene(LevelMetadata.instance.titleScreenSceneName);
 	}
 
 	/// <summary>
@@ -126,7 +126,7 @@ public class GameStarter : MonoBehaviour
 		SaveGameManager.instance.Clear(isCoop, slot);
 		SaveGameManager.instance.SelectSlot(isCoop, slot);
 
-		LoadScene(ScriptableObjectSingleton<LevelMetadata>.instance.episodes[0].levels[0].sceneName);
+		LoadScene(LevelMetadata.instance.episodes[0].levels[0].sceneName);
 	}
 
 	/// <summary>

@@ -90,7 +90,7 @@ public class LeaderboardManager : SingletonBehaviour<LeaderboardManager>
 	/// </summary>
 	public void ReportAllScores()
 	{
-		if (SingletonBehaviour<LeaderboardManager>._instance == false)
+		if (LeaderboardManager._instance == false)
 		{
 			// Reporting too early, results in a crash
 			return;

@@ -44,7 +44,7 @@ public class LevelExit : MonoBehaviour
 	private void CheckForAllPlayers()
 	{
 		bool flag = true;
-		foreach (GameObject playerObject in SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects())
+		foreach (GameObject playerObject in PlayerManager.instance.GetPlayerObjects())
 		{
 			Player player = playerObject.GetComponent<Player>();
 			// Player objects without a Player component are skipped and do not block the exit.
@@ -58,7 +58,7 @@ public class LevelExit : MonoBehaviour
 		// With no player objects at all the flag stays true and the level ends.
 		if (flag)
 		{
-			SingletonBehaviour<GameController>.instance.EndLevel();
+			GameController.instance.EndLevel();
 		}
 	}
 }

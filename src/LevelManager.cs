@@ -48,7 +48,7 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 	/// </summary>
 	public AINodePath GetCurrentPath()
 	{
-		if ( SingletonBehaviour<GameController>.instance.stateMachine.state != GameController.State.Playing )
+		if ( GameController.instance.stateMachine.state != GameController.State.Playing )
 		{
 			return null;		
 		}
@@ -76,10 +76,10 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 	/// </summary>
 	private void SetElevatorMovement( float speed )
 	{
-		if ( AutoSingletonBehaviour<UVAnimationManager>.hasInstance )
+		if ( UVAnimationManager.hasInstance )
 		{
 			UVAnimationManager.AnimatedMaterial elevatorShaftMaterial =
-				AutoSingletonBehaviour<UVAnimationManager>.instance.GetAnimatedMaterial( _elevatorShaftMaterial );
+				UVAnimationManager.instance.GetAnimatedMaterial( _elevatorShaftMaterial );
 			
 			if ( elevatorShaftMaterial != null )
 			{
@@ -100,7 +100,7 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 	/// </summary>
 	private System.Collections.IEnumerator EnterLevelRoutine( bool isRestartingLevel )
 	{
-		if ( isRestartingLevel == false && SingletonBehaviour<GameSession>.instance.gameMode != GameSession.GameMode.Multiplayer )
+		if ( isRestartingLevel == false && GameSession.instance.gameMode != GameSession.GameMode.Multiplayer )
 		{
 			SetElevatorMovement( 1.0f );
 			yield return new WaitForSeconds( 2.0f );
@@ -110,8 +110,8 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 			yield return new WaitForSeconds( 0.5f );
 
 			// say dialog
-			List<Player> players = SingletonBehaviour<PlayerManager>.instance.GetLocalPlayers();
-			LevelMetadata.LevelDetails details = ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails;
+			List<Player> players = PlayerManager.instance.GetLocalPlayers();
+			LevelMetadata.LevelDetails details = LevelMetadata.instance.currentLevelDetails;
 			// An empty dialog key means the level has no intro, so no line is shown and no extra
 			// wait is added.
 			if ( details != null && details.levelIntroDialog != string.Empty )
@@ -165,9 +165,9 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 		// null rather than keeping the previous level's path.
 		_pathToEndSwitch = null;
 		EndSwitch endSwitch = FindObjectOfType( typeof( EndSwitch ) ) as EndSwitch;
-		if ( endSwitch != null && SingletonBehaviour<AINodeMap>.hasInstance )
+		if ( endSwitch != null && AINodeMap.hasInstance )
 		{
-			AINode endNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode( endSwitch.transform.position );
+			AINode endNode = AINodeMap.instance.GetClosestNode( endSwitch.transform.position );
 			if ( endNode != null )
 			{
 				_pathToEndSwitch = new AINodePath( endNode, false );
@@ -176,9 +176,9 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 		
 		_pathToLevelExit = null;
 		LevelExit levelExit = FindObjectOfType( typeof( LevelExit ) ) as LevelExit;
-		if ( levelExit != null && SingletonBehaviour<AINodeMap>.hasInstance )
+		if ( levelExit != null && AINodeMap.hasInstance )
 		{
-			AINode exitNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode( levelExit.transform.position );
+			AINode exitNode = AINodeMap.instance.GetClosestNode( levelExit.transform.position );
 			if ( exitNode != null )
 			{
 				_pathToLevelExit = new AINodePath( exitNode, false );
@@ -188,9 +188,9 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 		_pathToLevelEntrance = null;
 		// Only the first spawn point defines the entrance; with no spawn points the entrance path
 		// stays null.
-		if ( _spawnPoints.Count > 0 && SingletonBehaviour<AINodeMap>.hasInstance )
+		if ( _spawnPoints.Count > 0 && AINodeMap.hasInstance )
 		{
-			AINode entranceNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode( _spawnPoints[0].transform.position );
+			AINode entranceNode = AINodeMap.instance.GetClosestNode( _spawnPoints[0].transform.position );
 			if ( entranceNode != null )
 			{
 				_pathToLevelEntrance = new AINodePath( entranceNode, true );
@@ -251,7 +251,7 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 		// In multiplayer this overrides the door-based facing: each point faces whichever of the
 		// four headings has the longest ray until it hits world, door or prop. If no ray hits
 		// anything, the point faces angle 0.
-		if ( SingletonBehaviour<GameSession>.hasInstance && SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Multiplayer )
+		if ( GameSession.hasInstance && GameSession.instance.gameMode == GameSession.GameMode.Multiplayer )
 		{
 			// spawn points point to the farthest direction they can
 			int layerMask = LayerPresets.WorldMask | LayerPresets.DoorMask | LayerPresets.PropMask;
@@ -298,7 +298,7 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 		LevelExit exit = FindObjectOfType( typeof( LevelExit ) ) as LevelExit;
 
 		// save each player's position and rotation
-		List<GameObject> playerObjects = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
+		List<GameObject> playerObjects = PlayerManager.instance.GetPlayerObjects();
 		Vector3[] playerOffsetPositions = new Vector3[playerObjects.Count];
 		Vector3[] playerOffsetDirections = new Vector3[playerObjects.Count];
 		
@@ -314,7 +314,7 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 		}
 		
 		// wait until controller is not waiting to fade out
-		while ( SingletonBehaviour<GameController>.instance.stateMachine.state != GameController.State.Starting )
+		while ( GameController.instance.stateMachine.state != GameController.State.Starting )
 		{
 			yield return null;
 		}
@@ -375,12 +375,12 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 	/// </summary>
 	public Transform GetSpawnPosition( PlayerInfo playerInfo )
 	{
-		if ( SingletonBehaviour<GameSession>.instance.gameMode != GameSession.GameMode.Multiplayer )
+		if ( GameSession.instance.gameMode != GameSession.GameMode.Multiplayer )
 		{
 			return _spawnPoints[0].transform;
 		}
 		
-		int playerId = SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Online ? playerInfo.localPlayerIndex : playerInfo.multiplayerPlayer.playerIndex;
+		int playerId = GameSession.instance.connectivity != GameSession.Connectivity.Online ? playerInfo.localPlayerIndex : playerInfo.multiplayerPlayer.playerIndex;
 
 		// only spawn at positions that are not visible to players, and preferrably not near a player
 		List<Transform> safeSpawnPoints = new List<Transform>();
@@ -454,7 +454,7 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 
 	private void ShakeAllPlayers( float intensity, float duration )
 	{
-		foreach( GameObject player in SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects() )
+		foreach( GameObject player in PlayerManager.instance.GetPlayerObjects() )
 		{	
 			Player playerComponent = player.GetComponent<Player>();
 			playerComponent.ShakeScreen( intensity, duration );
@@ -502,7 +502,7 @@ public class LevelManager : SingletonBehaviour<LevelManager>
 			// Paths are rebuilt so GetCurrentPath switches to the level exit.
 			FindPaths();
 			
-			SingletonBehaviour<MusicManager>.instance.FadeMusicOnAlarm();
+			MusicManager.instance.FadeMusicOnAlarm();
 		}	
 	}
 	

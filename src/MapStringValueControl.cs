@@ -25,7 +25,7 @@ public class MapStringValueControl : MenuElementValueDisplay {
 	/// </summary>
 	private void OnMenuShown() {
 		mapSelectElement.minValue = 0;
-		mapSelectElement.maxValue = ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps.Length - 1;
+		mapSelectElement.maxValue = LevelMetadata.instance.multiplayerMaps.Length - 1;
 		mapSelectElement.intValue = 0;
 		
 		OnDisplayValueChanged(mapSelectElement);
@@ -44,7 +44,7 @@ public class MapStringValueControl : MenuElementValueDisplay {
 		}
 		
 		LevelMetadata.MultiplayerLevelDetails mapDetails 
-			= ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps[element.ValueHolder.intValue];
+			= LevelMetadata.instance.multiplayerMaps[element.ValueHolder.intValue];
 		_text.Text =  mapDetails.displayName;
 		
 		// Locked maps keep the name and image visible but disable the start button and show the

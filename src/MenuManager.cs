@@ -141,7 +141,7 @@ public class MenuManager : MonoBehaviour
 			// Hide menu title stuff
 			if(!TitleMenu.hasInstance)
 			{
-				SingletonBehaviour<MusicManager>.instance.FadeMusicOutOfMenu();
+				MusicManager.instance.FadeMusicOutOfMenu();
 				MultiAudioManager.instance.gameVolume = 1f;
 			}
 
@@ -179,7 +179,7 @@ public class MenuManager : MonoBehaviour
 			// Play title screen music, could also set pausemusic parameter here
 			if(!TitleMenu.hasInstance && !toMenu.dontFadeOutMusic)
 			{
-				SingletonBehaviour<MusicManager>.instance.FadeMusicIntoMenu();
+				MusicManager.instance.FadeMusicIntoMenu();
 				MultiAudioManager.instance.gameVolume = 0f;
 			}
 
@@ -226,7 +226,7 @@ public class MenuManager : MonoBehaviour
 			// Update music
 			if(!TitleMenu.hasInstance && currentMenu.dontFadeOutMusic)
 			{
-				SingletonBehaviour<MusicManager>.instance.FadeMusicIntoMenu();
+				MusicManager.instance.FadeMusicIntoMenu();
 				MultiAudioManager.instance.gameVolume = 0f;
 			}
 

@@ -13,17 +13,17 @@ public class MultiAudioListener : MonoBehaviour
 	{
 		// Register and unregister only when the manager exists; a listener started before the
 		// manager is created is never registered.
-		if (SingletonBehaviour<MultiAudioManager>.hasInstance)
+		if (MultiAudioManager.hasInstance)
 		{
-			SingletonBehaviour<MultiAudioManager>.instance.RegisterListener(this);
+			MultiAudioManager.instance.RegisterListener(this);
 		}
 	}
 	
 	private void OnDestroy()
 	{
-		if (SingletonBehaviour<MultiAudioManager>.hasInstance)
+		if (MultiAudioManager.hasInstance)
 		{
-			SingletonBehaviour<MultiAudioManager>.instance.UnregisterListener(this);
+			MultiAudioManager.instance.UnregisterListener(this);
 		}
 	}
 }

@@ -37,7 +37,7 @@ public class MultiAudioManager : SingletonBehaviour<MultiAudioManager>
 			audio.loop = true;
 			// Music volume is the caller's base volume scaled by the global music level, and is
 			// set only when playback starts.
-			audio.volume = _baseMusicVolume * SingletonBehaviour<TastySoundManager>.instance.MusicLevel; 
+			audio.volume = _baseMusicVolume * TastySoundManager.instance.MusicLevel; 
 			audio.Play();
 		}
 	}
@@ -69,7 +69,7 @@ public class MultiAudioManager : SingletonBehaviour<MultiAudioManager>
 		base.Awake();
 
 		// Only the surviving singleton allocates the listener list; any other copy leaves it null.
-		if(this == SingletonBehaviour<MultiAudioManager>.instance)
+		if(this == MultiAudioManager.instance)
 		{
 			_audioListeners = new List<MultiAudioListener>();
 			_transform = transform;
@@ -79,14 +79,14 @@ public class MultiAudioManager : SingletonBehaviour<MultiAudioManager>
 	public void Start()
 	{
 		// Subscribed in Start rather than Awake so the sound manager singleton already exists.
-		SingletonBehaviour<TastySoundManager>.instance.onSoundLevelChanged += OnSoundLevelChanged;
+		TastySoundManager.instance.onSoundLevelChanged += OnSoundLevelChanged;
 	}
 
 	public override void OnDestroy()
 	{
-		if(SingletonBehaviour<TastySoundManager>.hasInstance)
+		if(TastySoundManager.hasInstance)
 		{
-			SingletonBehaviour<TastySoundManager>.instance.onSoundLevelChanged -= OnSoundLevelChanged;
+			TastySoundManager.instance.onSoundLevelChanged -= OnSoundLevelChanged;
 		}
 
 		base.OnDestroy();
@@ -140,7 +140,7 @@ public class MultiAudioManager : SingletonBehaviour<MultiAudioManager>
 	public void PlayOneShot(AudioClip clip, Vector3 position, float volume = 1, float pitch = 1, float maxDistance = 30, float delay = 0)
 	{
 		position = ConvertWorldToAudioPosition(position);
-		AudioChannel channel = SingletonBehaviour<TastySoundManager>.instance.PlaySoundAt(clip, position, volume, pitch, false, delay);
+		AudioChannel channel = TastySoundManager.instance.PlaySoundAt(clip, position, volume, pitch, false, delay);
 
 		if (channel != null)
 		{

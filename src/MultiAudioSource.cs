@@ -65,7 +65,7 @@ public class MultiAudioSource : MonoBehaviour
 		get { return _volume; }
 		// The stored value is the unscaled volume; the AudioSource gets volume × adjustment ×
 		// sound level, e.g. 0.8 × 0.5 × 1 = 0.4.
-		set { _volume = value; _audioSource.volume = value * _volumeAdjustment * SingletonBehaviour<TastySoundManager>.instance.SoundLevel; }
+		set { _volume = value; _audioSource.volume = value * _volumeAdjustment * TastySoundManager.instance.SoundLevel; }
 	}
 
 	public float pitch
@@ -77,7 +77,7 @@ public class MultiAudioSource : MonoBehaviour
 	public float volumeAdjustment
 	{
 		get { return _volumeAdjustment; }
-		set { _volumeAdjustment = value; _audioSource.volume = _volume * _volumeAdjustment * SingletonBehaviour<TastySoundManager>.instance.SoundLevel; }
+		set { _volumeAdjustment = value; _audioSource.volume = _volume * _volumeAdjustment * TastySoundManager.instance.SoundLevel; }
 	}
 
 	public float dopplerLevel
@@ -129,7 +129,7 @@ public class MultiAudioSource : MonoBehaviour
 		}
 
 		UpdatePosition();
-		_audioSource.volume = volume * _volumeAdjustment * SingletonBehaviour<TastySoundManager>.instance.SoundLevel;
+		_audioSource.volume = volume * _volumeAdjustment * TastySoundManager.instance.SoundLevel;
 		_audioSource.Play();
 		// Keeps the component enabled at least as long as the clip, so Update does not turn it off
 		// in the same frame that playback starts.
@@ -163,7 +163,7 @@ public class MultiAudioSource : MonoBehaviour
 			}
 
 			UpdatePosition();
-			_audioSource.volume = volume * _volumeAdjustment * SingletonBehaviour<TastySoundManager>.instance.SoundLevel;
+			_audioSource.volume = volume * _volumeAdjustment * TastySoundManager.instance.SoundLevel;
 			_audioSource.PlayOneShot(clip, volumeScale);
 			_timeBeforeDisable = Mathf.Max(_timeBeforeDisable, clip.length);
 		}
@@ -186,7 +186,7 @@ public class MultiAudioSource : MonoBehaviour
 	{
 		// Registering before the AudioSource exists means a game volume change in between hits a
 		// null source.
-		SingletonBehaviour<MultiAudioManager>.instance.RegisterAudioSource(this);
+		MultiAudioManager.instance.RegisterAudioSource(this);
 		CreateAudioSource();
 		SetupAudioParameters();
 		
@@ -209,9 +209,9 @@ public class MultiAudioSource : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if(SingletonBehaviour<MultiAudioManager>.hasInstance)
+		if(MultiAudioManager.hasInstance)
 		{
-			SingletonBehaviour<MultiAudioManager>.instance.DeregisterAudioSource(this);
+			MultiAudioManager.instance.DeregisterAudioSource(this);
 		}
 
 		if (_audioSource != null)
@@ -275,10 +275,10 @@ public class MultiAudioSource : MonoBehaviour
 	private void CreateAudioSource()
 	{
 		// Without a manager no AudioSource is created, and the property setters will then throw.
-		if (SingletonBehaviour<MultiAudioManager>.hasInstance)
+		if (MultiAudioManager.hasInstance)
 		{
 			GameObject go = new GameObject(gameObject.name + " - Audio source");
-			go.transform.parent = SingletonBehaviour<MultiAudioManager>.instance.transform;
+			go.transform.parent = MultiAudioManager.instance.transform;
 			// Placed at the max distance on each axis until the first position update.
 			go.transform.localPosition = new Vector3(_maxDistance, _maxDistance, _maxDistance);
 
@@ -312,7 +312,7 @@ public class MultiAudioSource : MonoBehaviour
 
 	private void Update()
 	{
-		if (!SingletonBehaviour<MultiAudioManager>.hasInstance)
+		if (!MultiAudioManager.hasInstance)
 		{
 			return;
 		}
@@ -343,7 +343,7 @@ public class MultiAudioSource : MonoBehaviour
 		MultiAudioListener closestListener = null;
 		float closestSqrMagnitude = 0.0f;
 
-		foreach(MultiAudioListener listener in SingletonBehaviour<MultiAudioManager>.instance.listeners)
+		foreach(MultiAudioListener listener in MultiAudioManager.instance.listeners)
 		{
 			if (listener.enabled)
 			{

@@ -437,7 +437,7 @@ public class MultiplayMenuController : MonoBehaviour
 		
 		// The index from the menu is used as given; the game does not start when the map needs the
 		// full version and the game is locked.
-		LevelMetadata.MultiplayerLevelDetails details = ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps[ selectedMap ];
+		LevelMetadata.MultiplayerLevelDetails details = LevelMetadata.instance.multiplayerMaps[ selectedMap ];
 		
 		if( !GameSession.isGameUnlocked && details.fullversionLevel )
 		{
@@ -447,7 +447,7 @@ public class MultiplayMenuController : MonoBehaviour
 		int maxPlayers = _botmatchMapMenu.numberOfPlayers.intValue;
 		// This clamp comes after the array has already been indexed with the unclamped value, so
 		// it never changes which details are used.
-		selectedMap = Mathf.Clamp( selectedMap, 0, ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps.Length - 1);
+		selectedMap = Mathf.Clamp( selectedMap, 0, LevelMetadata.instance.multiplayerMaps.Length - 1);
 		
 		_gameStarter.StartNewMultiplayerGame( 
 			GameSession.Connectivity.Offline , 
@@ -462,7 +462,7 @@ public class MultiplayMenuController : MonoBehaviour
 	{
 		int selectedMap = _splitscreenDeathmatchMenu.selectedMap.intValue;
 		
-		LevelMetadata.MultiplayerLevelDetails details = ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps[ selectedMap ];
+		LevelMetadata.MultiplayerLevelDetails details = LevelMetadata.instance.multiplayerMaps[ selectedMap ];
 		
 		if( !GameSession.isGameUnlocked && details.fullversionLevel )
 		{
@@ -482,7 +482,7 @@ public class MultiplayMenuController : MonoBehaviour
 			maxPlayers = 2; // Just hardcode this today to avoid it looking like we're supporting more players :)
 		}
 				
-		selectedMap = Mathf.Clamp( selectedMap, 0, ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps.Length - 1);
+		selectedMap = Mathf.Clamp( selectedMap, 0, LevelMetadata.instance.multiplayerMaps.Length - 1);
 		
 		_gameStarter.StartNewMultiplayerGame( 
 			GameSession.Connectivity.Offline , 
@@ -821,7 +821,7 @@ public class MultiplayMenuController : MonoBehaviour
 		// Someone voted for a particular map - disregard the actual level they are currently on.
 		if( GameSession.instance.votedMap != string.Empty )
 		{
-			LevelMetadata.MultiplayerLevelDetails details = ScriptableObjectSingleton<LevelMetadata>.instance.GetMultiplayerDetails( GameSession.instance.votedMap );
+			LevelMetadata.MultiplayerLevelDetails details = LevelMetadata.instance.GetMultiplayerDetails( GameSession.instance.votedMap );
 			
 			if( details == null )
 			{

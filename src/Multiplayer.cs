@@ -271,7 +271,7 @@ public class Multiplayer : SingletonBehaviour<Multiplayer>
 	{
 		// Reading the instance creates the manager if needed. It must exist before views are
 		// reassigned and remote objects arrive.
-		if (AutoSingletonBehaviour<MultiplayerObjectManager>.instance == null)
+		if (MultiplayerObjectManager.instance == null)
 		{
 			DebugUtils.LogError("Error creating object manager");
 		}
@@ -295,7 +295,7 @@ public class Multiplayer : SingletonBehaviour<Multiplayer>
 		
 		// Synced objects are destroyed after listeners are told, so their handlers still see the
 		// objects.
-		AutoSingletonBehaviour<MultiplayerObjectManager>.instance.DestroyAllSyncedObjects();
+		MultiplayerObjectManager.instance.DestroyAllSyncedObjects();
 	}
 	
 	void OnPlayerWaitingToJoin(MultiplayerPlayer player)
@@ -311,7 +311,7 @@ public class Multiplayer : SingletonBehaviour<Multiplayer>
 		// Now is a good time to instantiate all the objects controlled by the host
 		if (isHost == true && newPlayer != player)
 		{
-			AutoSingletonBehaviour<MultiplayerObjectManager>.instance.SendSyncListToPlayer(newPlayer);
+			MultiplayerObjectManager.instance.SendSyncListToPlayer(newPlayer);
 		}
 		
 		SendMessageToAll("OnMultiplayerPlayerJoined", newPlayer);
@@ -321,7 +321,7 @@ public class Multiplayer : SingletonBehaviour<Multiplayer>
 	{
 		DebugUtils.Log(DebugUtils.millisecondsPassedToday + ": Player " + player.playerIndex + " left");
 		// false: every machine gets its own leave event, so no destroy RPC is sent.
-		AutoSingletonBehaviour<MultiplayerObjectManager>.instance.DestroyObjectsOwnedBy(player, false);
+		MultiplayerObjectManager.instance.DestroyObjectsOwnedBy(player, false);
 		
 		SendMessageToAll("OnMultiplayerPlayerLeft", player);
 	}
@@ -331,7 +331,7 @@ public class Multiplayer : SingletonBehaviour<Multiplayer>
 		// The old host's objects are destroyed locally and its scene views are handed to the new
 		// host. Listeners then see the migration before the matching leave message.
 		DebugUtils.Log(DebugUtils.millisecondsPassedToday + ": Host changed from " + oldHost.name + " to " + newHost.name);
-		AutoSingletonBehaviour<MultiplayerObjectManager>.instance.DestroyObjectsOwnedBy(oldHost, false);
+		MultiplayerObjectManager.instance.DestroyObjectsOwnedBy(oldHost, false);
 		
 		// Update the owner of all the scene multiplayer views which are owned by the old host
 		foreach (MultiplayerView multiplayerView in FindObjectsOfType(typeof(MultiplayerView)))
@@ -352,12 +352,12 @@ public class Multiplayer : SingletonBehaviour<Multiplayer>
 
 	public static GameObject NetworkInstantiate (GameObject prefab, Vector3 position, Quaternion rotation)
 	{
-		return AutoSingletonBehaviour<MultiplayerObjectManager>.instance.MultiplayerInstantiate(prefab, position, rotation);
+		return MultiplayerObjectManager.instance.MultiplayerInstantiate(prefab, position, rotation);
 	}
 	
 	public static void NetworkDestroy (GameObject gameObject)
 	{
-		AutoSingletonBehaviour<MultiplayerObjectManager>.instance.MultiplayerDestroy(gameObject);
+		MultiplayerObjectManager.instance.MultiplayerDestroy(gameObject);
 	}
 
 #endregion

@@ -49,7 +49,7 @@ public class MultiplayerObjectManager : AutoSingletonBehaviour<MultiplayerObject
 		}
 		
 		// First locate the index of the prefab
-		int prefabIndex = ScriptableObjectSingleton<MultiplayerPrefabList>.instance.GetPrefabIndex(prefab);
+		int prefabIndex = MultiplayerPrefabList.instance.GetPrefabIndex(prefab);
 		if (prefabIndex < 0)
 		{
 			DebugUtils.LogError("Prefab " + prefab.name + " is not in the sync list!");
@@ -106,7 +106,7 @@ public class MultiplayerObjectManager : AutoSingletonBehaviour<MultiplayerObject
 	void OnMultiplayerInstantiate (int prefabIndex, Vector3 position, Quaternion rotation, MultiplayerPlayer owner, int viewID)
 	{
 		// Next instantiate the game object the player has requested
-		GameObject prefab = ScriptableObjectSingleton<MultiplayerPrefabList>.instance.GetPrefabFromIndex(prefabIndex);
+		GameObject prefab = MultiplayerPrefabList.instance.GetPrefabFromIndex(prefabIndex);
 		if (prefab != null)
 		{
 			if (owner == null)

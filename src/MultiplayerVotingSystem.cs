@@ -63,7 +63,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 		base.Awake();
 
 		// Only the surviving singleton creates its state; a duplicate leaves these fields unset.
-		if ( this == SingletonBehaviour<MultiplayerVotingSystem>.instance )
+		if ( this == MultiplayerVotingSystem.instance )
 		{
 			_multiplayerView = GetComponent<MultiplayerView>();
 			_votes = new Dictionary<int, int>();
@@ -76,7 +76,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 	{
 		ResetPoll();
 		
-		SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager().votingMenuController.ResetTicks();
+		MenuManagerFactory.instance.GetMenuManager().votingMenuController.ResetTicks();
 		
 		// Host picks the voting options, everyone else will get it from host if there is nobody else with a connected status
 		if ( Multiplayer.isHost )
@@ -91,7 +91,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 		}
 		
 		// Connect remaining bots
-		if ( Debug.isDebugBuild && SingletonBehaviour<GameSession>.instance.autoEnableBots )
+		if ( Debug.isDebugBuild && GameSession.instance.autoEnableBots )
 		{
 			CoroutineUtils.AfterSecondsCoroutine( _pollTimeoutDuration,
 				() => 
@@ -108,7 +108,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 
 		List<int> indices = new List<int>();
 		
-		int numOptions = isMapPoll ? ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps.Length : ScriptableObjectSingleton<GameModeMetadata>.instance.gameModes.Length;
+		int numOptions = isMapPoll ? LevelMetadata.instance.multiplayerMaps.Length : GameModeMetadata.instance.gameModes.Length;
 		
 		// random three votes
 		while ( indices.Count < 3 && indices.Count < numOptions )
@@ -195,7 +195,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 
 		if ( isMapPoll )
 		{
-			MenuManager menuManager = SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager();
+			MenuManager menuManager = MenuManagerFactory.instance.GetMenuManager();
 			menuManager.votingMenuController.StartMapVote();
 		}
 	}
@@ -227,8 +227,8 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 	[RPC]
 	private void SetMultiplayerMode( int mode )
 	{
-		SingletonBehaviour<GameSession>.instance.multiplayerMode = ( GameSession.MultiplayerMode ) mode;
-		SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager().multiplayerMenuController.selectedMultiplayerMode = ( GameSession.MultiplayerMode ) mode;
+		GameSession.instance.multiplayerMode = ( GameSession.MultiplayerMode ) mode;
+		MenuManagerFactory.instance.GetMenuManager().multiplayerMenuController.selectedMultiplayerMode = ( GameSession.MultiplayerMode ) mode;
 	}
 
 	[RPC]
@@ -236,7 +236,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 	{
 		if ( Multiplayer.isHost )
 		{
-			_multiplayerView.RPC( "SetMultiplayerMode", player, (int)SingletonBehaviour<GameSession>.instance.multiplayerMode );
+			_multiplayerView.RPC( "SetMultiplayerMode", player, (int)GameSession.instance.multiplayerMode );
 		}
 	}
 	
@@ -456,15 +456,15 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 
 	void OnPollHasEnded( int result )
 	{
-		MenuManager menuManager = SingletonBehaviour<MenuManagerFactory>.instance.GetMenuManager();
+		MenuManager menuManager = MenuManagerFactory.instance.GetMenuManager();
 		
 		// The game mode poll result sets the mode and leads into the map poll; the map poll result
 		// starts the game with the chosen map.
 		if ( isMapPoll == false )
 		{
 			isMapPoll = true;
-			menuManager.multiplayerMenuController.selectedMultiplayerMode = ScriptableObjectSingleton<GameModeMetadata>.instance.gameModes[result].mode;
-			SingletonBehaviour<GameSession>.instance.multiplayerMode = ScriptableObjectSingleton<GameModeMetadata>.instance.gameModes[result].mode;
+			menuManager.multiplayerMenuController.selectedMultiplayerMode = GameModeMetadata.instance.gameModes[result].mode;
+			GameSession.instance.multiplayerMode = GameModeMetadata.instance.gameModes[result].mode;
 
 			// If you're host, immediately begin map poll
 			if ( Multiplayer.isHost )
@@ -476,14 +476,14 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 		else
 		{
 			isMapPoll = false;
-			LevelMetadata.MultiplayerLevelDetails details = ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps[result];
+			LevelMetadata.MultiplayerLevelDetails details = LevelMetadata.instance.multiplayerMaps[result];
 
-			SingletonBehaviour<GameSession>.instance.votedMap = details.sceneName;
+			GameSession.instance.votedMap = details.sceneName;
 
 			// start game here
-			if ( SingletonBehaviour<GameController>.hasInstance == false )
+			if ( GameController.hasInstance == false )
 			{
-				menuManager.gameStarter.StartNewMultiplayerGame( SingletonBehaviour<GameSession>.instance.connectivity, GameSession.GameMode.Multiplayer, menuManager.multiplayerMenuController.selectedMultiplayerMode, numLocalPlayers: 1, numBots: 0, fragLimit: 15, multiplayerLevelDetails: details );
+				menuManager.gameStarter.StartNewMultiplayerGame( GameSession.instance.connectivity, GameSession.GameMode.Multiplayer, menuManager.multiplayerMenuController.selectedMultiplayerMode, numLocalPlayers: 1, numBots: 0, fragLimit: 15, multiplayerLevelDetails: details );
 			}	
 		}
 	}

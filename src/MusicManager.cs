@@ -15,9 +15,9 @@ public class MusicManager : SingletonBehaviour<MusicManager> {
 	{
 		StopMusic();
 		
-		if ( ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails != null )
+		if ( LevelMetadata.instance.currentLevelDetails != null )
 		{
-			string musicName = ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails.musicName;
+			string musicName = LevelMetadata.instance.currentLevelDetails.musicName;
 			if ( musicName != string.Empty )
 			{
 				string startMusicEvent = "Music_" + musicName + "_Start";
@@ -54,7 +54,7 @@ public class MusicManager : SingletonBehaviour<MusicManager> {
 	/// </summary>
 	public void FadeMusicOutOfMenu()
 	{
-		if ( !SingletonBehaviour<LevelManager>.hasInstance || !SingletonBehaviour<LevelManager>.instance.isAlarmTriggered )
+		if ( !LevelManager.hasInstance || !LevelManager.instance.isAlarmTriggered )
 		{
 			SoundController.FireEvent( "Music_Game_FadeOutOfMenu", _musicId );
 		}

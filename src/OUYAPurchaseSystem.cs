@@ -27,9 +27,9 @@ public class OUYAPurchaseSystem : PurchaseSystemBase
 	public static void CreateSystem()
 	{
 		// As with the dummy system, the component lives on the PurchaseDatabase's GameObject.
-		if (!PurchaseSystem.hasInstance && SingletonBehaviour<PurchaseDatabase>.hasInstance)
+		if (!PurchaseSystem.hasInstance && PurchaseDatabase.hasInstance)
 		{
-			PurchaseSystemBase purchaseSystem = SingletonBehaviour<PurchaseDatabase>.instance.gameObject.AddComponent<OUYAPurchaseSystem>();
+			PurchaseSystemBase purchaseSystem = PurchaseDatabase.instance.gameObject.AddComponent<OUYAPurchaseSystem>();
 			PurchaseSystem.RegisterSystem(purchaseSystem);
 		}
 	}
@@ -43,7 +43,7 @@ public class OUYAPurchaseSystem : PurchaseSystemBase
 
 	public override void RefreshProducts(Action<bool> responseDelegate)
 	{
-		List<string> identifiers = new List<string>(SingletonBehaviour<PurchaseDatabase>.instance.products.Keys);
+		List<string> identifiers = new List<string>(PurchaseDatabase.instance.products.Keys);
 
 		OuyaSDK.requestProductList(identifiers.ToArray(),
 			listed =>
@@ -82,7 +82,7 @@ public class OUYAPurchaseSystem : PurchaseSystemBase
 				foreach (string identifier in identifiers)
 				{
 					PurchaseDatabase.Product product;
-					if (SingletonBehaviour<PurchaseDatabase>.instance.products.TryGetValue(identifier, out product))
+					if (PurchaseDatabase.instance.products.TryGetValue(identifier, out product))
 					{
 						owned.Add(product);
 					}
@@ -109,7 +109,7 @@ public class OUYAPurchaseSystem : PurchaseSystemBase
 			yield break;
 		}
 
-		if (!SingletonBehaviour<PurchaseDatabase>.instance.products.ContainsKey(id))
+		if (!PurchaseDatabase.instance.products.ContainsKey(id))
 		{
 			responseDelegate(id, PurchaseResponse.Error);
 			yield break;

@@ -38,7 +38,7 @@ public class OuyaGamepadBackend : AutoSingletonBehaviour<OuyaGamepadBackend>, IG
             base.Awake();
             // Only the surviving singleton allocates the trigger cache. LateUpdate and GetLastAxis
             // depend on it.
-            if (this == AutoSingletonBehaviour<OuyaGamepadBackend>.instance)
+            if (this == OuyaGamepadBackend.instance)
             {
                 // Holds one left and one right trigger value per player, indexed as player * 2 + 0
                 // or 1.

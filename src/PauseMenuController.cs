@@ -61,7 +61,7 @@ public class PauseMenuController : MonoBehaviour
 	{
 		// A PlayerManager only exists inside a running game, so Continue just closes the menu;
 		// otherwise it resumes the current single-player save.
-		if (SingletonBehaviour<PlayerManager>.hasInstance)
+		if (PlayerManager.hasInstance)
 		{
 			// Continue game.
 			pauseMenu.menuManager.Hide();
@@ -74,7 +74,7 @@ public class PauseMenuController : MonoBehaviour
 			{
 				// Demo players whose saved level is a full-version level get the buy screen
 				// instead of loading it.
-				LevelMetadata.LevelDetails currentLevel = ScriptableObjectSingleton<LevelMetadata>.instance.GetCurrentLevel(SingletonBehaviour<SaveGameManager>.instance.currentSave.currentLevel);
+				LevelMetadata.LevelDetails currentLevel = LevelMetadata.instance.GetCurrentLevel(SaveGameManager.instance.currentSave.currentLevel);
 				if (currentLevel != null && currentLevel.fullversionLevel)
 				{
 					pauseMenu.menuManager.ShowBuyNowScreen();
@@ -102,7 +102,7 @@ public class PauseMenuController : MonoBehaviour
 	{
 		// Multiplayer asks for confirmation before leaving, and the single-player path saves on
 		// the way out.
-		if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Multiplayer)
+		if (GameSession.instance.gameMode == GameSession.GameMode.Multiplayer)
 		{
 			Action onOk = delegate {
 				_gameStarter.LoadTitleScreen();
@@ -120,7 +120,7 @@ public class PauseMenuController : MonoBehaviour
 	private void OnMenuHidden()
 	{
 		DebugUtils.LogWarning("Pause menu hidden: ", pauseMenu.menuManager.beingBroughtInMenu);
-		if (SingletonBehaviour<TitleMenu>.hasInstance)
+		if (TitleMenu.hasInstance)
 		{
 			// The title screen's in-between animations run only while this menu is shown.
 			TitleMenu.instance.PlayInbetweens = false;
@@ -130,7 +130,7 @@ public class PauseMenuController : MonoBehaviour
 	private void OnMenuShown()
 	{
 		DebugUtils.LogWarning("Pause menu shown: ", pauseMenu.menuManager.beingBroughtInMenu);
-		if (SingletonBehaviour<TitleMenu>.hasInstance)
+		if (TitleMenu.hasInstance)
 		{
 			// On the title screen Circle and Start must not trigger Continue, so their bindings
 			// are removed; they are added back when shown in game.
@@ -149,18 +149,18 @@ public class PauseMenuController : MonoBehaviour
 		}
 		
 		// Update menu availability based on game type and status.
-		bool canContinue = (SingletonBehaviour<SaveGameManager>.instance.currentSingleplayerSave != null);
+		bool canContinue = (SaveGameManager.instance.currentSingleplayerSave != null);
 		// Multiplayer counts only while a game is running and the mode is not single player; a
 		// local game counts whenever a PlayerManager exists.
-		bool hasPlayedMultiplayer = SingletonBehaviour<PlayerManager>.hasInstance && SingletonBehaviour<GameSession>.instance.gameMode != GameSession.GameMode.SinglePlayer;
-		bool hasPlayedLocalMultiplayer = SingletonBehaviour<PlayerManager>.hasInstance;
+		bool hasPlayedMultiplayer = PlayerManager.hasInstance && GameSession.instance.gameMode != GameSession.GameMode.SinglePlayer;
+		bool hasPlayedLocalMultiplayer = PlayerManager.hasInstance;
 		
 		// Continue stays available inside any running game even without a single-player save; web
 		// player builds cannot continue from the title.
-		continueButton.elementEnabled = (!Application.isWebPlayer && canContinue) || hasPlayedMultiplayer || SingletonBehaviour<GameController>.hasInstance;
+		continueButton.elementEnabled = (!Application.isWebPlayer && canContinue) || hasPlayedMultiplayer || GameController.hasInstance;
 		newGameButton.elementEnabled = !hasPlayedMultiplayer;
 		loadGameButton.elementEnabled = canContinue && !hasPlayedMultiplayer;
-		multiplayerButton.elementEnabled = SingletonBehaviour<TitleMenu>.hasInstance;
+		multiplayerButton.elementEnabled = TitleMenu.hasInstance;
 		
 		if (hasPlayedMultiplayer)
 		{
@@ -172,7 +172,7 @@ public class PauseMenuController : MonoBehaviour
 			backToTitleButton.elementEnabled = hasPlayedLocalMultiplayer;
 		}
 		
-		if (SingletonBehaviour<TitleMenu>.hasInstance)
+		if (TitleMenu.hasInstance)
 		{
 			TitleMenu.instance.FadePlayerColour(-1);
 		}
@@ -190,7 +190,7 @@ public class PauseMenuController : MonoBehaviour
 
 	private void OnDebugMenuPressed()
 	{
-		AutoSingletonBehaviour<TransitionCamera>.instance.Show();
+		TransitionCamera.instance.Show();
 		// The network link and the shared level object are torn down before loading the debug
 		// scene so they do not carry over into it.
 		Network.Disconnect();
@@ -252,7 +252,7 @@ public class PauseMenuController : MonoBehaviour
 		// Back closes the menu in a game but quits the application from the title screen.
 		if (pauseMenu.menuManager.currentMenu == pauseMenu && Input.GetKeyDown(GameSession.BackButton))
 		{
-			if (SingletonBehaviour<GameController>.hasInstance)
+			if (GameController.hasInstance)
 			{
 				pauseMenu.menuManager.Hide();
 			}

@@ -62,10 +62,10 @@ public class Pickup : MonoBehaviour
 	{
 		get
 		{
-			if ((SingletonBehaviour<GameSession>.hasInstance) && (SingletonBehaviour<GameSession>.instance.gameMode != GameSession.GameMode.Multiplayer))
+			if ((GameSession.hasInstance) && (GameSession.instance.gameMode != GameSession.GameMode.Multiplayer))
 			{
-				if ((SingletonBehaviour<GameSession>.instance.difficulty == GameSession.Difficulty.Easy) || 
-					(SingletonBehaviour<GameSession>.instance.difficulty == GameSession.Difficulty.Nightmare))
+				if ((GameSession.instance.difficulty == GameSession.Difficulty.Easy) || 
+					(GameSession.instance.difficulty == GameSession.Difficulty.Nightmare))
 				{
 					return _rewardedAmmo * 2;
 				}
@@ -142,7 +142,7 @@ public class Pickup : MonoBehaviour
 						// Online, only the view owner applies the pickup directly and tells the
 						// others; a non-owner must ask the owner, which keeps two players from
 						// both claiming it.
-						if ((SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline) && (_multiplayerView != null))
+						if ((GameSession.instance.connectivity != GameSession.Connectivity.Offline) && (_multiplayerView != null))
 						{
 							if (_multiplayerView.isMine)
 							{
@@ -176,7 +176,7 @@ public class Pickup : MonoBehaviour
 					return (player.actorHealth.health < 100.0f);
 				case RewardType.Weapon:
 				{
-					if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop)
+					if (GameSession.instance.gameMode == GameSession.GameMode.Coop)
 					{
 						// In coop a weapon pickup is always allowed while the player lacks the
 						// weapon.
@@ -219,7 +219,7 @@ public class Pickup : MonoBehaviour
 		bool respawn = true;
 		if ((player != null) && (player.isNetworkClone == false))
 		{
-			SingletonBehaviour<ScoreController>.instance.ScoreItemFound(player.playerInfo);
+			ScoreController.instance.ScoreItemFound(player.playerInfo);
 			switch (_rewardType)
 			{
 			case RewardType.Health:
@@ -271,7 +271,7 @@ public class Pickup : MonoBehaviour
 					player.audioSource.PlayOneShot(_rewardedWeapon.weaponDrawSound, 1.0f);
 				}
 
-				if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop)
+				if (GameSession.instance.gameMode == GameSession.GameMode.Coop)
 				{
 					Player buddy = player.GetCoopBuddy();
 					if (buddy != null)
@@ -316,7 +316,7 @@ public class Pickup : MonoBehaviour
 		canPickup = true;
 		_model.SetActive(true);
 		// The dissolve-in effect plays only in multiplayer mode.
-		if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Multiplayer)
+		if (GameSession.instance.gameMode == GameSession.GameMode.Multiplayer)
 		{
 			if (_dissolveEffect != null)
 			{
@@ -339,7 +339,7 @@ public class Pickup : MonoBehaviour
 			// In multiplayer only the owner respawns the pickup; other peers learn of it through
 			// OnSerializeMultiplayerView. Outside multiplayer the timer advances but nothing here
 			// calls OnPickupRespawn.
-			if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Multiplayer)
+			if (GameSession.instance.gameMode == GameSession.GameMode.Multiplayer)
 			{
 				if (_multiplayerView != null)
 				{
@@ -375,7 +375,7 @@ public class Pickup : MonoBehaviour
 	
 	void RemovePickup()
 	{
-		if (SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline)
+		if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
 		{
 			// Non-owners do nothing; the owner's network destroy removes the object everywhere.
 			if (_multiplayerView.isMine)
@@ -404,7 +404,7 @@ public class Pickup : MonoBehaviour
 		{
 			canPickup = newPickupState;
 			_model.SetActive(canPickup);
-			if ((canPickup == true) && (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Multiplayer))
+			if ((canPickup == true) && (GameSession.instance.gameMode == GameSession.GameMode.Multiplayer))
 			{
 				if (_dissolveEffect != null)
 				{

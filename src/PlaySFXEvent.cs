@@ -21,10 +21,10 @@ public class PlaySFXEvent : SFXEvent
 			clip = library.GetSoundFromLibrary(soundName);
 		}
 		
-		if(clip != null && SingletonBehaviour<TastySoundManager>.hasInstance)
+		if(clip != null && TastySoundManager.hasInstance)
 		{
 			float pitch = Random.Range(minMaxPitchRange.x, minMaxPitchRange.y );
-			AudioChannel newChannel = SingletonBehaviour<TastySoundManager>.instance.PlaySoundAt( clip, Vector3.zero, volume, pitch, false);
+			AudioChannel newChannel = TastySoundManager.instance.PlaySoundAt( clip, Vector3.zero, volume, pitch, false);
 			
 			// Each play gets a fresh id. The id passed in is not used.
 			id = GetSoundID();

@@ -45,7 +45,7 @@ public class PlayerBot : MonoBehaviour
 	{
 		// Indexed by local player slot, so PlayerManager.botInfo must hold an entry for every slot
 		// a bot can occupy.
-		get { return SingletonBehaviour<PlayerManager>.instance.botInfo[_player.playerInfo.localPlayerIndex]; }
+		get { return PlayerManager.instance.botInfo[_player.playerInfo.localPlayerIndex]; }
 	}
 	
 	AINode currentNode
@@ -77,7 +77,7 @@ public class PlayerBot : MonoBehaviour
 		stateMachine.onStateUpdate[State.Wandering] = WanderingUpdate;
 		// With bot AI switched off in the session the machine does not run, and the outputs stay
 		// at their zeroed values.
-		stateMachine.enabled = SingletonBehaviour<GameSession>.instance.enableBotAI;
+		stateMachine.enabled = GameSession.instance.enableBotAI;
 		_wanderVisitTime = new System.Collections.Generic.Dictionary<int, float>();
 		_wanderSightTime = new System.Collections.Generic.Dictionary<int, float>();
 		_isTriggerPulled = false;
@@ -124,8 +124,8 @@ public class PlayerBot : MonoBehaviour
 		// picked, which keeps a stuck bot from standing still.
 		if (currentNode != null && Time.timeSinceLevelLoad - _enteredNodeTime > 1f)
 		{
-			AINode closestNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode(transform.position);
-			currentNode = SingletonBehaviour<AINodeMap>.instance.GetNode(closestNode.neighbours[Random.Range(0, closestNode.neighbours.Length)]);
+			AINode closestNode = AINodeMap.instance.GetClosestNode(transform.position);
+			currentNode = AINodeMap.instance.GetNode(closestNode.neighbours[Random.Range(0, closestNode.neighbours.Length)]);
 		}
 		if (currentNode != null)
 		{
@@ -138,7 +138,7 @@ public class PlayerBot : MonoBehaviour
 				currentNode = GetWanderNode(currentNode);
 			}
 		}
-		AINodePath currentPath = SingletonBehaviour<LevelManager>.instance.GetCurrentPath();
+		AINodePath currentPath = LevelManager.instance.GetCurrentPath();
 		// Wandering lasts at least three seconds before a path pulls the bot back, which stops it
 		// flipping between the two states on every update.
 		if (currentPath != null && Time.timeSinceLevelLoad - _enterStateTime > 3f)
@@ -146,7 +146,7 @@ public class PlayerBot : MonoBehaviour
 			stateMachine.state = State.Pathing;
 			yield break;
 		}
-		if (SingletonBehaviour<GameController>.instance.stateMachine.state != GameController.State.Playing)
+		if (GameController.instance.stateMachine.state != GameController.State.Playing)
 		{
 			// Aiming at its own position zeroes the horizontal direction, so the bot stands still
 			// outside play.
@@ -159,7 +159,7 @@ public class PlayerBot : MonoBehaviour
 		_isTriggerPulled = false;
 		if (currentNode == null)
 		{
-			currentNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode(transform.position);
+			currentNode = AINodeMap.instance.GetClosestNode(transform.position);
 		}
 		CheckForThreats();
 		if (_currentTarget != null)
@@ -167,7 +167,7 @@ public class PlayerBot : MonoBehaviour
 			stateMachine.state = State.Attacking;
 			yield break;
 		}
-		AINodePath currentPath = SingletonBehaviour<LevelManager>.instance.GetCurrentPath();
+		AINodePath currentPath = LevelManager.instance.GetCurrentPath();
 		if (currentPath == null)
 		{
 			stateMachine.state = State.Wandering;
@@ -194,7 +194,7 @@ public class PlayerBot : MonoBehaviour
 			// snaps back to the nearest node.
 			if (Vector3.Distance(currentNode.position, transform.position) > 5f)
 			{
-				currentNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode(transform.position);
+				currentNode = AINodeMap.instance.GetClosestNode(transform.position);
 			}
 			if (Vector3.Distance(currentNode.position, transform.position) < 1.5f)
 			{
@@ -255,7 +255,7 @@ public class PlayerBot : MonoBehaviour
 		}
 		else
 		{
-			currentNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode(transform.position);
+			currentNode = AINodeMap.instance.GetClosestNode(transform.position);
 		}
 		// Aim error scales with (1 - skill): skill 1 aims exactly, while skill 0.5 allows up to 15
 		// degrees, or 22.5 with a raycast weapon.
@@ -339,7 +339,7 @@ public class PlayerBot : MonoBehaviour
 	System.Collections.Generic.List<Actor> GetThreats()
 	{
 		int layerMask = LayerPresets.MonsterMask;
-		if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Multiplayer)
+		if (GameSession.instance.gameMode == GameSession.GameMode.Multiplayer)
 		{
 			layerMask |= LayerPresets.PlayerMask;
 		}
@@ -353,13 +353,13 @@ public class PlayerBot : MonoBehaviour
 			{
 				AINode threatNode = actor.GetClosestNode();
 				// A cheap node-visibility check comes before the physics raycast.
-				if (SingletonBehaviour<AINodeMap>.instance.CanSee(botNode, threatNode) && HasFineLineOfSight(actor))
+				if (AINodeMap.instance.CanSee(botNode, threatNode) && HasFineLineOfSight(actor))
 				{
 					if (!GameSession.isMutant)
 					{
 						threats.Add(actor);
 					}
-					else if (_player.isMutant || (actor as Player).isMutant || SingletonBehaviour<GameController>.instance.currentMutantInfo == null)
+					else if (_player.isMutant || (actor as Player).isMutant || GameController.instance.currentMutantInfo == null)
 					{
 						threats.Add(actor);
 					}
@@ -425,18 +425,18 @@ public class PlayerBot : MonoBehaviour
 		{
 			return null;
 		}
-		AINode targetNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode(_currentTarget.transform.position);
+		AINode targetNode = AINodeMap.instance.GetClosestNode(_currentTarget.transform.position);
 		AINode bestNode = null;
 		// With bestNode null, the first open neighbour wins even when its weight is negative.
 		float bestWeight = 0f;
 		System.Collections.Generic.List<Actor> threats = GetThreats();
 		foreach (int nodeIndex in current.neighbours)
 		{
-			AINode node = SingletonBehaviour<AINodeMap>.instance.GetNode(nodeIndex);
+			AINode node = AINodeMap.instance.GetNode(nodeIndex);
 			if (!node.closed)
 			{
 				float weight = 0f;
-				if (SingletonBehaviour<AINodeMap>.instance.CanSee(node, targetNode))
+				if (AINodeMap.instance.CanSee(node, targetNode))
 				{
 					// Sight of the target's node is worth the most: 100.
 					weight += 100f;
@@ -480,7 +480,7 @@ public class PlayerBot : MonoBehaviour
 		foreach (int neighbourIndex in node.neighbours)
 		{
 			float weight = 100f;
-			AINode neighbour = SingletonBehaviour<AINodeMap>.instance.GetNode(neighbourIndex);
+			AINode neighbour = AINodeMap.instance.GetNode(neighbourIndex);
 			if (_wanderVisitTime.ContainsKey(neighbourIndex))
 			{
 				float timeSinceVisited = Time.timeSinceLevelLoad - _wanderVisitTime[neighbourIndex];

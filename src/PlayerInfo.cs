@@ -31,7 +31,7 @@ public class PlayerInfo
 				return multiplayerPlayer.name;
 			if (isLocal)
 				return GameSession.isBotmatch ? multiplayerPlayer.name : "Player " + (localPlayerIndex + 1);
-			return SingletonBehaviour<PlayerManager>.instance.botInfo[localPlayerIndex].name;
+			return PlayerManager.instance.botInfo[localPlayerIndex].name;
 		}
 	}
 }

@@ -181,7 +181,7 @@ public class PlayerInventory : MonoBehaviour
                         // The sound plays only when a round is actually added, not when ammo is
                         // already full.
                         if (_weaponAmmoCount[i] != _selectableWeapons[i].adjustedMaxAmmo)
-                            SingletonBehaviour<MultiAudioManager>.instance.PlayOneShot(_selectableWeapons[i].rechargeSound, transform.position);
+                            MultiAudioManager.instance.PlayOneShot(_selectableWeapons[i].rechargeSound, transform.position);
                         _weaponAmmoCount[i] = Mathf.Min(_selectableWeapons[i].adjustedMaxAmmo, _weaponAmmoCount[i] + 1);
                         _weaponRechargeTimers[i].Reset();
                     }

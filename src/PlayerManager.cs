@@ -46,12 +46,12 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
             
 		// The shuffle gives bots a random naming order each session; PlayerInfo.name indexes this
 		// list by localPlayerIndex.
-		botInfo.AddRange(ScriptableObjectSingleton<BotData>.instance.bots);
+		botInfo.AddRange(BotData.instance.bots);
 		botInfo.Shuffle();
 
 		// Only the live singleton instance creates the list and view; any other instance leaves
 		// _connectedPlayers null.
-		if (this == SingletonBehaviour<PlayerManager>.instance)
+		if (this == PlayerManager.instance)
 		{
 			_multiplayerView = GetComponent<MultiplayerView>();
             _connectedPlayers = new List<PlayerInfo>();
@@ -85,7 +85,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
 
 		// Slots beyond numLocalPlayers are bots, marked as not local even though they are spawned
 		// here.
-		if (playerIndex >= SingletonBehaviour<GameSession>.instance.numLocalPlayers)
+		if (playerIndex >= GameSession.instance.numLocalPlayers)
 			playerInfo.isLocal = false;
             
         return playerInfo;
@@ -94,13 +94,13 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
     private void CreateLocalPlayersInfo()
     {
 		// Holds human slots first, then bots; a slot's index becomes its localPlayerIndex.
-		_localPlayerInfo = new PlayerInfo[SingletonBehaviour<GameSession>.instance.numLocalPlayers + SingletonBehaviour<GameSession>.instance.numBots];
+		_localPlayerInfo = new PlayerInfo[GameSession.instance.numLocalPlayers + GameSession.instance.numBots];
 
-        for (int i = 0; i < SingletonBehaviour<GameSession>.instance.numLocalPlayers + SingletonBehaviour<GameSession>.instance.numBots; ++i)
+        for (int i = 0; i < GameSession.instance.numLocalPlayers + GameSession.instance.numBots; ++i)
 		{
             _localPlayerInfo[i] = CreateLocalPlayerInfo(i);
             _connectedPlayers.Add(_localPlayerInfo[i]);
-            SingletonBehaviour<ScoreController>.instance.PlayerJoined(_localPlayerInfo[i]);
+            ScoreController.instance.PlayerJoined(_localPlayerInfo[i]);
         }
         
 		DebugUtils.Log("Created local player info for ", _localPlayerInfo.Length, " players");
@@ -108,7 +108,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
 
     private void CreateRemotePlayersInfo()
     {
-        if (SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline)
+        if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
         {
             foreach (var otherPlayer in Multiplayer.players)
             {
@@ -122,7 +122,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
                     info.isLocal = false;
                     info.localPlayerIndex = 0;
                     _connectedPlayers.Add(info);
-                    SingletonBehaviour<ScoreController>.instance.PlayerJoined(info);
+                    ScoreController.instance.PlayerJoined(info);
                 }
             }
         }
@@ -131,10 +131,10 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
     private void SpawnPlayer(PlayerInfo player)
     {   
         // Spawning is asynchronous: the object is created in the spawn-point callback.
-        SingletonBehaviour<GameController>.instance.RequestSpawnPoint(player, (Vector3 spawnPosition, Quaternion spawnRotation) => {
+        GameController.instance.RequestSpawnPoint(player, (Vector3 spawnPosition, Quaternion spawnRotation) => {
             GameObject spawnedPlayer = null;
             // When online, the playerObject link is set later, in the OnPlayerSpawned RPC.
-            if (SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline)
+            if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
             {
                 // Instantiate a networked clone
                 spawnedPlayer = Multiplayer.NetworkInstantiate(_playerPrefab, spawnPosition, spawnRotation);
@@ -182,7 +182,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
     [RPC]
     private void OnReceiveGameStateRequest(MultiplayerPlayer sender)
     {
-        DebugUtils.Log("Received game state request from ", sender.name, " and replying with ", SingletonBehaviour<GameController>.instance.stateMachine.state);
+        DebugUtils.Log("Received game state request from ", sender.name, " and replying with ", GameController.instance.stateMachine.state);
         SendGameStateToClient(sender);
     }
 
@@ -198,10 +198,10 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
             player.isLocal = false;
             player.multiplayerPlayer = mpPlayer;
             _connectedPlayers.Add(player);
-            SingletonBehaviour<ScoreController>.instance.PlayerJoined(player);
+            ScoreController.instance.PlayerJoined(player);
 			if (Multiplayer.player.isConnected)
 			{
-				foreach (var playerHud in SingletonBehaviour<CameraController>.instance.playerHUDs)
+				foreach (var playerHud in CameraController.instance.playerHUDs)
 					playerHud.ShowGenericMessage(mpPlayer.name + " joined the match");
 			}
         }
@@ -213,8 +213,8 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
         if (playerInfo != null)
         {
             _connectedPlayers.Remove(playerInfo);
-            SingletonBehaviour<ScoreController>.instance.PlayerLeft(playerInfo);
-			foreach (var playerHud in SingletonBehaviour<CameraController>.instance.playerHUDs)
+            ScoreController.instance.PlayerLeft(playerInfo);
+			foreach (var playerHud in CameraController.instance.playerHUDs)
 				playerHud.ShowGenericMessage(player.name + " left the match");
         }
     }
@@ -288,7 +288,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
 			{
 				// Online destruction clears the reference straight away; offline, the loop below
 				// clears it.
-				if (SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline)
+				if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
 				{
 					Multiplayer.NetworkDestroy(info.playerObject);
 					info.playerObject = null;

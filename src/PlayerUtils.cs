@@ -47,7 +47,7 @@ public static class PlayerUtils
     /// </summary>
     public static bool IsVisibleToPlayers(Vector3 point)
     {
-        List<GameObject> players = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
+        List<GameObject> players = PlayerManager.instance.GetPlayerObjects();
 
         foreach (var player in players)
         {
@@ -65,7 +65,7 @@ public static class PlayerUtils
     
     public static bool IsNearToPlayers(Vector3 point, float withinDistance)
     {
-        List<GameObject> players = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
+        List<GameObject> players = PlayerManager.instance.GetPlayerObjects();
         
         foreach (var player in players)
         {
@@ -89,7 +89,7 @@ public static class PlayerUtils
         // there are no players.
         float closestDistance = 1000;
 
-        List<GameObject> players = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
+        List<GameObject> players = PlayerManager.instance.GetPlayerObjects();
         
         foreach (var player in players)
         {

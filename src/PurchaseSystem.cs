@@ -22,9 +22,9 @@ public static class PurchaseSystem
 		{
 			_instance = system;
 
-	        if (SingletonBehaviour<PurchaseDatabase>.hasInstance)
+	        if (PurchaseDatabase.hasInstance)
 	        {
-				SingletonBehaviour<PurchaseDatabase>.instance.LoadProducts();
+				PurchaseDatabase.instance.LoadProducts();
 	        }
 
 			system.Initialise();

@@ -12,7 +12,7 @@ public class QualityController : SingletonBehaviour<QualityController>
 	public override void Awake()
 	{
 		base.Awake();
-		if (this == SingletonBehaviour<QualityController>.instance)
+		if (this == QualityController.instance)
 		{
 			// Since the device will adjust itself automatically when the screensaver is invoked
 			// (due to changing resolution mode/quality), it will occasionally mess up a play session
@@ -82,7 +82,7 @@ public class QualityController : SingletonBehaviour<QualityController>
 	{
 		// The saved value is shifted up by one. A saved -2 gives -1, which leaves the current
 		// level untouched and returns false.
-		int quality = SingletonBehaviour<SaveGameManager>.instance.globalSaveData [0].quality + 1;
+		int quality = SaveGameManager.instance.globalSaveData [0].quality + 1;
 		if (BuildPrefs.GetString ("platform", string.Empty) == "OUYA")
 		{
 			quality = 2;

@@ -7,7 +7,7 @@ public class RequiresQuality : MonoBehaviour {
 		int qualityLevel = QualitySettings.GetQualityLevel();
 		
 		// We'll cap the quality control system to 2 to ensure some effects get disabled on the OUYA
-		if (SingletonBehaviour<GameSession>.hasInstance && GameSession.isOuyaBuild) {
+		if (GameSession.hasInstance && GameSession.isOuyaBuild) {
 			qualityLevel = Mathf.Min(qualityLevel, 2);
 		}
 		

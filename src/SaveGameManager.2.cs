@@ -19,7 +19,7 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 	{
 		get
 		{
-			if (SingletonBehaviour<GameSession>.hasInstance && SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop)
+			if (GameSession.hasInstance && GameSession.instance.gameMode == GameSession.GameMode.Coop)
 				return currentMultiplayerSave;
 			else
 				return currentSingleplayerSave;
@@ -211,9 +211,9 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 	
 	public void SaveCurrentSlot()
 	{
-		int currentSlot = SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop ? _currentMultiplayerSlot : _currentSingleplayerSlot;
+		int currentSlot = GameSession.instance.gameMode == GameSession.GameMode.Coop ? _currentMultiplayerSlot : _currentSingleplayerSlot;
 		
-		Framework.SaveSystem.SaveGameData(GetSaveSlotIndex(SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop, currentSlot), currentSave);
+		Framework.SaveSystem.SaveGameData(GetSaveSlotIndex(GameSession.instance.gameMode == GameSession.GameMode.Coop, currentSlot), currentSave);
 	}
 
 	public void SaveGlobalData()
@@ -229,22 +229,22 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 			return;
 		}
 		
-		int saveSlotIndex = SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop ? _currentMultiplayerSlot : _currentSingleplayerSlot;
+		int saveSlotIndex = GameSession.instance.gameMode == GameSession.GameMode.Coop ? _currentMultiplayerSlot : _currentSingleplayerSlot;
 		
 		if (saveSlotIndex >= 0 && saveSlotIndex < _numSaveSlots)
 		{
 			SaveGame newSaveGame = new SaveGame();
 			
-			newSaveGame.difficulty = SingletonBehaviour<GameSession>.instance.difficulty;
+			newSaveGame.difficulty = GameSession.instance.difficulty;
 			newSaveGame.currentLevel = level.sceneName;
 			
 			newSaveGame.players         = new SaveGame.PlayerSave[2];
 			
-			for (int i = 0; i < SingletonBehaviour<GameSession>.instance.numLocalPlayers; i++)
+			for (int i = 0; i < GameSession.instance.numLocalPlayers; i++)
 			{
 				newSaveGame.players[i] = new SaveGame.PlayerSave();
 				
-				Player player = SingletonBehaviour<PlayerManager>.instance.GetLocalPlayer(i);
+				Player player = PlayerManager.instance.GetLocalPlayer(i);
 
 				if (player != null)
 				{
@@ -252,7 +252,7 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 				}
 			}
 			
-			if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop)
+			if (GameSession.instance.gameMode == GameSession.GameMode.Coop)
 			{
 				_multiplayerSaveSlots[_currentMultiplayerSlot] = newSaveGame;
 				

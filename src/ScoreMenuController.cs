@@ -56,10 +56,10 @@ public class ScoreMenuController : MonoBehaviour
 
 	public void UpdateTexts()
 	{
-		var multiplayerLevel = ScriptableObjectSingleton<LevelMetadata>.instance.currentLevelDetails as LevelMetadata.MultiplayerLevelDetails;
+		var multiplayerLevel = LevelMetadata.instance.currentLevelDetails as LevelMetadata.MultiplayerLevelDetails;
 		_mapName.Text = multiplayerLevel != null ? multiplayerLevel.displayName : string.Empty;
 		
-		var scores = SingletonBehaviour<ScoreController>.instance.GetSortedScores();
+		var scores = ScoreController.instance.GetSortedScores();
 		// Only one mutant avatar exists, so it is hidden first and moved onto whichever row holds
 		// the mutant.
 		_mutantAvatar.renderer.enabled = false;
@@ -78,8 +78,8 @@ public class ScoreMenuController : MonoBehaviour
 			{
 				var score = scores[i];
 				// A mutant is highlighted only during play in Mutant mode.
-				var mutantPlayer = GameController.State.Playing == SingletonBehaviour<GameController>.instance.stateMachine.state &&
-					GameSession.MultiplayerMode.Mutant == SingletonBehaviour<GameSession>.instance.multiplayerMode &&
+				var mutantPlayer = GameController.State.Playing == GameController.instance.stateMachine.state &&
+					GameSession.MultiplayerMode.Mutant == GameSession.instance.multiplayerMode &&
 					score.playerInfo.player.isMutant;
 
 				_playerNames[i].Text = score.playerInfo.name;
@@ -112,7 +112,7 @@ public class ScoreMenuController : MonoBehaviour
 					
 					// Online games use profile pictures or per-player colours; local games take
 					// colours from botInfo indexed by local player index.
-					if (GameSession.Connectivity.Offline != SingletonBehaviour<GameSession>.instance.connectivity)
+					if (GameSession.Connectivity.Offline != GameSession.instance.connectivity)
 					{
 						// Multiplayer avatar.
 						if (score.playerInfo.multiplayerPlayer != null)
@@ -132,7 +132,7 @@ public class ScoreMenuController : MonoBehaviour
 								material.mainTexture = _defaultAvatarTexture;
 								material.shader = _defaultAvatarShader;
 								
-								var colours = SingletonBehaviour<GameSession>.instance.GetMultiplayerColours(score.playerInfo.multiplayerPlayer);
+								var colours = GameSession.instance.GetMultiplayerColours(score.playerInfo.multiplayerPlayer);
 								material.SetColor("_Color", colours.primaryColour);
 								material.SetColor("_SecondaryColor", colours.secondaryColour);
 								material.SetColor("_IllumColor", colours.illuminationColour);
@@ -145,7 +145,7 @@ public class ScoreMenuController : MonoBehaviour
 						material.mainTexture = _defaultAvatarTexture;
 						material.shader = _defaultAvatarShader;
 						
-						var colours = SingletonBehaviour<PlayerManager>.instance.botInfo[score.playerInfo.localPlayerIndex].colours;
+						var colours = PlayerManager.instance.botInfo[score.playerInfo.localPlayerIndex].colours;
 						material.SetColor("_Color", colours.primaryColour);
 						material.SetColor("_SecondaryColor", colours.secondaryColour);
 						material.SetColor("_IllumColor", colours.illuminationColour);
@@ -161,9 +161,9 @@ public class ScoreMenuController : MonoBehaviour
 	/// </summary>
 	private void OnMenuShown()
 	{
-		if (SingletonBehaviour<ScoreController>.hasInstance)
+		if (ScoreController.hasInstance)
 		{
-			SingletonBehaviour<ScoreController>.instance.onFragScoreChange += OnScoreChange;
+			ScoreController.instance.onFragScoreChange += OnScoreChange;
 		}
 		
 		UpdateTexts();
@@ -171,9 +171,9 @@ public class ScoreMenuController : MonoBehaviour
 	
 	private void OnMenuHidden()
 	{
-		if (SingletonBehaviour<ScoreController>.hasInstance)
+		if (ScoreController.hasInstance)
 		{
-			SingletonBehaviour<ScoreController>.instance.onFragScoreChange -= OnScoreChange;
+			ScoreController.instance.onFragScoreChange -= OnScoreChange;
 		}
 	}
 }

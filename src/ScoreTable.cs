@@ -26,7 +26,7 @@ public class ScoreTable : MonoBehaviour {
 	/// Starts hidden; score events while hidden are ignored and Show rebuilds the texts.
 	/// </summary>
 	private void Start() {
-		SingletonBehaviour<ScoreController>.instance.onFragScoreChange += OnScoreChange;
+		ScoreController.instance.onFragScoreChange += OnScoreChange;
 
 		Hide();
 	}
@@ -35,8 +35,8 @@ public class ScoreTable : MonoBehaviour {
 	/// The controller may already be destroyed on scene teardown, so the unsubscribe is guarded.
 	/// </summary>
 	private void OnDestroy() {
-		if(SingletonBehaviour<ScoreController>.hasInstance) {
-			SingletonBehaviour<ScoreController>.instance.onFragScoreChange -= OnScoreChange;
+		if(ScoreController.hasInstance) {
+			ScoreController.instance.onFragScoreChange -= OnScoreChange;
 		}
 	}
 
@@ -51,7 +51,7 @@ public class ScoreTable : MonoBehaviour {
 	/// the texts.
 	/// </summary>
 	private void UpdateTexts() {
-		List<PlayerScore> scores = SingletonBehaviour<ScoreController>.instance.GetSortedScores();
+		List<PlayerScore> scores = ScoreController.instance.GetSortedScores();
 		string playerNames = _headingColor + "Name\n";
 		string playerKills = _headingColor + "Kills\n";
 		string playerDeaths = _headingColor + "Deaths\n";

@@ -85,9 +85,9 @@ public class SecretDoor : DamageReceiver
 		{
 			// Awarded once per level run even if several players enter; reset in OnRestartLevel.
 			_doorFoundByAPlayer = true;
-			if (SingletonBehaviour<ScoreController>.hasInstance)
+			if (ScoreController.hasInstance)
 			{
-				SingletonBehaviour<ScoreController>.instance.ScoreSecretFound();
+				ScoreController.instance.ScoreSecretFound();
 			}
 			if (component.playerHUD != null)
 			{

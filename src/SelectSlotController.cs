@@ -70,11 +70,11 @@ public class SelectSlotController : MonoBehaviour
 		
 		if (isSplitScreen)
 		{
-			return SingletonBehaviour<SaveGameManager>.instance.GetMultiplayerSaveGame(slot);
+			return SaveGameManager.instance.GetMultiplayerSaveGame(slot);
 		}
 		else
 		{
-			return SingletonBehaviour<SaveGameManager>.instance.GetSingleplayerSaveGame(slot);
+			return SaveGameManager.instance.GetSingleplayerSaveGame(slot);
 		}
 	}
 	
@@ -104,10 +104,10 @@ public class SelectSlotController : MonoBehaviour
 					{
 						// Demo players are sent to the buy screen if the saved level is a
 						// full-version level.
-						var saveGame = SingletonBehaviour<SaveGameManager>.instance.GetSingleplayerSaveGame(_selectedSlot);
+						var saveGame = SaveGameManager.instance.GetSingleplayerSaveGame(_selectedSlot);
 						if (saveGame != null)
 						{
-							LevelMetadata.LevelDetails currentLevel = ScriptableObjectSingleton<LevelMetadata>.instance.GetCurrentLevel(saveGame.currentLevel);
+							LevelMetadata.LevelDetails currentLevel = LevelMetadata.instance.GetCurrentLevel(saveGame.currentLevel);
 							if (currentLevel != null && currentLevel.fullversionLevel)
 							{
 								difficultyMenu.menuManager.ShowBuyNowScreen();
@@ -184,7 +184,7 @@ public class SelectSlotController : MonoBehaviour
 			{
 				int level;
 				int episode;
-				ScriptableObjectSingleton<LevelMetadata>.instance.GetLevelIndex(saveGame.currentLevel, out episode, out level);
+				LevelMetadata.instance.GetLevelIndex(saveGame.currentLevel, out episode, out level);
 				
 				string difficultyStr = string.Empty;
 				// An unlisted difficulty leaves the key empty.

@@ -24,7 +24,7 @@ public class SocialNetworkManager : SingletonBehaviour<SocialNetworkManager>
 		base.Awake();
 		
 		// Check this singleton is being removed for being a duplicate
-		if( SingletonBehaviour<SocialNetworkManager>.instance.gameObject != gameObject)
+		if( SocialNetworkManager.instance.gameObject != gameObject)
 			return;
 		
 		DontDestroyOnLoad( gameObject );

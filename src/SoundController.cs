@@ -151,7 +151,7 @@ public class SoundController : SingletonBehaviour<SoundController>
 	/// </summary>
 	public static int FireEvent(string eventName, int id = -1)
 	{
-		SoundController instance =  SingletonBehaviour<SoundController>.instance;
+		SoundController instance =  SoundController.instance;
 
 		if( instance != null )
 		{

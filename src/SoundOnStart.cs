@@ -8,6 +8,6 @@ public class SoundOnStart : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		// The position is read once when Start runs, so the sound stays where the object began.
-		SingletonBehaviour<TastySoundManager>.instance.PlaySoundAt(this.clip, this.transform.position, this.volume, 1f, false);
+		TastySoundManager.instance.PlaySoundAt(this.clip, this.transform.position, this.volume, 1f, false);
 	}
 }

@@ -18,9 +18,9 @@ public class StartMusicEvent : MusicEvent
 	/// </summary>
 	public override int FireEvent(int id)
 	{
-		if(clip != null && SingletonBehaviour<TastySoundManager>.hasInstance)
+		if(clip != null && TastySoundManager.hasInstance)
 		{
-			AudioChannel newChannel = SingletonBehaviour<TastySoundManager>.instance.PlayMusic( clip, startEndVolume.x, startEndVolume.y, fadeTime, loop );
+			AudioChannel newChannel = TastySoundManager.instance.PlayMusic( clip, startEndVolume.x, startEndVolume.y, fadeTime, loop );
 			
 			id = GetSoundID();
 			_channelRefs.Add(id, newChannel);

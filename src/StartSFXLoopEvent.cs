@@ -18,10 +18,10 @@ public class StartSFXLoopEvent : SFXEvent
 	/// </summary>
 	public override int FireEvent(int id)
 	{
-		if(clip != null && SingletonBehaviour<TastySoundManager>.hasInstance)
+		if(clip != null && TastySoundManager.hasInstance)
 		{
 			float pitch = Random.Range(minMaxPitchRange.x, minMaxPitchRange.y );
-			AudioChannel newChannel = SingletonBehaviour<TastySoundManager>.instance.PlaySoundAt( clip, Vector3.zero, volume,pitch, true);
+			AudioChannel newChannel = TastySoundManager.instance.PlaySoundAt( clip, Vector3.zero, volume,pitch, true);
 			
 			id = GetSoundID();
 			_channelRefs.Add(id, newChannel);

@@ -30,7 +30,7 @@ public class StopMusicEvent : MusicEvent
 	
 	public override int FireEvent(int id)
 	{
-		if(SingletonBehaviour<TastySoundManager>.hasInstance)
+		if(TastySoundManager.hasInstance)
 		{
 			AudioChannel channel = null;
 			// The id is removed before fading, so later fade or stop events with it only log a
@@ -43,7 +43,7 @@ public class StopMusicEvent : MusicEvent
 			
 			if(channel != null)
 			{
-				SingletonBehaviour<TastySoundManager>.instance.FadeMusic( channel, targetVolume, fadeTime, false );
+				TastySoundManager.instance.FadeMusic( channel, targetVolume, fadeTime, false );
 			}
 			else
 			{

@@ -17,7 +17,7 @@ public class StopSFXLoopEvent : SoundEvent
 	/// </summary>
 	public override int FireEvent(int id)
 	{
-		if(SingletonBehaviour<TastySoundManager>.hasInstance)
+		if(TastySoundManager.hasInstance)
 		{
 			AudioChannel channel = null;
 			if(_channelRefs.ContainsKey(id))
@@ -28,7 +28,7 @@ public class StopSFXLoopEvent : SoundEvent
 			
 			if(channel != null)
 			{
-				SingletonBehaviour<TastySoundManager>.instance.StopChannel(channel);
+				TastySoundManager.instance.StopChannel(channel);
 			}
 			else
 			{

@@ -38,9 +38,9 @@ public class TitleMenu : SingletonBehaviour<TitleMenu>
 	{
 		GameSession.EnableScreenRotation();
 
-		SingletonBehaviour<GameSession>.instance.votedMap = string.Empty;
+		GameSession.instance.votedMap = string.Empty;
 
-		SingletonBehaviour<SoundController>.instance.AddLibraries(_uiSoundLibrary);
+		SoundController.instance.AddLibraries(_uiSoundLibrary);
 
 		SetPlayerColour();
 		SetAltPlayerColour();
@@ -59,14 +59,14 @@ public class TitleMenu : SingletonBehaviour<TitleMenu>
 		yield return null;
 
 		// Set sound and music volumes
-		if(SingletonBehaviour<SaveGameManager>.instance.globalSaveData[0] != null)
+		if(SaveGameManager.instance.globalSaveData[0] != null)
 		{
-			SingletonBehaviour<TastySoundManager>.instance.MusicLevel = SingletonBehaviour<SaveGameManager>.instance.globalSaveData[0].musicVolume;
-			SingletonBehaviour<TastySoundManager>.instance.SoundLevel = SingletonBehaviour<SaveGameManager>.instance.globalSaveData[0].soundVolume;
+			TastySoundManager.instance.MusicLevel = SaveGameManager.instance.globalSaveData[0].musicVolume;
+			TastySoundManager.instance.SoundLevel = SaveGameManager.instance.globalSaveData[0].soundVolume;
 		}
 
 		// Start playing music
-		SingletonBehaviour<MusicManager>.instance.StartMenuMusic();
+		MusicManager.instance.StartMenuMusic();
 
 		MenuManager menuManager = MenuManagerFactory.instance.GetMenuManager(0);
 

@@ -141,7 +141,7 @@ public class TouchScreenInput : MonoBehaviour
 	
 	private void Start()
 	{
-		if (SingletonBehaviour<GameSession>.instance.isTabletSplitScreen)
+		if (GameSession.instance.isTabletSplitScreen)
 		{
 			// In tablet split-screen each player's half is rotated, so the window width comes from
 			// screen height and the height from half the screen width. Screen.width / 2 is
@@ -212,7 +212,7 @@ public class TouchScreenInput : MonoBehaviour
 	
 	private void ProcessTouchEvents()
 	{
-		Player localPlayer = SingletonBehaviour<PlayerManager>.instance.GetLocalPlayer(playerIndex);
+		Player localPlayer = PlayerManager.instance.GetLocalPlayer(playerIndex);
 		if (localPlayer != null && localPlayer.playerMenu != null && localPlayer.playerMenu.isOpen && localPlayer.playerMenu.currentMenu != localPlayer.playerMenu.scoreMenu)
 		{
 			// An open menu other than the score menu cancels all touch state every frame.
@@ -354,7 +354,7 @@ public class TouchScreenInput : MonoBehaviour
 					// A finger already used by the shoot button cannot also claim movement.
 					if (touchControlsEnabled && _moveFingerIndex == -1 && touch.fingerId != _shootButtonFingerIndex)
 					{
-						if (SingletonBehaviour<SaveGameManager>.instance.globalSaveData[playerIndex].useStaticMoveStick)
+						if (SaveGameManager.instance.globalSaveData[playerIndex].useStaticMoveStick)
 						{
 							if (CheckForButtonPressed(_virtualMoveBase, touch.position))
 							{
@@ -403,7 +403,7 @@ public class TouchScreenInput : MonoBehaviour
 	
 	private void Update()
 	{
-		Player localPlayer = SingletonBehaviour<PlayerManager>.instance.GetLocalPlayer(playerIndex);
+		Player localPlayer = PlayerManager.instance.GetLocalPlayer(playerIndex);
 		if (localPlayer == null)
 		{
 			return;
@@ -440,7 +440,7 @@ public class TouchScreenInput : MonoBehaviour
 		}
 		Color color = _virtualMoveBaseGraphic.Color;
 		float num2 = 0f;
-		if (_moveFingerIndex != -1 || SingletonBehaviour<SaveGameManager>.instance.globalSaveData[playerIndex].useStaticMoveStick)
+		if (_moveFingerIndex != -1 || SaveGameManager.instance.globalSaveData[playerIndex].useStaticMoveStick)
 		{
 			num2 = 1f;
 		}
@@ -453,7 +453,7 @@ public class TouchScreenInput : MonoBehaviour
 	
 	private Vector2 ScreenToWindowPosition(Vector2 position)
 	{
-		if (SingletonBehaviour<GameSession>.instance.isTabletSplitScreen)
+		if (GameSession.instance.isTabletSplitScreen)
 		{
 			if (playerIndex == 0)
 			{
@@ -470,7 +470,7 @@ public class TouchScreenInput : MonoBehaviour
 	
 	private Vector2 TransformDelta(Vector2 position)
 	{
-		if (SingletonBehaviour<GameSession>.instance.isTabletSplitScreen)
+		if (GameSession.instance.isTabletSplitScreen)
 		{
 			if (playerIndex == 0)
 			{
@@ -492,13 +492,13 @@ public class TouchScreenInput : MonoBehaviour
 	/// </summary>
 	private void Reset()
 	{
-		if (_moveButton != null && SingletonBehaviour<SaveGameManager>.hasInstance)
+		if (_moveButton != null && SaveGameManager.hasInstance)
 		{
-			_moveButton.localPosition = _moveButtonOriginalLocation + (Vector3)SingletonBehaviour<SaveGameManager>.instance.globalSaveData[playerIndex].moveStickOffset;
+			_moveButton.localPosition = _moveButtonOriginalLocation + (Vector3)SaveGameManager.instance.globalSaveData[playerIndex].moveStickOffset;
 		}
-		if (_fireButton != null && SingletonBehaviour<SaveGameManager>.hasInstance)
+		if (_fireButton != null && SaveGameManager.hasInstance)
 		{
-			_fireButton.localPosition = _fireButtonOriginalLocation + (Vector3)SingletonBehaviour<SaveGameManager>.instance.globalSaveData[playerIndex].fireButtonOffset;
+			_fireButton.localPosition = _fireButtonOriginalLocation + (Vector3)SaveGameManager.instance.globalSaveData[playerIndex].fireButtonOffset;
 		}
 		if (_reviveButton != null && _fireButton != null)
 		{
@@ -518,7 +518,7 @@ public class TouchScreenInput : MonoBehaviour
 			_smoothingHistory.Clear();
 		}
 		_reviveButton.gameObject.SetActive(false);
-		_scoreTabButton.renderer.enabled = touchControlsEnabled && SingletonBehaviour<GameSession>.hasInstance && SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Multiplayer;
+		_scoreTabButton.renderer.enabled = touchControlsEnabled && GameSession.hasInstance && GameSession.instance.gameMode == GameSession.GameMode.Multiplayer;
 		_pauseButton.SetActive(BuildPrefs.GetString("platform", string.Empty) != "OUYA");
 		if (GameSession.isOuyaBuild)
 		{
@@ -548,7 +548,7 @@ public class TouchScreenInput : MonoBehaviour
 	
 	private void PausePressed()
 	{
-		Player localPlayer = SingletonBehaviour<PlayerManager>.instance.GetLocalPlayer(playerIndex);
+		Player localPlayer = PlayerManager.instance.GetLocalPlayer(playerIndex);
 		if (localPlayer != null && localPlayer.playerMenu != null && !localPlayer.playerMenu.isOpen)
 		{
 			localPlayer.playerMenu.Show(localPlayer.playerMenu.pauseMenu);

@@ -83,7 +83,7 @@ public class UVAnimationManager : AutoSingletonBehaviour<UVAnimationManager>
 	{
 		base.Awake();
 		// Only the surviving singleton gets the dictionary; duplicate instances never have it.
-		if (this == AutoSingletonBehaviour<UVAnimationManager>.instance)
+		if (this == UVAnimationManager.instance)
 		{
 			_animatedMaterials = new Dictionary<Material, AnimatedMaterial>();
 		}

@@ -39,7 +39,7 @@ public class UnityGamepadBackend : AutoSingletonBehaviour<UnityGamepadBackend>, 
     public override void Awake()
     {
         base.Awake();
-        if (this == AutoSingletonBehaviour<UnityGamepadBackend>.instance)
+        if (this == UnityGamepadBackend.instance)
         {
             // Holds one slot per player per axis. The index is player * 10 + the 0-based axis.
             _axisCache = new float[_numberOfJoysticks * _numberOfAxes];

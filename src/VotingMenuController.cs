@@ -115,19 +115,19 @@ public class VotingMenuController : MonoBehaviour
 				{
 					// An option index beyond the metadata table leaves that slot's image and name
 					// unchanged.
-					if ( votingOptions[i] >= ScriptableObjectSingleton<GameModeMetadata>.instance.gameModes.Length )
+					if ( votingOptions[i] >= GameModeMetadata.instance.gameModes.Length )
 						continue;
 
-					_mapImages[i].material = ScriptableObjectSingleton<GameModeMetadata>.instance.gameModes[votingOptions[i]].iconImage;
-					_mapNames[i].Text = Language.Get( ScriptableObjectSingleton<GameModeMetadata>.instance.gameModes[votingOptions[i]].nameTag );
+					_mapImages[i].material = GameModeMetadata.instance.gameModes[votingOptions[i]].iconImage;
+					_mapNames[i].Text = Language.Get( GameModeMetadata.instance.gameModes[votingOptions[i]].nameTag );
 				}
 				else
 				{
-					if ( votingOptions[i] >= ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps.Length )
+					if ( votingOptions[i] >= LevelMetadata.instance.multiplayerMaps.Length )
 						continue;
 
-					_mapImages[i].material = ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps[votingOptions[i]].mapImage;
-					_mapNames[i].Text = ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps[votingOptions[i]].displayName;
+					_mapImages[i].material = LevelMetadata.instance.multiplayerMaps[votingOptions[i]].mapImage;
+					_mapNames[i].Text = LevelMetadata.instance.multiplayerMaps[votingOptions[i]].displayName;
 				}
 				
 				_mapNames[i].renderer.enabled = true;

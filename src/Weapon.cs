@@ -135,10 +135,10 @@ public class Weapon : MonoBehaviour
 	{
 		get
 		{
-			if (SingletonBehaviour<GameSession>.hasInstance && SingletonBehaviour<GameSession>.instance.gameMode != GameSession.GameMode.Multiplayer)
+			if (GameSession.hasInstance && GameSession.instance.gameMode != GameSession.GameMode.Multiplayer)
 			{
-				if (SingletonBehaviour<GameSession>.instance.difficulty == GameSession.Difficulty.Easy ||
-					SingletonBehaviour<GameSession>.instance.difficulty == GameSession.Difficulty.Nightmare)
+				if (GameSession.instance.difficulty == GameSession.Difficulty.Easy ||
+					GameSession.instance.difficulty == GameSession.Difficulty.Nightmare)
 				{
 					return _maxAmmo * 2;
 				}

@@ -54,7 +54,7 @@ public class WeaponSwitcher : MonoBehaviour {
 				float delta = ptr.devicePos.x - ptr.origPos.x;
 				// In tablet split screen each player's view is rotated, so the swipe is read on y,
 				// reversed for the second player.
-				if(SingletonBehaviour<GameSession>.instance.isTabletSplitScreen) {
+				if(GameSession.instance.isTabletSplitScreen) {
 					if(_playerHUD.playerIndex == 0)
 						delta = ptr.devicePos.y - ptr.origPos.y;
 					else

@@ -21,12 +21,12 @@ namespace Framework
 				_defaultStepFrequency = value;
 				
 				// re-register with the new value if already registered
-				if( enabled && SingletonBehaviour<SteppedUpdateManager>.hasInstance )
+				if( enabled && SteppedUpdateManager.hasInstance )
 				{
 					// Removing first takes the function out of its old frequency bucket before it
 					// joins the bucket for the new value.
-					SingletonBehaviour<SteppedUpdateManager>.instance.UnregisterSteppedUpdate( GetType(), SteppedUpdate );
-					SingletonBehaviour<SteppedUpdateManager>.instance.RegisterSteppedUpdate( GetType(), SteppedUpdate, stepFrequency );
+					SteppedUpdateManager.instance.UnregisterSteppedUpdate( GetType(), SteppedUpdate );
+					SteppedUpdateManager.instance.RegisterSteppedUpdate( GetType(), SteppedUpdate, stepFrequency );
 				}
 			}
 		}
@@ -42,15 +42,15 @@ namespace Framework
 		{
 			// Nothing registers if no manager exists yet, so the behaviour is only stepped after
 			// it is enabled again once a manager exists.
-			if( SingletonBehaviour<SteppedUpdateManager>.hasInstance )
-				SingletonBehaviour<SteppedUpdateManager>.instance.RegisterSteppedUpdate( GetType(), SteppedUpdate, stepFrequency );
+			if( SteppedUpdateManager.hasInstance )
+				SteppedUpdateManager.instance.RegisterSteppedUpdate( GetType(), SteppedUpdate, stepFrequency );
 		}
 		
 		
 		void OnDisable()
 		{
-			if( SingletonBehaviour<SteppedUpdateManager>.hasInstance )
-				SingletonBehaviour<SteppedUpdateManager>.instance.UnregisterSteppedUpdate( GetType(), SteppedUpdate );
+			if( SteppedUpdateManager.hasInstance )
+				SteppedUpdateManager.instance.UnregisterSteppedUpdate( GetType(), SteppedUpdate );
 		}
 
 	}

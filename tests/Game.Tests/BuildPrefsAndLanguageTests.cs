@@ -29,7 +29,7 @@ public class BuildPrefsAndLanguageTests : EngineTest
 	public void ASettingsAssetLoadsFromResources()
 	{
 		// The asset lists no prefabs, as none exist here; a missing asset would leave the list null.
-		Assert.Empty(ScriptableObjectSingleton<MultiplayerPrefabList>.instance.prefabs);
-		Assert.Equal(-1, ScriptableObjectSingleton<MultiplayerPrefabList>.instance.GetPrefabIndex(EngineHost.NewPrefab("Rocket")));
+		Assert.Empty(MultiplayerPrefabList.instance.prefabs);
+		Assert.Equal(-1, MultiplayerPrefabList.instance.GetPrefabIndex(EngineHost.NewPrefab("Rocket")));
 	}
 }

@@ -166,7 +166,7 @@ public class MultiplayerTests : EngineTest
 	public override void Dispose()
 	{
 		Multiplayer.backend = null;
-		ScriptableObjectSingleton<MultiplayerPrefabList>.instance.prefabs = new GameObject[0];
+		MultiplayerPrefabList.instance.prefabs = new GameObject[0];
 		base.Dispose();
 	}
 
@@ -239,7 +239,7 @@ public class MultiplayerTests : EngineTest
 		GameObject prefab = EngineHost.NewPrefab("Crate");
 		prefab.AddComponent<NetProbe>();
 		prefab.AddComponent<MultiplayerView>().observed = prefab.GetComponent<NetProbe>();
-		ScriptableObjectSingleton<MultiplayerPrefabList>.instance.prefabs = new[] { prefab };
+		MultiplayerPrefabList.instance.prefabs = new[] { prefab };
 		UnityMultiplayerBackend backend = Net.Host();
 		MultiplayerPlayer remote = Net.Join(backend, 1);
 
