@@ -77,8 +77,8 @@ public class TMXImporterRules : ScriptableObject
 					checkCoord = new Vector2(x + (0.5f * outX) + 0.5f,
 					                y + (0.5f * outY) + 0.5f);
 				else
-					checkCoord = new Vector2((float)(x + outX),
-					                (float)(y + outY));
+					checkCoord = new Vector2(x + outX,
+					                y + outY);
 				
 				string[] res = fn(Mathf.RoundToInt(checkCoord.x), Mathf.RoundToInt(checkCoord.y));
 				// A requirement passes if any required name appears among the names fn returns; an
@@ -134,18 +134,18 @@ public class TMXImporterRules : ScriptableObject
 			Rule currRule = rules[i];
 			
 			// An unrecognised rotation type tries direction 0 only.
-			int rotateFormula = 1;;
+			int directionCount = 1;
 			switch(currRule.rotationRule){
 			case Rule.RotationType.NoRotation:
-				rotateFormula = 1;
+				directionCount = 1;
 				break;
 			case Rule.RotationType.RotateAll:
 			case Rule.RotationType.RotateAndFlip:
 			case Rule.RotationType.RotateRuleOnly:
-				rotateFormula = 4;
+				directionCount = 4;
 				break;
 			case Rule.RotationType.RotateTwice:
-				rotateFormula = 2;
+				directionCount = 2;
 				break;
 			default:
 				break;
@@ -153,7 +153,7 @@ public class TMXImporterRules : ScriptableObject
 			
 			// Directions are tried in order and the first match wins, so a lower direction takes
 			// precedence.
-			for(int j = 0; j < rotateFormula; ++j){
+			for(int j = 0; j < directionCount; ++j){
 				bool flip = false;
 				// RotateAndFlip tries directions 0 and 1 plain, then 2 and 3 flipped: four checks,
 				// not eight.
