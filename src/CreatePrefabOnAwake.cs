@@ -8,10 +8,10 @@ public class CreatePrefabOnAwake : MonoBehaviour {
 	void Awake () {
 		
 		// Parented at the origin with unit local scale; rotation is left as instantiated.
-		GameObject obj = Instantiate(_prefabToCreate) as GameObject;
-		obj.transform.parent = transform;
-		obj.transform.localPosition = Vector3.zero;
-		obj.transform.localScale = Vector3.one;
+		GameObject created = Instantiate(_prefabToCreate) as GameObject;
+		created.transform.parent = transform;
+		created.transform.localPosition = Vector3.zero;
+		created.transform.localScale = Vector3.one;
 		
 	}
 }
