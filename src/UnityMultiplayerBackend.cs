@@ -385,11 +385,11 @@ public class UnityMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 	{
 		int channelIndex = -1;
 
-		foreach (int debugAssignedIndex in _networkChannels.Keys)
+		foreach (int playerIndex in _networkChannels.Keys)
 		{
-			if (_networkChannels[debugAssignedIndex].reliable == channel || _networkChannels[debugAssignedIndex].unreliable == channel)
+			if (_networkChannels[playerIndex].reliable == channel || _networkChannels[playerIndex].unreliable == channel)
 			{
-				channelIndex = debugAssignedIndex;
+				channelIndex = playerIndex;
 				break;
 			}
 		}
@@ -464,8 +464,8 @@ public class UnityMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 			Multiplayer.player.playerIndex = index;
 			SortPlayers();
 			
-			Network.Instantiate(_reliableChannelPrefab, Vector3.zero, Quaternion.identity, (int)index);
-			Network.Instantiate(_unreliableChannelPrefab, Vector3.zero, Quaternion.identity, (int)index);
+			Network.Instantiate(_reliableChannelPrefab, Vector3.zero, Quaternion.identity, index);
+			Network.Instantiate(_unreliableChannelPrefab, Vector3.zero, Quaternion.identity, index);
 			
 			StartCoroutine(WaitForNetworkChannels());
 		}
@@ -762,14 +762,14 @@ public class UnityMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 			}
 
 			// Assign a new player ID
-			for (int debugAssignedIndex = 0; debugAssignedIndex < 32; debugAssignedIndex++)
+			for (int playerIndex = 0; playerIndex < 32; playerIndex++)
 			{
 				bool valid = true;
 
 				// Check to see if this index is already taken by a pending join
 				foreach (MultiplayerPlayer player in Multiplayer.players)
 				{
-					if (player.playerIndex == debugAssignedIndex)
+					if (player.playerIndex == playerIndex)
 					{
 						valid = false;
 					}
@@ -779,11 +779,11 @@ public class UnityMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 				{
 					MultiplayerPlayer newPlayer = new MultiplayerPlayer();
 					newPlayer.state = MultiplayerPlayer.ConnectionState.Connecting;
-					newPlayer.playerIndex = debugAssignedIndex;
+					newPlayer.playerIndex = playerIndex;
 					Multiplayer.players.Add(newPlayer);
 					SortPlayers();
 					
-					networkView.RPC("OnPlayerAllocated", networkPlayer, (int)debugAssignedIndex);
+					networkView.RPC("OnPlayerAllocated", networkPlayer, playerIndex);
 					
 					PlayerMetaData newMetaData = new PlayerMetaData(networkPlayer, newPlayer);
 					_playerMetaData.Add(newMetaData);
@@ -1013,7 +1013,7 @@ public class UnityMultiplayerBackend : MonoBehaviour, IMultiplayerBackend
 				PlayerMetaData metaData = GetPlayerMetaData(newHost);
 
 				NetworkConnectionError errorCode = NetworkConnectionError.ConnectionFailed;
-				int numConnectionAttempts = Mathf.RoundToInt(40);
+				int numConnectionAttempts = 40;
 
 				// Wait to the server has fully closed. It trys to check for master server
 				// connections before killing it which can take a couple frames
