@@ -65,7 +65,7 @@ public class MultiplayerView : MonoBehaviour
 	}
 
 	private void Start() {
-		_lastSerializeTime = (float)Time.time;
+		_lastSerializeTime = Time.time;
 	}
 
 	private void OnEnable() {
@@ -84,7 +84,7 @@ public class MultiplayerView : MonoBehaviour
 		// check that our serialization timer has reached our desired send rate
 		if (Time.time - _lastSerializeTime > (1.0f / Network.sendRate)) {
 			PerformSerialize();
-			_lastSerializeTime = (float)Time.time;
+			_lastSerializeTime = Time.time;
 		}
 		if (owner != null) {
 			__debugCurrentOwnerPlayerIndex = owner.playerIndex;
@@ -231,10 +231,10 @@ public class MultiplayerView : MonoBehaviour
 	}
 
 	private short GetRPCMethodInfo(string methodName, object[] arguments, out MethodInfo methodInfo) {
-		MethodInfo[] sortedMethodInfo = GetRPCMethods(observed.gameObject);
-		for (short i = 0; i < sortedMethodInfo.Length; ++i) {
-			if (sortedMethodInfo[i].Name == methodName) {
-				ParameterInfo[] methodParameters = sortedMethodInfo[i].GetParameters();
+		MethodInfo[] rpcMethods = GetRPCMethods(observed.gameObject);
+		for (short i = 0; i < rpcMethods.Length; ++i) {
+			if (rpcMethods[i].Name == methodName) {
+				ParameterInfo[] methodParameters = rpcMethods[i].GetParameters();
 				if (arguments.Length == methodParameters.Length) {
 					bool parameterMismatch = false;
 					for (int j = 0; j < arguments.Length; ++j) {
@@ -249,7 +249,7 @@ public class MultiplayerView : MonoBehaviour
 						}
 					}
 					if (!parameterMismatch) {
-						methodInfo = sortedMethodInfo[i];
+						methodInfo = rpcMethods[i];
 						return i;
 					}
 				}
