@@ -72,7 +72,7 @@ public class UnityMatchmaker : MonoBehaviour
         Debug.LogError("Possible hosts found: " + possibleHosts.Count);
 
         // Remove hosts that are full
-        possibleHosts.RemoveAll(obj => obj.connectedPlayers >= obj.playerLimit);
+        possibleHosts.RemoveAll(host => host.connectedPlayers >= host.playerLimit);
         Debug.LogError("Found Hosts: " + possibleHosts.Count);
 
         // If no hosts...
@@ -92,9 +92,9 @@ public class UnityMatchmaker : MonoBehaviour
             hostPings.Add(possibleHosts[i], new Ping(possibleHosts[i].ip[0]));
         }
 
-        var startTime2 = Time.realtimeSinceStartup;
+        var pingStartTime = Time.realtimeSinceStartup;
         // Waits until every ping is done or 10 seconds pass; hosts still pending are sorted last.
-        while (Time.realtimeSinceStartup < startTime2 + 10f)
+        while (Time.realtimeSinceStartup < pingStartTime + 10f)
         {
             bool allPingsFinished = true;
             for (int i = 0; i < possibleHosts.Count; i++)
@@ -108,7 +108,7 @@ public class UnityMatchmaker : MonoBehaviour
 
             if (allPingsFinished)
             {
-                Debug.Log(Time.realtimeSinceStartup - startTime2);
+                Debug.Log(Time.realtimeSinceStartup - pingStartTime);
                 break;
             }
 
