@@ -27,13 +27,13 @@ public class JoinLanMenuController : MonoBehaviour
         {
             // The join-by-IP row is created once and is always the list's last item. ClearList and
             // CreateButton depend on that.
-            var ipAddress = _gameScrollList.CreateItem(_joinByIpPrefab);
-            var uiButton = ipAddress.gameObject.GetComponentInChildren<UIButton>();
+            var ipAddressItem = _gameScrollList.CreateItem(_joinByIpPrefab);
+            var uiButton = ipAddressItem.gameObject.GetComponentInChildren<UIButton>();
             uiButton.scriptWithMethodToInvoke = this;
 
             ReregisterListItems();
 
-            _uiTextField = ipAddress.gameObject.GetComponentInChildren<UITextField>();
+            _uiTextField = ipAddressItem.gameObject.GetComponentInChildren<UITextField>();
             // Every edit goes through ValidateIpAddress, so the field always holds a partial
             // dotted address.
             _uiTextField.AddValidationDelegate(ValidateIpAddress);
