@@ -301,11 +301,11 @@ public class MultiplayMenuController : MonoBehaviour
 		_customizeMenu.secondarySliderElement.onValueChanged += ColourSliderChanged;
 		_customizeMenu.illuminationSliderElement.onValueChanged += ColourSliderChanged;
 		
-		// Coop is selected before the handler is hooked up; setting intValue to 1 afterwards goes
-		// through the handler, which maps 1 to a game mode and refreshes the layouts.
+		// Coop is selected before the handler is hooked up; setting intValue to Coop afterwards goes
+		// through the handler, which maps it back to the game mode and refreshes the layouts.
 		selectedMode = GameSession.GameMode.Coop;
 		_gameModeElement.onValueChanged += HandleGameModeElementonValueChanged;
-		_gameModeElement.intValue = 1;
+		_gameModeElement.intValue = (int)GameSession.GameMode.Coop;
 		difficultyElement.intValue = 1;
 		_fragLimit.intValue = 10;
 		_mapSelect.intValue = 0;
