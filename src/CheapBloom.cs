@@ -53,17 +53,15 @@ public class CheapBloom : MonoBehaviour
     {
         CreateBuffers();
         
-        float offset = _spreadSize * (1.0f / source.width);
-
-        float offset2 = _spreadSize * (1.0f / _bloomBuffers[0].width);
+        float offset = _spreadSize * (1.0f / _bloomBuffers[0].width);
 
         // First pass blurs vertically into buffer 0, the second horizontally into buffer 1, and
         // pass 2 combines source and bloom.
-        _bloomMaterial.SetVector("_Offsets", new Vector4(0, offset2 * 0.5f, 0, offset2 * 2.0f));
+        _bloomMaterial.SetVector("_Offsets", new Vector4(0, offset * 0.5f, 0, offset * 2.0f));
         _bloomMaterial.SetTexture("_MainTex", source);
         Graphics.Blit(source, _bloomBuffers[0], _bloomMaterial, 0);
 
-        _bloomMaterial.SetVector("_Offsets", new Vector4(offset2 * 0.5f, 0, offset2 * 2.0f, 0));
+        _bloomMaterial.SetVector("_Offsets", new Vector4(offset * 0.5f, 0, offset * 2.0f, 0));
         _bloomMaterial.SetTexture("_MainTex", _bloomBuffers[0]);
         Graphics.Blit(_bloomBuffers[0], _bloomBuffers[1], _bloomMaterial, 1);
         
