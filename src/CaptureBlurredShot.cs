@@ -63,7 +63,7 @@ public class CaptureBlurredShot : MonoBehaviour
 			Mathf.RoundToInt(width / _sizeReductionFactor),
 			Mathf.RoundToInt(height / _sizeReductionFactor),
 			16);
-        var temporary = RenderTexture.GetTemporary((int)destination.width, (int)destination.height, 0);
+        var temporary = RenderTexture.GetTemporary(destination.width, destination.height, 0);
 
 		foreach (var camera in cameraList)
 		{
