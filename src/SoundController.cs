@@ -157,7 +157,7 @@ public class SoundController : SingletonBehaviour<SoundController>
 		{
 			if( instance._eventsDict.ContainsKey(eventName) ) 
 			{
-				SoundEvent soundEvent = (SoundEvent)instance._eventsDict[eventName];
+				SoundEvent soundEvent = instance._eventsDict[eventName];
 				id = soundEvent.FireEvent(id);
 			}
 			else
