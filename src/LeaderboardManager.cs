@@ -33,7 +33,7 @@ public class LeaderboardManager : SingletonBehaviour<LeaderboardManager>
 		_store.entries = new LeaderboardEntry[1];
 		_store.entries[0] = new LeaderboardEntry();
 		_store.entries[0].id = "TotalScores";	// MUST be == to the GameCenter defined variable name
-		_store.entries[0].score = (long)1;
+		_store.entries[0].score = 1;
 
 		// A saved score replaces the default of 1 and is reported at once, possibly before
 		// authentication has finished. SetScore writes "TotalScores" as the id whatever id was
