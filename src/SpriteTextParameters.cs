@@ -16,8 +16,8 @@ public class SpriteTextParameters
     {
         /// <summary>
         /// Every value other than None is SpriteText.Alignment_Type plus one: type value 0 maps to
-        /// Left here. The conversions at 286, 302 and 334 depend on both enums keeping the same
-        /// order.
+        /// Left here. The conversions in the constructor, SetSpriteText and ModifySpriteText depend
+        /// on both enums keeping the same order.
         /// </summary>
         None = 0,
         Left = 1,
