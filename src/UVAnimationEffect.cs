@@ -28,10 +28,8 @@ public class UVAnimationEffect : MonoBehaviour
 		}
 		// Scans every renderer in the scene, which costs more as the scene grows.
 		Object[] renderers = FindObjectsOfType(typeof(Renderer));
-		foreach (System.Object renderer in renderers)
+		foreach (Renderer targetRenderer in renderers)
 		{
-			Renderer targetRenderer = (Renderer)renderer;
-			
 			Material[] materials = targetRenderer.sharedMaterials;
 			bool modified = false;
 			for (int i = 0; i < materials.Length; i++)
