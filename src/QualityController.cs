@@ -35,9 +35,8 @@ public class QualityController : SingletonBehaviour<QualityController>
 	{
 		// Sends to every active GameObject in the loaded scenes, and objects without an
 		// OnQualitySettingsChanged method are skipped silently.
-		foreach (object obj in GameObject.FindObjectsOfType(typeof (GameObject)))
+		foreach (GameObject go in GameObject.FindObjectsOfType(typeof (GameObject)))
 		{
-			GameObject go = obj as GameObject;
 			go.SendMessage ("OnQualitySettingsChanged", SendMessageOptions.DontRequireReceiver);
 		}
 	}
