@@ -80,11 +80,10 @@ public static class GamepadMapping
 	// static constructor initializes all mappings
 	static GamepadMapping()
 	{
-		// Each layout is built the same way: a display name, a GamepadType stored as int and cast
-		// back when the Map is built, an axis table and a button table. Every button table lists
-		// all seventeen Gamepad.Button values, so a lookup for any button finds a key.
+		// Each layout is built the same way: a display name, a GamepadType, an axis table and a
+		// button table. Every button table lists all seventeen Gamepad.Button values, so a lookup
+		// for any button finds a key.
 		string nullName = "Null mapping";
-		int nullType = (int)Gamepad.GamepadType.Unknown;
 		// The custom comparer gives enum keys equality checks without boxing each lookup on Mono.
 		Dictionary<Gamepad.AnalogAxis, int> nullAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
@@ -113,10 +112,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.None},
 			{ Gamepad.Button.BackButton,    KeyCode.None}
 		};
-		nullMapping = new Map( nullName, (Gamepad.GamepadType)nullType, nullAxis, nullButtons );
+		nullMapping = new Map( nullName, Gamepad.GamepadType.Unknown, nullAxis, nullButtons );
 		
 		string xperiaName = "Xperia Play";
-		int xperiaType = (int)Gamepad.GamepadType.XPeriaPlay;
 		Dictionary<Gamepad.AnalogAxis, int> xperiaAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -144,10 +142,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.None },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		xperiaMapping = new Map( xperiaName, (Gamepad.GamepadType)xperiaType, xperiaAxis, xperiaButtons );
+		xperiaMapping = new Map( xperiaName, Gamepad.GamepadType.XPeriaPlay, xperiaAxis, xperiaButtons );
 		
 		string gsGamepadName = "GS gamepad";
-		int gsGamepadType = (int)Gamepad.GamepadType.GSGamepad;
 		Dictionary<Gamepad.AnalogAxis, int> gsGamepadAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -175,10 +172,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton14 },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		gsGamepadMapping = new Map( gsGamepadName, (Gamepad.GamepadType)gsGamepadType, gsGamepadAxis, gsGamepadButtons );
+		gsGamepadMapping = new Map( gsGamepadName, Gamepad.GamepadType.GSGamepad, gsGamepadAxis, gsGamepadButtons );
 		
 		string xboxMacName = "Xbox";
-		int xboxMacType = (int)Gamepad.GamepadType.Xbox;
 		Dictionary<Gamepad.AnalogAxis, int> xboxMacAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -208,10 +204,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.None },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		xboxMacMapping = new Map( xboxMacName, (Gamepad.GamepadType)xboxMacType, xboxMacAxis, xboxMacButtons );
+		xboxMacMapping = new Map( xboxMacName, Gamepad.GamepadType.Xbox, xboxMacAxis, xboxMacButtons );
 		
 		string xboxPCName = "Xbox";
-		int xboxPCType = (int)Gamepad.GamepadType.Xbox;
 		Dictionary<Gamepad.AnalogAxis, int> xboxPCAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -243,10 +238,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton9 },
 			{ Gamepad.Button.BackButton,    KeyCode.None }
 		};
-		xboxPCMapping = new Map( xboxPCName, (Gamepad.GamepadType)xboxPCType, xboxPCAxis, xboxPCButtons );
+		xboxPCMapping = new Map( xboxPCName, Gamepad.GamepadType.Xbox, xboxPCAxis, xboxPCButtons );
 		
 		string xboxOuyaName = "Xbox";
-		int xboxOuyaType = (int)Gamepad.GamepadType.Xbox;
 		Dictionary<Gamepad.AnalogAxis, int> xboxOuyaAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -278,10 +272,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton9 },
 			{ Gamepad.Button.BackButton,    KeyCode.None }
 		};
-		xboxOuyaMapping = new Map( xboxOuyaName, (Gamepad.GamepadType)xboxOuyaType, xboxOuyaAxis, xboxOuyaButtons );
+		xboxOuyaMapping = new Map( xboxOuyaName, Gamepad.GamepadType.Xbox, xboxOuyaAxis, xboxOuyaButtons );
 		
 		string ps3OSXName = "PS3"; // PS3 DualShock can be used with MotionInJoy HID driver and/or USB HID
-		int ps3OSXType = (int)Gamepad.GamepadType.PS3;
 		Dictionary<Gamepad.AnalogAxis, int> ps3OSXAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -309,10 +302,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton2 },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		ps3MacMapping = new Map( ps3OSXName, (Gamepad.GamepadType)ps3OSXType, ps3OSXAxis, ps3OSXButtons );
+		ps3MacMapping = new Map( ps3OSXName, Gamepad.GamepadType.PS3, ps3OSXAxis, ps3OSXButtons );
 		
 		string ps3PCName = "PS3";
-		int ps3PCType = (int)Gamepad.GamepadType.PS3;
 		Dictionary<Gamepad.AnalogAxis, int> ps3PCAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -342,10 +334,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton2 },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		ps3PCMapping = new Map( ps3PCName, (Gamepad.GamepadType)ps3PCType, ps3PCAxis, ps3PCButtons );
+		ps3PCMapping = new Map( ps3PCName, Gamepad.GamepadType.PS3, ps3PCAxis, ps3PCButtons );
 		
 		string ps3NyanName = "PS3";
-		int ps3NyanType = (int)Gamepad.GamepadType.PS3;
 		Dictionary<Gamepad.AnalogAxis, int> ps3NyanAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -375,10 +366,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton9 },
 			{ Gamepad.Button.BackButton,    KeyCode.Menu }
 		};
-		ps3OuyaMapping = new Map( ps3NyanName, (Gamepad.GamepadType)ps3NyanType, ps3NyanAxis, ps3NyanButtons );
+		ps3OuyaMapping = new Map( ps3NyanName, Gamepad.GamepadType.PS3, ps3NyanAxis, ps3NyanButtons );
 		
 		string ouyaName = "OUYA"; // ex: "OUYA Game Controller"
-		int ouyaType = (int)Gamepad.GamepadType.OUYA;
 		Dictionary<Gamepad.AnalogAxis, int> ouyaAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -410,10 +400,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton9 },
 			{ Gamepad.Button.BackButton,    KeyCode.Menu }
 		};
-		ouyaMapping = new Map( ouyaName, (Gamepad.GamepadType)ouyaType, ouyaAxis, ouyaButtons );
+		ouyaMapping = new Map( ouyaName, Gamepad.GamepadType.OUYA, ouyaAxis, ouyaButtons );
 		
 		string macMogaProName = "MOGA Pro"; // ex: "Unknown MOGA Pro HID"
-		int macMogaProType = (int)Gamepad.GamepadType.Moga;
 		Dictionary<Gamepad.AnalogAxis, int> macMogaProAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -443,10 +432,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton9 },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		macMogaProMapping = new Map( macMogaProName, (Gamepad.GamepadType)macMogaProType, macMogaProAxis, macMogaProButtons );
+		macMogaProMapping = new Map( macMogaProName, Gamepad.GamepadType.Moga, macMogaProAxis, macMogaProButtons );
 		
 		string androidMogaProName = "MOGA Pro"; // ex: "Unknown MOGA Pro HID"
-		int androidMogaProType = (int)Gamepad.GamepadType.Moga;
 		Dictionary<Gamepad.AnalogAxis, int> androidMogaProAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -474,10 +462,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton14 },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		androidMogaProMapping = new Map( androidMogaProName, (Gamepad.GamepadType)androidMogaProType, androidMogaProAxis, androidMogaProButtons );
+		androidMogaProMapping = new Map( androidMogaProName, Gamepad.GamepadType.Moga, androidMogaProAxis, androidMogaProButtons );
 		
 		string nvidiaShieldName = "NVIDIA SHIELD";
-		int nvidiaShieldType = (int)Gamepad.GamepadType.NVIDIA;
 		Dictionary<Gamepad.AnalogAxis, int> nvidiaShieldAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -509,10 +496,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton9 },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		nvidiaShieldMapping = new Map( nvidiaShieldName, (Gamepad.GamepadType)nvidiaShieldType, nvidiaShieldAxis, nvidiaShieldButtons );
+		nvidiaShieldMapping = new Map( nvidiaShieldName, Gamepad.GamepadType.NVIDIA, nvidiaShieldAxis, nvidiaShieldButtons );
 		
 		string appleGamepadName = "Apple gamepad";
-		int appleGamepadType = (int)Gamepad.GamepadType.Apple;
 		Dictionary<Gamepad.AnalogAxis, int> appleGamepadAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -541,10 +527,9 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.None },
 			{ Gamepad.Button.BackButton,    KeyCode.Escape }
 		};
-		appleGamepadMapping = new Map( appleGamepadName, (Gamepad.GamepadType)appleGamepadType, appleGamepadAxis, appleGamepadButtons );
+		appleGamepadMapping = new Map( appleGamepadName, Gamepad.GamepadType.Apple, appleGamepadAxis, appleGamepadButtons );
 		
 		string psVitaName = "PS Vita";
-		int psVitaType = (int)Gamepad.GamepadType.PSVita;
 		Dictionary<Gamepad.AnalogAxis, int> psVitaAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
@@ -572,7 +557,7 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.None },
 			{ Gamepad.Button.BackButton,    KeyCode.None }
 		};
-		psVitaMapping = new Map( psVitaName, (Gamepad.GamepadType)psVitaType, psVitaAxis, psVitaButtons );
+		psVitaMapping = new Map( psVitaName, Gamepad.GamepadType.PSVita, psVitaAxis, psVitaButtons );
 	}
 	
 	// given the player number, try to return a mapping based on joystick connected
