@@ -312,7 +312,7 @@ public static class GamepadMapping
 			{ Gamepad.AnalogAxis.RightAnalogX, 3 },
 			{ Gamepad.AnalogAxis.RightAnalogY, 4 }
 		};
-		// This table and ps3NyanButtons and psVitaButtons use the default comparer. Lookups give
+		// This table and ps3OuyaButtons and psVitaButtons use the default comparer. Lookups give
 		// the same results either way, only the per-lookup cost differs.
 		Dictionary<Gamepad.Button, KeyCode> ps3PCButtons = new Dictionary<Gamepad.Button, KeyCode>()
 		{
@@ -336,8 +336,8 @@ public static class GamepadMapping
 		};
 		ps3PCMapping = new Map( ps3PCName, Gamepad.GamepadType.PS3, ps3PCAxis, ps3PCButtons );
 		
-		string ps3NyanName = "PS3";
-		Dictionary<Gamepad.AnalogAxis, int> ps3NyanAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
+		string ps3OuyaName = "PS3";
+		Dictionary<Gamepad.AnalogAxis, int> ps3OuyaAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
 		{
 			{ Gamepad.AnalogAxis.LeftAnalogX,  1 },
 			{ Gamepad.AnalogAxis.LeftAnalogY,  2 },
@@ -346,7 +346,7 @@ public static class GamepadMapping
 			{ Gamepad.AnalogAxis.DPadX, 5 },
 			{ Gamepad.AnalogAxis.DPadY, 6 }
 		};
-		Dictionary<Gamepad.Button, KeyCode> ps3NyanButtons = new Dictionary<Gamepad.Button, KeyCode>()
+		Dictionary<Gamepad.Button, KeyCode> ps3OuyaButtons = new Dictionary<Gamepad.Button, KeyCode>()
 		{
 			{ Gamepad.Button.DPadLeft,    KeyCode.None },
 			{ Gamepad.Button.DPadRight,   KeyCode.None },
@@ -366,7 +366,7 @@ public static class GamepadMapping
 			{ Gamepad.Button.RightStick,    KeyCode.JoystickButton9 },
 			{ Gamepad.Button.BackButton,    KeyCode.Menu }
 		};
-		ps3OuyaMapping = new Map( ps3NyanName, Gamepad.GamepadType.PS3, ps3NyanAxis, ps3NyanButtons );
+		ps3OuyaMapping = new Map( ps3OuyaName, Gamepad.GamepadType.PS3, ps3OuyaAxis, ps3OuyaButtons );
 		
 		string ouyaName = "OUYA"; // ex: "OUYA Game Controller"
 		Dictionary<Gamepad.AnalogAxis, int> ouyaAxis = new Dictionary<Gamepad.AnalogAxis, int>(AxisEnumComparer.instance)
