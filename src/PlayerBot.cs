@@ -300,7 +300,7 @@ public class PlayerBot : MonoBehaviour
 		Vector2 lookDelta = Vector2.zero;
 		lookDelta.x = Mathf.Atan2(localVector.x, localVector.z);
 		// Each axis is clamped to 0.02π radians (3.6°) per step, which sets a maximum turn rate.
-		lookDelta.x = Mathf.Clamp(lookDelta.x, -(float)System.Math.PI * 0.02f, (float)System.Math.PI * 0.02f);
+		lookDelta.x = Mathf.Clamp(lookDelta.x, -Mathf.PI * 0.02f, Mathf.PI * 0.02f);
 		float magnitude = localVector.magnitude;
 		if (magnitude > 0f)
 		{
@@ -312,7 +312,7 @@ public class PlayerBot : MonoBehaviour
 			{
 				lookDelta.y = -Mathf.Asin(-localVector.y / localVector.magnitude);
 			}
-			lookDelta.y = Mathf.Clamp(lookDelta.y, -(float)System.Math.PI * 0.02f, (float)System.Math.PI * 0.02f);
+			lookDelta.y = Mathf.Clamp(lookDelta.y, -Mathf.PI * 0.02f, Mathf.PI * 0.02f);
 		}
 		_lookDelta = lookDelta;
 	}
