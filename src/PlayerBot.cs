@@ -397,11 +397,11 @@ public class PlayerBot : MonoBehaviour
 	{
 		int layerMask = LayerPresets.PropMask | LayerPresets.WorldMask | LayerPresets.DoorMask | LayerPresets.MonsterMask | LayerPresets.PlayerMask;
 		Vector3 eyePosition = _player.eyePosition.position;
-		Vector3 movement = (aimPosition - eyePosition).normalized;
+		Vector3 direction = (aimPosition - eyePosition).normalized;
 		RaycastHit raycastHit;
 		// The ray stops at the aim point; if nothing is hit on the way, the result is false, so
 		// the target's own collider has to lie on the ray.
-		if (Physics.Raycast(eyePosition, movement, out raycastHit, Vector3.Distance(eyePosition, aimPosition), layerMask))
+		if (Physics.Raycast(eyePosition, direction, out raycastHit, Vector3.Distance(eyePosition, aimPosition), layerMask))
 		{
 			DamageReceiver damageReceiver = DamageReceiver.GetDamageReceiver(raycastHit.collider.gameObject);
 			return damageReceiver != null && damageReceiver.gameObject == target;
@@ -415,8 +415,8 @@ public class PlayerBot : MonoBehaviour
 		{
 			return false;
 		}
-		Vector3 eyePosition = (potentialTarget.autoTargetPosition != null) ? potentialTarget.autoTargetPosition.position : (potentialTarget.transform.position + Vector3.up);
-		return HasFineLineOfSight(potentialTarget.gameObject, eyePosition);
+		Vector3 aimPosition = (potentialTarget.autoTargetPosition != null) ? potentialTarget.autoTargetPosition.position : (potentialTarget.transform.position + Vector3.up);
+		return HasFineLineOfSight(potentialTarget.gameObject, aimPosition);
 	}
 	
 	AINode FindCombatNode(AINode current)
@@ -535,9 +535,9 @@ public class PlayerBot : MonoBehaviour
 		if (bestNode != null)
 		{
 			_wanderVisitTime[bestNode.index] = Time.timeSinceLevelLoad;
-			foreach (int neighbourIndex in bestNode.visibleNodes)
+			foreach (int visibleNode in bestNode.visibleNodes)
 			{
-				_wanderSightTime[neighbourIndex] = Time.timeSinceLevelLoad;
+				_wanderSightTime[visibleNode] = Time.timeSinceLevelLoad;
 			}
 		}
 		return bestNode;
