@@ -87,11 +87,11 @@ public class AnimationEventController : MonoBehaviour {
 	// Public member functions
 	public AddedAnimationEvent[] GetEventsForClip(string clipName)
 	{
-		foreach( var animationEvent in _eventGroups )
+		foreach( var eventGroup in _eventGroups )
 		{
-			if( animationEvent.clipName == clipName )
+			if( eventGroup.clipName == clipName )
 			{
-				return animationEvent.events;
+				return eventGroup.events;
 			}
 		}
 
