@@ -132,7 +132,7 @@ public class TouchScreenInput : MonoBehaviour
 		{
 			_windowDPI = Screen.dpi;
 		}
-		_smoothingHistory = new List<Vector2>(3);
+		_smoothingHistory = new List<Vector2>(_smoothingHistorySize);
 		_smoothingTotal = Vector2.zero;
 		_scoreTabButton.renderer.enabled = false;
 		// On the OUYA platform only look, pause and the weapon switcher respond to touches.
@@ -316,7 +316,7 @@ public class TouchScreenInput : MonoBehaviour
 					{
 						// Keeps a rolling window of three samples, with _smoothingTotal holding
 						// their running sum.
-						if (_smoothingHistory.Count >= 3)
+						if (_smoothingHistory.Count >= _smoothingHistorySize)
 						{
 							_smoothingTotal -= _smoothingHistory[0];
 							_smoothingHistory.RemoveAt(0);
