@@ -155,8 +155,7 @@ public class TouchScreenInput : MonoBehaviour
 			_windowWidth = Screen.width;
 			_windowHeight = Screen.height;
 		}
-		float num = Screen.dpi;
-		DebugUtils.Log("Screen's DPI is ", num);
+		DebugUtils.Log("Screen's DPI is ", Screen.dpi);
 		DebugUtils.Log(_nonLinearTerms);
 	}
 	
@@ -201,11 +200,11 @@ public class TouchScreenInput : MonoBehaviour
 		int mask = 1 << _weaponSwitcherButton.layer;
 		if (Physics.Raycast(ray, out hitInfo, mask) && hitInfo.collider == _weaponSwitcherButton.collider)
 		{
-			Vector3 vector = hitInfo.point - _weaponSwitcherButton.transform.position;
-			float num = Vector3.Dot(_weaponSwitcherButton.transform.right, vector.normalized);
+			Vector3 hitOffset = hitInfo.point - _weaponSwitcherButton.transform.position;
+			float side = Vector3.Dot(_weaponSwitcherButton.transform.right, hitOffset.normalized);
 			// Returns 1 for a hit on the right half of the switcher, -1 for the left half, and 0
 			// when the button is missed.
-			return (!(num > 0f)) ? (-1) : 1;
+			return (side > 0f) ? 1 : -1;
 		}
 		return 0;
 	}
@@ -228,9 +227,9 @@ public class TouchScreenInput : MonoBehaviour
 			{
 				// Look output is the average of up to three recent deltas; y is negated so
 				// dragging up gives a positive lookDelta.
-				Vector2 vector = _smoothingTotal / _smoothingHistory.Count;
-				vector.y = 0f - vector.y;
-				lookDelta = vector;
+				Vector2 averageDelta = _smoothingTotal / _smoothingHistory.Count;
+				averageDelta.y = -averageDelta.y;
+				lookDelta = averageDelta;
 			}
 			else
 			{
@@ -240,7 +239,7 @@ public class TouchScreenInput : MonoBehaviour
 			for (int i = 0; i < touches.Length; i++)
 			{
 				Touch touch = touches[i];
-				Vector2 vector2 = ScreenToWindowPosition(touch.position);
+				Vector2 windowPosition = ScreenToWindowPosition(touch.position);
 				TouchPhase phase = touch.phase;
 				if (phase != TouchPhase.Began)
 				{
@@ -270,12 +269,12 @@ public class TouchScreenInput : MonoBehaviour
 								// A horizontal drag of more than 5 window units picks the
 								// direction. A shorter touch falls back to which half of the
 								// button was tapped.
-								Vector2 vector3 = TransformPosition(_weaponSwitcherFingerStartPosition);
-								Vector2 vector4 = TransformPosition(touch.position);
-								float num = vector4.x - vector3.x;
-								if (Mathf.Abs(num) > 5f)
+								Vector2 startPosition = TransformPosition(_weaponSwitcherFingerStartPosition);
+								Vector2 endPosition = TransformPosition(touch.position);
+								float dragDistance = endPosition.x - startPosition.x;
+								if (Mathf.Abs(dragDistance) > 5f)
 								{
-									weaponSelectionDelta = ((!(num > 0f)) ? (-1) : 1);
+									weaponSelectionDelta = (dragDistance > 0f) ? 1 : -1;
 								}
 								else
 								{
@@ -296,21 +295,21 @@ public class TouchScreenInput : MonoBehaviour
 					}
 					else if (touch.fingerId == _moveFingerIndex)
 					{
-						Vector2 vector5 = vector2 - _movementStickAnchor;
+						Vector2 stickOffset = windowPosition - _movementStickAnchor;
 						// Dead zone of 10 window units. Full deflection comes at 50 units, for
 						// example 30 units gives (30-10)/40 = 0.5.
-						if (vector5.magnitude < 10f)
+						if (stickOffset.magnitude < 10f)
 						{
-							vector5 = Vector2.zero;
+							stickOffset = Vector2.zero;
 						}
 						else
 						{
-							float num2 = Mathf.Clamp01((vector5.magnitude - 10f) / 40f);
-							vector5 = vector5.normalized * num2;
+							float deflection = Mathf.Clamp01((stickOffset.magnitude - 10f) / 40f);
+							stickOffset = stickOffset.normalized * deflection;
 						}
 						// The stick graphic moves up to 40 units from its base at full deflection.
-						_virtualMoveStick.transform.localPosition = new Vector3(40f * vector5.x, 40f * vector5.y, -1f);
-						movement = vector5;
+						_virtualMoveStick.transform.localPosition = new Vector3(40f * stickOffset.x, 40f * stickOffset.y, -1f);
+						movement = stickOffset;
 					}
 					else if (touch.fingerId == _lookFingerIndex)
 					{
@@ -323,26 +322,26 @@ public class TouchScreenInput : MonoBehaviour
 						}
 						// Delta is converted to inches by dividing by DPI, so look speed is
 						// independent of pixel density.
-						Vector2 vector6 = TransformDelta(touch.position - _lastLookFingerPosition) / _windowDPI;
+						Vector2 lookSample = TransformDelta(touch.position - _lastLookFingerPosition) / _windowDPI;
 						// On Android a jump larger than a quarter of the screen width between
 						// frames is dropped as a look delta.
 						if (Application.platform == RuntimePlatform.Android && (touch.position - _lastLookFingerPosition).magnitude > (float)Screen.width * 0.25f)
 						{
-							vector6 = Vector2.zero;
+							lookSample = Vector2.zero;
 						}
-						DebugUtils.Log(vector6);
+						DebugUtils.Log(lookSample);
 						_lastLookFingerPosition = touch.position;
-						vector6.x *= _sensitivityMultiplier.x;
-						vector6.y *= _sensitivityMultiplier.y;
-						_smoothingHistory.Add(vector6);
-						_smoothingTotal += vector6;
+						lookSample.x *= _sensitivityMultiplier.x;
+						lookSample.y *= _sensitivityMultiplier.y;
+						_smoothingHistory.Add(lookSample);
+						_smoothingTotal += lookSample;
 					}
 				}
 				else
 				{
 					// Touches that start outside this player's window are ignored, which keeps
 					// split-screen players apart.
-					if (vector2.x < 0f || vector2.y < 0f || vector2.x > _windowWidth || vector2.y > _windowHeight)
+					if (windowPosition.x < 0f || windowPosition.y < 0f || windowPosition.x > _windowWidth || windowPosition.y > _windowHeight)
 					{
 						continue;
 					}
@@ -362,18 +361,18 @@ public class TouchScreenInput : MonoBehaviour
 								_movementStickAnchor = ScreenToWindowPosition(_hudCamera.WorldToScreenPoint(_moveButton.position));
 							}
 						}
-						else if (touchControlsEnabled && vector2.x < _windowWidth * 0.5f && vector2.y < _windowHeight * 0.75f)
+						else if (touchControlsEnabled && windowPosition.x < _windowWidth * 0.5f && windowPosition.y < _windowHeight * 0.75f)
 						{
 							_moveFingerIndex = touch.fingerId;
-							_movementStickAnchor = vector2;
-							Vector3 position = _hudCamera.WorldToScreenPoint(_virtualMoveBase.transform.position);
-							Vector3 position2 = _hudCamera.ScreenToWorldPoint(new Vector3(touch.position.x, touch.position.y, position.z));
-							_virtualMoveBase.transform.position = position2;
+							_movementStickAnchor = windowPosition;
+							Vector3 baseScreenPosition = _hudCamera.WorldToScreenPoint(_virtualMoveBase.transform.position);
+							Vector3 touchWorldPosition = _hudCamera.ScreenToWorldPoint(new Vector3(touch.position.x, touch.position.y, baseScreenPosition.z));
+							_virtualMoveBase.transform.position = touchWorldPosition;
 						}
 					}
 					// Any unclaimed finger in the lower three quarters can drive look, including
 					// the shoot finger, so a player can fire and aim with one touch.
-					if (_lookFingerIndex == -1 && touch.fingerId != _moveFingerIndex && vector2.y < _windowHeight * 0.75f)
+					if (_lookFingerIndex == -1 && touch.fingerId != _moveFingerIndex && windowPosition.y < _windowHeight * 0.75f)
 					{
 						_lookFingerIndex = touch.fingerId;
 						_lastLookFingerPosition = touch.position;
@@ -413,19 +412,19 @@ public class TouchScreenInput : MonoBehaviour
 			Reset();
 			return;
 		}
-		bool flag = touchControlsEnabled && localPlayer.CanPerformRevive();
+		bool canRevive = touchControlsEnabled && localPlayer.CanPerformRevive();
 		// Switching between the shoot and revive buttons waits until the trigger is released, so a
 		// held fire finger is not moved onto revive.
-		if (flag != _reviveButton.gameObject.activeSelf && !isTriggerPulled)
+		if (canRevive != _reviveButton.gameObject.activeSelf && !isTriggerPulled)
 		{
-			_shootButton.gameObject.SetActive(!flag && touchControlsEnabled);
-			_reviveButton.gameObject.SetActive(flag);
-			if (!flag)
+			_shootButton.gameObject.SetActive(!canRevive && touchControlsEnabled);
+			_reviveButton.gameObject.SetActive(canRevive);
+			if (!canRevive)
 			{
 				_reviveButtonFingerIndex = -1;
 			}
 		}
-		if (flag)
+		if (canRevive)
 		{
 			if (_reviveButtonFingerIndex != -1)
 			{
@@ -434,18 +433,18 @@ public class TouchScreenInput : MonoBehaviour
 			else
 			{
 				// Idle revive button pulses in scale between 1.0 and 1.4.
-				float num = Mathf.Cos(Time.timeSinceLevelLoad * 8f) * 0.2f + 1f + 0.2f;
-				_reviveButton.transform.localScale = Vector3.Lerp(_reviveButton.transform.localScale, num * Vector3.one, Time.deltaTime * 10f);
+				float pulseScale = Mathf.Cos(Time.timeSinceLevelLoad * 8f) * 0.2f + 1f + 0.2f;
+				_reviveButton.transform.localScale = Vector3.Lerp(_reviveButton.transform.localScale, pulseScale * Vector3.one, Time.deltaTime * 10f);
 			}
 		}
 		Color color = _virtualMoveBaseGraphic.Color;
-		float num2 = 0f;
+		float targetAlpha = 0f;
 		if (_moveFingerIndex != -1 || SaveGameManager.instance.globalSaveData[playerIndex].useStaticMoveStick)
 		{
-			num2 = 1f;
+			targetAlpha = 1f;
 		}
 		// Move stick fades in and out at 2 alpha per second; a static stick stays visible.
-		color.a = Mathf.MoveTowards(color.a, num2, Time.deltaTime * 2f);
+		color.a = Mathf.MoveTowards(color.a, targetAlpha, Time.deltaTime * 2f);
 		_virtualMoveBaseGraphic.Color = color;
 		_virtualMoveStickGraphic.Color = color;
 		ProcessTouchEvents();
