@@ -325,7 +325,7 @@ public class TouchScreenInput : MonoBehaviour
 						Vector2 lookSample = TransformDelta(touch.position - _lastLookFingerPosition) / _windowDPI;
 						// On Android a jump larger than a quarter of the screen width between
 						// frames is dropped as a look delta.
-						if (Application.platform == RuntimePlatform.Android && (touch.position - _lastLookFingerPosition).magnitude > (float)Screen.width * 0.25f)
+						if (Application.platform == RuntimePlatform.Android && (touch.position - _lastLookFingerPosition).magnitude > Screen.width * 0.25f)
 						{
 							lookSample = Vector2.zero;
 						}
@@ -458,11 +458,9 @@ public class TouchScreenInput : MonoBehaviour
 			{
 				// Rotates touch coordinates for each half of a split tablet: player 0 uses the
 				// right half of the screen and player 1 the left, with y measured across the half.
-				Vector2 result = new Vector2(position.y / (float)Screen.height * _windowWidth, ((float)Screen.width - position.x) / ((float)Screen.width * 0.5f) * _windowHeight);
-				return result;
+				return new Vector2(position.y / Screen.height * _windowWidth, (Screen.width - position.x) / (Screen.width * 0.5f) * _windowHeight);
 			}
-			Vector2 result2 = new Vector2(((float)Screen.height - position.y) / (float)Screen.height * _windowWidth, position.x / ((float)Screen.width * 0.5f) * _windowHeight);
-			return result2;
+			return new Vector2((Screen.height - position.y) / Screen.height * _windowWidth, position.x / (Screen.width * 0.5f) * _windowHeight);
 		}
 		return TransformPosition(position);
 	}
@@ -473,16 +471,16 @@ public class TouchScreenInput : MonoBehaviour
 		{
 			if (playerIndex == 0)
 			{
-				return TransformPosition(new Vector2(position.y, 0f - position.x));
+				return TransformPosition(new Vector2(position.y, -position.x));
 			}
-			return TransformPosition(new Vector2(0f - position.y, position.x));
+			return TransformPosition(new Vector2(-position.y, position.x));
 		}
 		return TransformPosition(position);
 	}
 	
 	private Vector2 TransformPosition(Vector2 position)
 	{
-		return new Vector2(position.x * _windowWidth / (float)Screen.width, position.y * _windowHeight / (float)Screen.height);
+		return new Vector2(position.x * _windowWidth / Screen.width, position.y * _windowHeight / Screen.height);
 	}
 	
 	/// <summary>
