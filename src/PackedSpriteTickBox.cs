@@ -17,12 +17,12 @@ public class PackedSpriteTickBox : MonoBehaviour
 	/// </summary>
 	public void SetAlpha(float alpha)
 	{
-		Color color1 = frame.color;
-		color1.a = alpha;
-		frame.SetColor(color1);
+		Color frameColor = frame.color;
+		frameColor.a = alpha;
+		frame.SetColor(frameColor);
 		
-		Color color2 = inner.color;
-		color2.a = alpha;
-		inner.SetColor(color2);
+		Color innerColor = inner.color;
+		innerColor.a = alpha;
+		inner.SetColor(innerColor);
 	}
 }
