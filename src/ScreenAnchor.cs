@@ -37,12 +37,12 @@ public class ScreenAnchor : MonoBehaviour {
 		// Each entry is reduced to its sign, and w is set only on the last row, so only axis flips
 		// are kept and scale is dropped.
 		for(int i = 0; i < 4; i++) {
-			Vector4 column = projection.GetRow(i);
-			column.w = (i == 3 ? 1 : 0);
-			column.x = Mathf.Abs(column.x) > float.Epsilon ? Mathf.Sign(column.x) : 0;
-			column.y = Mathf.Abs(column.y) > float.Epsilon ? Mathf.Sign(column.y) : 0;
-			column.z = Mathf.Abs(column.z) > float.Epsilon ? Mathf.Sign(column.z) : 0;
-			projection.SetRow(i, column);
+			Vector4 row = projection.GetRow(i);
+			row.w = (i == 3 ? 1 : 0);
+			row.x = Mathf.Abs(row.x) > float.Epsilon ? Mathf.Sign(row.x) : 0;
+			row.y = Mathf.Abs(row.y) > float.Epsilon ? Mathf.Sign(row.y) : 0;
+			row.z = Mathf.Abs(row.z) > float.Epsilon ? Mathf.Sign(row.z) : 0;
+			projection.SetRow(i, row);
 		}
 
 		// find the screen pos.
