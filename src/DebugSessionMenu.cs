@@ -266,9 +266,9 @@ public class DebugSessionMenu : MonoBehaviour
 		string scene = null;
 
 		GUILayout.Label("Scene select:");
-		foreach (var scenePaths in debugScenes)
+		foreach (var debugScene in debugScenes)
 		{
-			if (GUILayout.Button(scenePaths, GUILayout.MinHeight(minButtonHeight))) scene = scenePaths;
+			if (GUILayout.Button(debugScene, GUILayout.MinHeight(minButtonHeight))) scene = debugScene;
 		}
 
 		if (scene != null)
