@@ -16,8 +16,6 @@ public class MenuHeading : Menu
     private bool _headingBroughtIn;
     private bool _atStart = true;
 
-    public MenuHeading() : base() { }
-
     /// <summary>
     /// If the logo is already brought in, nothing runs and onFinish is not called.
     /// </summary>
