@@ -417,24 +417,24 @@ public class MenuListLayout : MenuElementBase
                 // is added.
                 if (separateChildContainers && m is MenuListLayout)
                 {
-                    MenuListLayout m2 = m as MenuListLayout;
+                    MenuListLayout childLayout = m as MenuListLayout;
                     if(Application.isPlaying)
-                        m2.RepositionElements();
+                        childLayout.RepositionElements();
                     
                     Vector3 corner;
-                    if(m2.orderedMenuElements.Count > 0)
+                    if(childLayout.orderedMenuElements.Count > 0)
 					{
-						if(this._orientaiton == m2._orientaiton)
+						if(this._orientaiton == childLayout._orientaiton)
 						{
-							corner = m2.orderedMenuElements.FindLast(obj=>true).transform.position;
+							corner = childLayout.orderedMenuElements.FindLast(obj=>true).transform.position;
 						}
 						else
 						{
-							corner = m2.orderedMenuElements.Find(obj=>true).transform.position;
+							corner = childLayout.orderedMenuElements.Find(obj=>true).transform.position;
 						}
 					}
                     else
-                        corner = m2.transform.position;
+                        corner = childLayout.transform.position;
                     // The result is a world-space difference, and only its component on this
                     // layout's axis is used as a local offset.
                     corner = corner - transform.position;
