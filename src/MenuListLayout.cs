@@ -153,7 +153,7 @@ public class MenuListLayout : MenuElementBase
     /// Returns the entry one index after the given element. It returns null when the element is not
     /// a child or is the last entry.
     /// </summary>
-    public MenuElementBase GetPreviousElementBase (MenuElementBase element)
+    public MenuElementBase GetNextElementBase (MenuElementBase element)
     {
         int curElementIndex = _orderedMenuElements.FindIndex(i => i == element);
         if (curElementIndex == -1)
@@ -170,7 +170,7 @@ public class MenuListLayout : MenuElementBase
     /// Returns the entry one index before the given element. It returns null when the element is
     /// not a child or is the first entry.
     /// </summary>
-    public MenuElementBase GetNextElementBase(MenuElementBase element)
+    public MenuElementBase GetPreviousElementBase(MenuElementBase element)
     {
         int curElementIndex = _orderedMenuElements.FindIndex(i=> i == element);
         if (curElementIndex == -1)
