@@ -760,7 +760,7 @@ public class Player : Actor
 
 			if(ScoreController.hasInstance)
 			{
-				ScoreController.instance.ScoreComboAchived(playerInfo, comboCounter);
+				ScoreController.instance.ScoreComboAchieved(playerInfo, comboCounter);
 			}
 
 			CalculateDamageMultiplier();
@@ -792,7 +792,7 @@ public class Player : Actor
 
 			if(ScoreController.hasInstance)
 			{
-				ScoreController.instance.ScoreMutilAchived(playerInfo, multiKillCounter);
+				ScoreController.instance.ScoreMultiKillAchieved(playerInfo, multiKillCounter);
 			}
 		}
 	}

@@ -148,7 +148,7 @@ public class ScoreController : SingletonBehaviour<ScoreController>
 		}
 	}
 
-	public void ScoreComboAchived(PlayerInfo playerInfo, int comboCount)
+	public void ScoreComboAchieved(PlayerInfo playerInfo, int comboCount)
 	{
 		PlayerScore score = GetScore(playerInfo);
 		if (score != null)
@@ -157,7 +157,7 @@ public class ScoreController : SingletonBehaviour<ScoreController>
 		}
 	}
 
-	public void ScoreMutilAchived(PlayerInfo playerInfo, int killCount)
+	public void ScoreMultiKillAchieved(PlayerInfo playerInfo, int killCount)
 	{
 		PlayerScore score = GetScore(playerInfo);
 		if (score != null)
