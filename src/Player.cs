@@ -315,16 +315,16 @@ public class Player : Actor
 			// The layer name is built from the 1-based player number, so index 0 maps to
 			// Player1Model. The layers must exist or NameToLayer returns -1.
 			int newLayer = LayerMask.NameToLayer("Player" + (playerInfo.localPlayerIndex + 1) + "Model");
-			foreach(var obj in _playerModel)
+			foreach(var modelPart in _playerModel)
 			{
-				obj.layer = newLayer;
+				modelPart.layer = newLayer;
 
 				// Coop player colours
 
 				if(GameSession.instance.gameMode == GameSession.GameMode.Coop)
 				{
 					// Hack to fix bug where culling of mesh renderer by shader is wrong
-					MeshFilter meshFilter = obj.GetComponent<MeshFilter>();
+					MeshFilter meshFilter = modelPart.GetComponent<MeshFilter>();
 					if(meshFilter != null)
 					{
 						// this fix doesn't need to be applied to skinned mesh renderer because the mesh is instantiated(??)
@@ -333,12 +333,12 @@ public class Player : Actor
 
 					if(playerInfo.localPlayerIndex == 0)
 					{
-						SetPlayerMaterial(obj.renderer.material, LevelMetadata.instance.defaultPlayer1Colours);
+						SetPlayerMaterial(modelPart.renderer.material, LevelMetadata.instance.defaultPlayer1Colours);
 					}
 
 					if(playerInfo.localPlayerIndex == 1)
 					{
-						SetPlayerMaterial(obj.renderer.material, LevelMetadata.instance.defaultPlayer2Colours);
+						SetPlayerMaterial(modelPart.renderer.material, LevelMetadata.instance.defaultPlayer2Colours);
 					}
 				}
 				else if(GameSession.instance.gameMode == GameSession.GameMode.Multiplayer && GameSession.instance.connectivity == GameSession.Connectivity.Offline)
@@ -347,7 +347,7 @@ public class Player : Actor
 					{
 						if(isBot)
 						{
-							SetPlayerMaterial(obj.renderer.material, PlayerManager.instance.botInfo[playerInfo.localPlayerIndex].colours);
+							SetPlayerMaterial(modelPart.renderer.material, PlayerManager.instance.botInfo[playerInfo.localPlayerIndex].colours);
 						}
 						else
 						{
@@ -361,16 +361,16 @@ public class Player : Actor
 						switch(playerInfo.localPlayerIndex)
 						{
 							case 0:
-								SetPlayerMaterial(obj.renderer.material, LevelMetadata.instance.defaultPlayer1Colours);
+								SetPlayerMaterial(modelPart.renderer.material, LevelMetadata.instance.defaultPlayer1Colours);
 								break;
 							case 1:
-								SetPlayerMaterial(obj.renderer.material, LevelMetadata.instance.defaultPlayer2Colours);
+								SetPlayerMaterial(modelPart.renderer.material, LevelMetadata.instance.defaultPlayer2Colours);
 								break;
 							case 2:
-								SetPlayerMaterial(obj.renderer.material, LevelMetadata.instance.defaultPlayer3Colours);
+								SetPlayerMaterial(modelPart.renderer.material, LevelMetadata.instance.defaultPlayer3Colours);
 								break;
 							case 3:
-								SetPlayerMaterial(obj.renderer.material, LevelMetadata.instance.defaultPlayer4Colours);
+								SetPlayerMaterial(modelPart.renderer.material, LevelMetadata.instance.defaultPlayer4Colours);
 								break;
 						}											
 					}
@@ -692,16 +692,16 @@ public class Player : Actor
 
 	public void ShakeScreen(float intensity, float duration)
 	{
-		float oldShakeTimer = 0.0f;
+		float remainingShake = 0.0f;
 		if(_cameraShakeTimer.running)
 		{
 			// The running shake's remaining strength is intensity times seconds left. A new shake
 			// replaces it only when its intensity beats that product, so a weak hit cannot cut
 			// short a stronger shake that is still playing.
-			oldShakeTimer = _cameraShakeIntensity * _cameraShakeTimer.GetTimerLength() * (1.0f - _cameraShakeTimer.percentageDone);
+			remainingShake = _cameraShakeIntensity * _cameraShakeTimer.GetTimerLength() * (1.0f - _cameraShakeTimer.percentageDone);
 		}
 
-		if(oldShakeTimer < intensity)
+		if(remainingShake < intensity)
 		{
 			_cameraShakeIntensity = intensity;
 			_cameraShakeTimer.SetTimerLength(duration);
@@ -999,9 +999,8 @@ public class Player : Actor
 
 		if(GameSession.instance.gameMode == GameSession.GameMode.Multiplayer && deathInfo.killer is Player)
 		{
-			Weapon emp = null;
-			emp = (deathInfo.killer as Player).inventory.GetWeaponFromIndex(deathInfo.weaponIndex);
-			ScoreController.instance.ScoreKill(killingPlayerInfo, playerInfo, emp);
+			Weapon killerWeapon = (deathInfo.killer as Player).inventory.GetWeaponFromIndex(deathInfo.weaponIndex);
+			ScoreController.instance.ScoreKill(killingPlayerInfo, playerInfo, killerWeapon);
 		}
 
 		_resurrectionTimer.Reset();
