@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using UnityEngine;
 using Framework;
 
@@ -404,9 +403,6 @@ public class PlayerControls : MonoBehaviour {
 
             if(bot != null && !_player.isNetworkClone)
             {
-                // The index is computed but never read below.
-                int localPlayerIndex = _player.playerInfo != null ? _player.playerInfo.localPlayerIndex : -1;
-
                 if(bot.enabled && !_player.isNetworkClone)
                 {
                     isTriggerPulled = bot.isTriggerPulled;
@@ -497,7 +493,7 @@ public class PlayerControls : MonoBehaviour {
         {
             if(outputLookDelta != Vector2.zero)
             {
-                Vector3 aimTarget = ((bool)_currentTarget.autoTargetPosition) ? _currentTarget.autoTargetPosition.position : _currentTarget.transform.position + Vector3.up;
+                Vector3 aimTarget = (_currentTarget.autoTargetPosition != null) ? _currentTarget.autoTargetPosition.position : _currentTarget.transform.position + Vector3.up;
                 Vector3 targetDir = aimTarget - _player.eyePosition.position;
                 targetDir = targetDir.normalized;
                 Vector3 relative = _player.eyePosition.InverseTransformDirection(targetDir);
@@ -520,7 +516,7 @@ public class PlayerControls : MonoBehaviour {
         {
             if (_shouldPerformSoftLock)
             {
-                Vector3 aimTarget = ((bool)_currentTarget.autoTargetPosition) ? _currentTarget.autoTargetPosition.position : _currentTarget.transform.position + Vector3.up;
+                Vector3 aimTarget = (_currentTarget.autoTargetPosition != null) ? _currentTarget.autoTargetPosition.position : _currentTarget.transform.position + Vector3.up;
 
                 Vector3 targetDir = aimTarget - _player.eyePosition.position;
                 targetDir = targetDir.normalized;
@@ -552,15 +548,15 @@ public class PlayerControls : MonoBehaviour {
     /// </summary>
     public void SerializeMultiplayerView(MultiplayerBuffer stream)
     {
-        Vector3 lookDelta = this.movement;
+        Vector3 syncedMovement = this.movement;
         bool triggerPulled = this.isTriggerPulled;
 
-        stream.Serialize(ref lookDelta);
+        stream.Serialize(ref syncedMovement);
         stream.Serialize(ref triggerPulled);
 
         if(stream.isReading)
         {
-            movement = new Vector2(lookDelta.x, lookDelta.y);
+            movement = new Vector2(syncedMovement.x, syncedMovement.y);
             isTriggerPulled = triggerPulled;
         }
     }
