@@ -64,13 +64,11 @@ public class EndSwitch : DamageReceiver
 		{
 			_explosionEffect.Play();
 		}
-		GameObject[] array = _objectsToDisable;
-		foreach (GameObject go in array)
+		foreach (GameObject go in _objectsToDisable)
 		{
 			go.SetActive(false);
 		}
-		MeshRenderer[] array2 = _renderersToRemoveIllum;
-		foreach (MeshRenderer renderer in array2)
+		foreach (MeshRenderer renderer in _renderersToRemoveIllum)
 		{
 			renderer.material.SetTexture("_Illum", null);
 		}
@@ -100,8 +98,7 @@ public class EndSwitch : DamageReceiver
 		{
 			_pressed = false;
 			StopCoroutine("PressRoutine");
-			GameObject[] array = _objectsToDisable;
-			foreach (GameObject go in array)
+			foreach (GameObject go in _objectsToDisable)
 			{
 				go.SetActive(true);
 			}
