@@ -17,12 +17,12 @@ public class LevelExit : MonoBehaviour
 	{
 		if (other.gameObject.layer == LayerPresets.Player)
 		{
-			Player component = other.gameObject.GetComponent<Player>();
+			Player player = other.gameObject.GetComponent<Player>();
 			// A player is listed once for each of its colliders inside, so it stays listed until the
 			// last of them has left.
-			if (component != null)
+			if (player != null)
 			{
-				_playersInExit.Add(component);
+				_playersInExit.Add(player);
 			}
 			// Checked on every player entry, so the last player to arrive is what ends the level.
 			CheckForAllPlayers();
@@ -33,30 +33,30 @@ public class LevelExit : MonoBehaviour
 	{
 		if (other.gameObject.layer == LayerPresets.Player)
 		{
-			Player component = other.gameObject.GetComponent<Player>();
-			if (component != null && _playersInExit.Contains(component))
+			Player player = other.gameObject.GetComponent<Player>();
+			if (player != null && _playersInExit.Contains(player))
 			{
-				_playersInExit.Remove(component);
+				_playersInExit.Remove(player);
 			}
 		}
 	}
 	
 	private void CheckForAllPlayers()
 	{
-		bool flag = true;
+		bool allPlayersInExit = true;
 		foreach (GameObject playerObject in PlayerManager.instance.GetPlayerObjects())
 		{
 			Player player = playerObject.GetComponent<Player>();
 			// Player objects without a Player component are skipped and do not block the exit.
-			if (!(player != null) || _playersInExit.Contains(player))
+			if (player == null || _playersInExit.Contains(player))
 			{
 				continue;
 			}
-			flag = false;
+			allPlayersInExit = false;
 			break;
 		}
-		// With no player objects at all the flag stays true and the level ends.
-		if (flag)
+		// With no player objects at all this stays true and the level ends.
+		if (allPlayersInExit)
 		{
 			GameController.instance.EndLevel();
 		}
