@@ -55,12 +55,12 @@ public class SecretDoor : DamageReceiver
 		{
 			_customAINode.aiNode.closed = false;
 		}
-		ObjectTracker.TrackedDestroy(base.gameObject);
+		ObjectTracker.TrackedDestroy(gameObject);
 		// The object is kept active and only its renderer and collider are hidden, so the destroy
 		// effect can play and OnRestartLevel can bring the door back.
-		base.gameObject.SetActive(true);
-		base.gameObject.renderer.enabled = false;
-		base.gameObject.collider.enabled = false;
+		gameObject.SetActive(true);
+		gameObject.renderer.enabled = false;
+		gameObject.collider.enabled = false;
 		_destroyEffect.Play();
 		_destroyEffect.renderer.useLightProbes = true;
 	}
@@ -80,8 +80,8 @@ public class SecretDoor : DamageReceiver
 	
 	private void OnTriggerEnter(Collider collider)
 	{
-		Player component = collider.GetComponent<Player>();
-		if ((component != null) && !_doorFoundByAPlayer)
+		Player player = collider.GetComponent<Player>();
+		if (player != null && !_doorFoundByAPlayer)
 		{
 			// Awarded once per level run even if several players enter; reset in OnRestartLevel.
 			_doorFoundByAPlayer = true;
@@ -89,9 +89,9 @@ public class SecretDoor : DamageReceiver
 			{
 				ScoreController.instance.ScoreSecretFound();
 			}
-			if (component.playerHUD != null)
+			if (player.playerHUD != null)
 			{
-				component.playerHUD.ShowGenericMessage(Language.Get("HUD_SECRET_AREA_FOUND"));
+				player.playerHUD.ShowGenericMessage(Language.Get("HUD_SECRET_AREA_FOUND"));
 				SoundController.FireEvent("Found_Secret");
 			}
 		}
@@ -107,8 +107,8 @@ public class SecretDoor : DamageReceiver
 		_destroyEffect.Clear(true);
 		_health = _startingHealth;
 		_doorFoundByAPlayer = false;
-		base.gameObject.renderer.enabled = true;
-		base.gameObject.collider.enabled = true;
+		gameObject.renderer.enabled = true;
+		gameObject.collider.enabled = true;
 	}
 	
 	/// <summary>
@@ -119,22 +119,22 @@ public class SecretDoor : DamageReceiver
 	{
 		float[] probe = new float[27];
 		LightmapSettings.lightProbes.GetInterpolatedLightProbe(position, sampleRenderer, probe);
-		Vector4 vector = default(Vector4);
-		vector.x = probe[0];
-		vector.y = probe[1];
-		vector.z = probe[2];
-		vector.w = 1f;
-		vector.x += probe[3] * normal.x + probe[6] * normal.y + probe[9] * normal.z;
-		vector.y += probe[4] * normal.x + probe[7] * normal.y + probe[10] * normal.z;
-		vector.z += probe[5] * normal.x + probe[8] * normal.y + probe[11] * normal.z;
-		Vector4 vector2 = new Vector4(normal.x * normal.y, normal.y * normal.z, normal.z * normal.z, normal.z * normal.x);
-		vector.x += probe[12] * vector2.x + probe[15] * vector2.y + probe[18] * vector2.z + probe[21] * vector2.w;
-		vector.y += probe[13] * vector2.x + probe[16] * vector2.y + probe[19] * vector2.z + probe[22] * vector2.w;
-		vector.z += probe[14] * vector2.x + probe[17] * vector2.y + probe[20] * vector2.z + probe[23] * vector2.w;
-		float num = normal.x * normal.x - normal.y * normal.y;
-		vector.x += probe[24] * num;
-		vector.y += probe[25] * num;
-		vector.z += probe[26] * num;
-		return vector;
+		Vector4 color = default(Vector4);
+		color.x = probe[0];
+		color.y = probe[1];
+		color.z = probe[2];
+		color.w = 1f;
+		color.x += probe[3] * normal.x + probe[6] * normal.y + probe[9] * normal.z;
+		color.y += probe[4] * normal.x + probe[7] * normal.y + probe[10] * normal.z;
+		color.z += probe[5] * normal.x + probe[8] * normal.y + probe[11] * normal.z;
+		Vector4 quadratic = new Vector4(normal.x * normal.y, normal.y * normal.z, normal.z * normal.z, normal.z * normal.x);
+		color.x += probe[12] * quadratic.x + probe[15] * quadratic.y + probe[18] * quadratic.z + probe[21] * quadratic.w;
+		color.y += probe[13] * quadratic.x + probe[16] * quadratic.y + probe[19] * quadratic.z + probe[22] * quadratic.w;
+		color.z += probe[14] * quadratic.x + probe[17] * quadratic.y + probe[20] * quadratic.z + probe[23] * quadratic.w;
+		float xxMinusYy = normal.x * normal.x - normal.y * normal.y;
+		color.x += probe[24] * xxMinusYy;
+		color.y += probe[25] * xxMinusYy;
+		color.z += probe[26] * xxMinusYy;
+		return color;
 	}
 }
