@@ -738,11 +738,11 @@ public class GameController : SingletonBehaviour<GameController>
 
 			// Every GameObject in the scene is told about the restart; objects without an
 			// OnRestartLevel handler are skipped.
-			var obj = GameObject.FindObjectsOfType(typeof(GameObject));
+			var sceneObjects = GameObject.FindObjectsOfType(typeof(GameObject));
 
-			foreach (var o in obj)
+			foreach (var sceneObject in sceneObjects)
 			{
-				(o as GameObject).SendMessage("OnRestartLevel", SendMessageOptions.DontRequireReceiver);
+				(sceneObject as GameObject).SendMessage("OnRestartLevel", SendMessageOptions.DontRequireReceiver);
 			}
 
 			SaveGame saveData = SaveGameManager.instance.currentSave;
