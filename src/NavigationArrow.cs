@@ -58,8 +58,8 @@ public class NavigationArrow : MonoBehaviour {
 				// Flattened so the arrow only turns around the vertical axis.
 				pointFromPlayerToWayPoint.y = 0;
 				
-				Vector3 localPlayerSpaceeDirectionToWayPoint = playerTrans.InverseTransformDirection(pointFromPlayerToWayPoint.normalized);
-				Quaternion localPlayerSpaceRotationalOffsetToWaypoint = Quaternion.LookRotation(localPlayerSpaceeDirectionToWayPoint, Vector3.up);
+				Vector3 localPlayerSpaceDirectionToWayPoint = playerTrans.InverseTransformDirection(pointFromPlayerToWayPoint.normalized);
+				Quaternion localPlayerSpaceRotationalOffsetToWaypoint = Quaternion.LookRotation(localPlayerSpaceDirectionToWayPoint, Vector3.up);
 				// A newly shown arrow snaps to the target rotation instead of slerping from a
 				// stale one.
 				if(!_arrowRenderer.enabled) {
