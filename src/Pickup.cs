@@ -262,7 +262,7 @@ public class Pickup : MonoBehaviour
 				DebugUtils.Log("Player picked up ", _rewardedWeapon.name, " current weapon is ", player.currentWeapon.name);
 				// Switches only to a higher-index weapon and never interrupts a charging shot;
 				// otherwise the draw sound plays alone.
-				if ((player.currentWeapon.weaponIndex < _rewardedWeapon.weaponIndex) && (player.currentWeapon.isCharging == false) && (player.currentWeapon.isCharging == false)) 
+				if ((player.currentWeapon.weaponIndex < _rewardedWeapon.weaponIndex) && (player.currentWeapon.isCharging == false)) 
 				{
 					player.GetComponent<PlayerWeapon>().SwitchToWeapon(_rewardedWeapon);
 				}
