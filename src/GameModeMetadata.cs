@@ -12,5 +12,5 @@ public class GameModeMetadata : ScriptableObjectSingleton<GameModeMetadata>
 		public Material iconImage;
 	}
 	
-	public GameModeMetadata.GameModeDetails[] gameModes;
+	public GameModeDetails[] gameModes;
 }

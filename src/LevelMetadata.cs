@@ -26,7 +26,7 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 	}
 	
 	[Serializable]
-	public class MultiplayerLevelDetails : LevelMetadata.LevelDetails
+	public class MultiplayerLevelDetails : LevelDetails
 	{
 		public string nameTag = string.Empty;
 		public Material mapImage;
@@ -40,13 +40,13 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 	[Serializable]
 	public class EpisodeDetails
 	{
-		public LevelMetadata.LevelDetails[] levels;
+		public LevelDetails[] levels;
 	}
 
-	public LevelMetadata.DifficultyMultipliers easyDifficultyMultipliers;
-	public LevelMetadata.DifficultyMultipliers hardDifficultyMultipliers;
-	public LevelMetadata.DifficultyMultipliers nightmareDifficultyMultipliers;
-	public LevelMetadata.EpisodeDetails[] episodes;
+	public DifficultyMultipliers easyDifficultyMultipliers;
+	public DifficultyMultipliers hardDifficultyMultipliers;
+	public DifficultyMultipliers nightmareDifficultyMultipliers;
+	public EpisodeDetails[] episodes;
 	public PlayerColours defaultPlayer1Colours;
 	public PlayerColours defaultPlayer2Colours;
 	public PlayerColours defaultPlayer3Colours;
@@ -57,25 +57,25 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 	public int defaultCustomizationSecondaryBrightness;
 	public int defaultCustomizationIlluminationSaturation;
 	public int defaultCustomizationIlluminationBrightness;
-	public LevelMetadata.MultiplayerLevelDetails[] multiplayerMaps;
+	public MultiplayerLevelDetails[] multiplayerMaps;
 	public string titleScreenSceneName;
 	public Shader dissolveShader;
 	public Texture2D dissolveTexture;
 	public float dissolveSpeed = 1f;
 
-	public LevelMetadata.DifficultyMultipliers normalDifficultyMultipliers
+	public DifficultyMultipliers normalDifficultyMultipliers
 	{
-		get { return new LevelMetadata.DifficultyMultipliers(); }
+		get { return new DifficultyMultipliers(); }
 	}
 	
-	public LevelMetadata.LevelDetails currentLevelDetails
+	public LevelDetails currentLevelDetails
 	{
 		// Matched case-insensitively against episode levels first, then multiplayer maps; returns
 		// null if no name matches.
 		get { return GetCurrentLevel(Application.loadedLevelName); }
 	}
 	
-	public LevelMetadata.EpisodeDetails currentEpisodeDetails
+	public EpisodeDetails currentEpisodeDetails
 	{
 		get 
 		{
@@ -86,11 +86,11 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 		}
 	}
 	
-	public LevelMetadata.LevelDetails GetCurrentLevel(string sceneName)
+	public LevelDetails GetCurrentLevel(string sceneName)
 	{
-		foreach (LevelMetadata.EpisodeDetails episodeDetail in episodes)
+		foreach (EpisodeDetails episodeDetail in episodes)
 		{
-			foreach (LevelMetadata.LevelDetails level in episodeDetail.levels)
+			foreach (LevelDetails level in episodeDetail.levels)
 			{
 				if (level.sceneName.ToUpper() == sceneName.ToUpper())
 				{
@@ -98,7 +98,7 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 				}
 			}
 		}
-		foreach (LevelMetadata.MultiplayerLevelDetails multiplayerDetail in multiplayerMaps)
+		foreach (MultiplayerLevelDetails multiplayerDetail in multiplayerMaps)
 		{
 			if (multiplayerDetail.sceneName.ToUpper() == sceneName.ToUpper())
 			{
@@ -108,7 +108,7 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 		return null;
 	}
 	
-	public LevelMetadata.LevelDetails GetLevelIndex(string sceneName, out int episodeIndex, out int levelIndex)
+	public LevelDetails GetLevelIndex(string sceneName, out int episodeIndex, out int levelIndex)
 	{
 		episodeIndex = -1;
 		levelIndex = -1;
@@ -128,7 +128,7 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 		return null;
 	}
 	
-	public void GetLevelIndex(LevelMetadata.LevelDetails level, out int episodeIndex, out int levelIndex)
+	public void GetLevelIndex(LevelDetails level, out int episodeIndex, out int levelIndex)
 	{
 		episodeIndex = -1;
 		levelIndex = -1;
@@ -148,7 +148,7 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 		}
 	}
 	
-	public LevelMetadata.LevelDetails GetNextLevel(LevelMetadata.LevelDetails level)
+	public LevelDetails GetNextLevel(LevelDetails level)
 	{
 		int episodeIndex, levelIndex;
 		GetLevelIndex(level, out episodeIndex, out levelIndex);
@@ -156,9 +156,9 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 		return (episodeIndex != -1 && levelIndex != -1 && levelIndex + 1 < episodes[episodeIndex].levels.Length) ? episodes[episodeIndex].levels[levelIndex + 1] : null;
 	}
 	
-	public LevelMetadata.MultiplayerLevelDetails GetMultiplayerDetails(string sceneName)
+	public MultiplayerLevelDetails GetMultiplayerDetails(string sceneName)
 	{
-		foreach (LevelMetadata.MultiplayerLevelDetails multiplayerDetail in multiplayerMaps)
+		foreach (MultiplayerLevelDetails multiplayerDetail in multiplayerMaps)
 		{
 			// Case-sensitive match.
 			if (multiplayerDetail.sceneName == sceneName)
