@@ -36,15 +36,15 @@ public class Actor : MonoBehaviour
 	// if this likely to return null due to lazyness; may yield the same results if called multiple times per frame
 	public AINode GetClosestNode()
 	{
-		Vector3 currentNodePosition = transform.position;
+		Vector3 currentPosition = transform.position;
 		
-		if (currentNodePosition != _lastPositionSampled || _lastAINodeSampled == null)
+		if (currentPosition != _lastPositionSampled || _lastAINodeSampled == null)
 		{
-			_lastPositionSampled = currentNodePosition;
+			_lastPositionSampled = currentPosition;
 			
 			if (AINodeMap.hasInstance)
 			{
-				_lastAINodeSampled = AINodeMap.instance.GetClosestNode(currentNodePosition);
+				_lastAINodeSampled = AINodeMap.instance.GetClosestNode(currentPosition);
 			}
 			else
 			{
