@@ -22,9 +22,9 @@ public class PlayerColours
 	{
 		return new PlayerColours
 		{
-			primaryColour = ToColor((float)primaryHue / (float)byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationPrimarySaturation / (float)byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationPrimaryBrightness / (float)byte.MaxValue, 1f),
-			secondaryColour = ToColor((float)secondaryHue / (float)byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationSecondarySaturation / (float)byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationSecondaryBrightness / (float)byte.MaxValue, 1f),
-			illuminationColour = ToColor((float)illuminationHue / (float)byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationIlluminationSaturation / (float)byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationIlluminationBrightness / (float)byte.MaxValue, 1f)
+			primaryColour = ToColor((float)primaryHue / byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationPrimarySaturation / byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationPrimaryBrightness / byte.MaxValue, 1f),
+			secondaryColour = ToColor((float)secondaryHue / byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationSecondarySaturation / byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationSecondaryBrightness / byte.MaxValue, 1f),
+			illuminationColour = ToColor((float)illuminationHue / byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationIlluminationSaturation / byte.MaxValue, (float)LevelMetadata.instance.defaultCustomizationIlluminationBrightness / byte.MaxValue, 1f)
 		};
 	}
 
