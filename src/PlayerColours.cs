@@ -42,47 +42,46 @@ public class PlayerColours
 		}
 		else
 		{
-			float num = hsbB;
 			// Chroma C = B·S; the minimum channel is B - C. B = 1 and S = 0.5 give 0.5 at the
 			// minimum.
-			float num2 = hsbB * hsbS;
-			float num3 = hsbB - num2;
-			float num4 = hsbH * 360f;
-			if (num4 < 60f)
+			float chroma = hsbB * hsbS;
+			float minChannel = hsbB - chroma;
+			float hueDegrees = hsbH * 360f;
+			if (hueDegrees < 60f)
 			{
-				red = num;
-				green = num4 * num2 / 60f + num3;
-				blue = num3;
+				red = hsbB;
+				green = hueDegrees * chroma / 60f + minChannel;
+				blue = minChannel;
 			}
-			else if (num4 < 120f)
+			else if (hueDegrees < 120f)
 			{
-				red = -(num4 - 120f) * num2 / 60f + num3;
-				green = num;
-				blue = num3;
+				red = -(hueDegrees - 120f) * chroma / 60f + minChannel;
+				green = hsbB;
+				blue = minChannel;
 			}
-			else if (num4 < 180f)
+			else if (hueDegrees < 180f)
 			{
-				red = num3;
-				green = num;
-				blue = (num4 - 120f) * num2 / 60f + num3;
+				red = minChannel;
+				green = hsbB;
+				blue = (hueDegrees - 120f) * chroma / 60f + minChannel;
 			}
-			else if (num4 < 240f)
+			else if (hueDegrees < 240f)
 			{
-				red = num3;
-				green = -(num4 - 240f) * num2 / 60f + num3;
-				blue = num;
+				red = minChannel;
+				green = -(hueDegrees - 240f) * chroma / 60f + minChannel;
+				blue = hsbB;
 			}
-			else if (num4 < 300f)
+			else if (hueDegrees < 300f)
 			{
-				red = (num4 - 240f) * num2 / 60f + num3;
-				green = num3;
-				blue = num;
+				red = (hueDegrees - 240f) * chroma / 60f + minChannel;
+				green = minChannel;
+				blue = hsbB;
 			}
-			else if (num4 <= 360f)
+			else if (hueDegrees <= 360f)
 			{
-				red = num;
-				green = num3;
-				blue = -(num4 - 360f) * num2 / 60f + num3;
+				red = hsbB;
+				green = minChannel;
+				blue = -(hueDegrees - 360f) * chroma / 60f + minChannel;
 			}
 			else
 			{
